@@ -1,0 +1,184 @@
+using System;
+using System.Collections.Generic;
+
+using CommonLib;
+using LantaDor.Sequence.Schedule;
+
+namespace LantaDor.Data
+{
+    /// <summary>
+    /// Header values shown for one result file, built from a DataFileHeader and a DataHeader.
+    /// DateTime.MaxValue in StartTime, EndTime or PauseTime means "not set".
+    /// </summary>
+    [Serializable]
+    public class DataHeaderValues
+    {
+        private SeqDataSet _seqDataSet;            
+        private List<string> _IRangeString;
+        private List<SeqHistory> _SeqDHistoryList;
+
+        public DateTime LastUpdate { get; set; }
+
+        public string Model { get; set; }
+        public string SIFVersion { get; set; }
+        public string SerialNo { get; set; }
+        public string OrderNo { get; set; }
+        public string DeviceType { get; set; }
+        public string AppVer { get; set; }
+        public string FirmVer { get; set; }
+
+        public bool UnitCoulomb { get; set; }
+        public uint BaseTick { get; set; }
+
+        public string FileName { get; set; }
+        public DateTime StartTime { get; set; }
+        public DataFile.eFormat Format { get; set; }
+
+        public DateTime PauseTime { get; set; }
+        public DateTime EndTime { get; set; }
+
+        public long DataCount { get; set; }
+
+        public eCoDevRunStatus LastRunStatus { get; set; }            
+        public List<string> IRangeString { get { return this._IRangeString; } set { this._IRangeString = value; } }
+        public SeqDataSet seqDataSet { get { return this._seqDataSet; } set { this._seqDataSet = value; } }
+
+        public List<SeqHistory> SeqDHistoryList { get { return this._SeqDHistoryList; } set { this._SeqDHistoryList = value; } }
+
+        public DataHeaderValues()
+        {
+            Model = "";
+            SIFVersion = "";
+            SerialNo = "";
+            OrderNo = "";
+            DeviceType = "";
+            AppVer = "";
+            FirmVer = "";
+
+            UnitCoulomb = false;
+            BaseTick = 0;
+
+            FileName = "";
+            // MaxValue is the "not set" marker that GetEndTimeString and GetPauseTimeString test
+            // for.
+            StartTime = DateTime.MaxValue;
+            Format = DataFile.eFormat.RawData;
+
+            this._seqDataSet = new SeqDataSet();
+
+            EndTime = DateTime.MaxValue;
+            PauseTime = DateTime.MaxValue;
+
+            DataCount = 0;
+
+            // The cast goes through int, so the status carries over by numeric value, not by name.
+            LastRunStatus = (eCoDevRunStatus)(int)DataFile.eDevRunStatus.None;
+
+            this._IRangeString = new List<string>();
+            this.SeqDHistoryList = new List<SeqHistory>();
+
+            // A new header starts with five empty history entries.
+            for (int i = 0; i < 5; i++ )
+            {
+                this.SeqDHistoryList.Add( new SeqHistory() );
+            }
+        }
+
+        /// <summary>
+        /// Copies the file header and the data header. IRangeString and SeqDHistoryList are not
+        /// assigned here.
+        /// </summary>
+        public DataHeaderValues(DataFileHeader dfh, DataHeader dh)
+        {
+            Model = dfh.Model;
+            SIFVersion = dfh.SIFVersion;
+            SerialNo = dfh.SerialNo;
+            OrderNo = dfh.OrderNo;
+            DeviceType = dfh.DeviceType;
+            AppVer = dfh.AppVer;
+            FirmVer = dfh.FirmVer;
+
+            UnitCoulomb = dfh.UnitCoulomb;
+            BaseTick = dfh.BaseTick;
+
+            FileName = dfh.FileName;
+            StartTime = dfh.StartTime;
+            Format = dfh.Format;
+            this._seqDataSet = dfh.SeqDataSet;
+
+            // A negative tick count, such as the -1 a new DataHeader holds, becomes MaxValue. Any
+            // other value is read as DateTime ticks.
+            EndTime = dh.EndTime < 0 ? DateTime.MaxValue : new DateTime(dh.EndTime);
+            PauseTime = dh.PauseTime < 0 ? DateTime.MaxValue : new DateTime(dh.PauseTime);
+            DataCount = dh.DataCount;
+            LastRunStatus = dh.LastRunStatus;
+        }
+
+        #region 함수
+
+        /// <summary>
+        /// "/" in the format is replaced by the current culture's date separator. The same applies
+        /// to the other time strings.
+        /// </summary>
+        public string GetStartTimeString()
+        {
+            return this.StartTime.ToString("yyyy/MM/dd HH:mm:ss");
+        }
+
+        public string GetEndTimeString()
+        {
+            string strTime = string.Empty;
+
+            if( this.EndTime < DateTime.MaxValue )
+            {
+                strTime = this.EndTime.ToString("yyyy/MM/dd HH:mm:ss");
+            }
+
+            return strTime;
+        }
+
+        public string GetPauseTimeString()
+        {
+            string strTime = string.Empty;
+
+            if( this.PauseTime < DateTime.MaxValue )
+            {
+                strTime = this.PauseTime.ToString("yyyy/MM/dd HH:mm:ss");
+            }
+
+            return strTime;
+        }
+
+        /// <summary>
+        /// When bExist is false, the stored status is ignored. A file with no end time reports
+        /// Unknwon, and one with an end time reports Finish. The result is the enum name.
+        /// </summary>
+        public string GetLastStatusString( bool bExist = true )
+        {
+            eCoDevRunStatus st = this.LastRunStatus;
+
+            if( bExist == false )
+            {
+                if( this.EndTime == DateTime.MaxValue )
+                {
+                    st = (eCoDevRunStatus)(int)DataFile.eDevRunStatus.Unknwon;
+                }
+                else
+                {
+                    st = (eCoDevRunStatus)(int)DataFile.eDevRunStatus.Finish;
+                }
+            }
+
+            return st.ToString();
+        }
+
+        /// <summary>
+        /// The end part is empty while EndTime is unset, so the string ends in " ~ ".
+        /// </summary>
+        public string GetTimeString()
+        {
+            return string.Format( "{0} ~ {1}", GetStartTimeString(), GetEndTimeString() );
+        }
+        #endregion
+    }
+}
