@@ -5,7 +5,6 @@ using System.IO;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Collections;
 using System.Globalization;
-using Common;
 
 namespace LantaDor.Data
 {
@@ -54,7 +53,9 @@ namespace LantaDor.Data
             Finish,
             Safety,
             ReRun,
-            None
+            None,
+            Idle,
+            Unknwon
         }
 
         public enum eRunningStatus : byte

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 
 using CommonLib;
-using CommonLib.Device;
 
 namespace LantaDor.Data
 {
@@ -219,8 +218,8 @@ namespace LantaDor.Data
                         int nSize = br.ReadInt32();
                         byte[] byteArr = new byte[nSize];
                         _mainStream.Read(byteArr, 0, nSize);
-                        UnitChData0.stUnitFileDataOld sufd;
-                        sufd = (UnitChData0.stUnitFileDataOld)CoSerialize.ByteArrToStruct<UnitChData0.stUnitFileDataOld>(CoCompress.DeflateDeCompress(byteArr));
+                        stUnitFileDataOld sufd;
+                        sufd = (stUnitFileDataOld)CoSerialize.ByteArrToStruct<stUnitFileDataOld>(CoCompress.DeflateDeCompress(byteArr));
                         urd.SetData(sufd);
                         break;
                     }
@@ -229,8 +228,8 @@ namespace LantaDor.Data
                         int nSize = br.ReadInt32();
                         byte[] byteArr = new byte[nSize];
                         _mainStream.Read(byteArr, 0, nSize);
-                        UnitChData1.stUnitFileData sufd;
-                        sufd = (UnitChData1.stUnitFileData)CoSerialize.ByteArrToStruct<UnitChData1.stUnitFileData>(CoCompress.DeflateDeCompress(byteArr));
+                        stUnitFileData sufd;
+                        sufd = (stUnitFileData)CoSerialize.ByteArrToStruct<stUnitFileData>(CoCompress.DeflateDeCompress(byteArr));
                         urd.SetData(sufd);
                         break;
                     }
@@ -392,8 +391,8 @@ namespace LantaDor.Data
                         urd = null;
                         return -1;
                     }
-                    UnitChData0.stUnitFileDataOld sufd;
-                    sufd = (UnitChData0.stUnitFileDataOld)CoSerialize.ByteArrToStruct<UnitChData0.stUnitFileDataOld>(CoCompress.DeflateDeCompress(byteArr));
+                    stUnitFileDataOld sufd;
+                    sufd = (stUnitFileDataOld)CoSerialize.ByteArrToStruct<stUnitFileDataOld>(CoCompress.DeflateDeCompress(byteArr));
                     urd.SetData(sufd);
                 }
                 else if (_dataHeaderBase.Version == "1.5.0.0")
@@ -405,8 +404,8 @@ namespace LantaDor.Data
                         urd = null;
                         return -1;
                     }
-                    UnitChData1.stUnitFileData sufd;
-                    sufd = (UnitChData1.stUnitFileData)CoSerialize.ByteArrToStruct<UnitChData1.stUnitFileData>(CoCompress.DeflateDeCompress(byteArr));
+                    stUnitFileData sufd;
+                    sufd = (stUnitFileData)CoSerialize.ByteArrToStruct<stUnitFileData>(CoCompress.DeflateDeCompress(byteArr));
                     urd.SetData(sufd);
                 }
                 else if (_dataHeaderBase.Version == "1.6.0.0")

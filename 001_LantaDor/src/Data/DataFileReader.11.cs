@@ -6,7 +6,6 @@ namespace LantaDor.Data {
     using System.Linq;
     using LantaDor;
     using LantaDor.Data.SMData;
-    using LantaDor.PLaMSeq;
     using LantaDor.Sequence;
     using LantaDor.Sequence.Schedule;
 
@@ -14,7 +13,7 @@ namespace LantaDor.Data {
     {
         public DataFileHeader DataFileHeader { get; private set; }
         public DataFileTail Tail { get; private set; }
-        public LantaDor.Sequence.TestReport Report { get; private set; }
+        public TestReport Report { get; private set; }
         public string[] Techniques { get; private set; }
         public UnitReportCycleData[] QReport { get; private set; }
         public UnitSMEisData[] EisReport { get; private set; }

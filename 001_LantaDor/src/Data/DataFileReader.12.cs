@@ -10,7 +10,6 @@ namespace LantaDor.Data
     using WbcsData;
     using CommonLib;
 
-    using LantaDor.Data.ChartData;
     using LantaDor.Sequence;
     using LantaDor.Data.SMData;
     #endregion

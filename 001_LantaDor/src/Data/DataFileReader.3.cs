@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.IO;
 using LantaDor.Sequence;
-using LantaDor.TechData;
 using LantaDor.Sequence.Schedule;
 using LantaDor.Data.SMData;
 

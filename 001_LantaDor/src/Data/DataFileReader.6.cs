@@ -1,16 +1,13 @@
 using System;
 using System.Collections.Generic;
 
-using CommonLib.SQLiteWrapper;
 
 using WbcsData;
 using LantaDor.Data.SMData;
 using LantaDor.Data.BZMData;
-using LantaDor.Data.DataFile;
-using LantaDor.Data.DataCD3File;
+using static LantaDor.Data.DataFile;
 
-using MuxpData;
-using LantaDor.Data.RfdDataFile;
+using static LantaDor.Data.RfdDataFile;
 using System.Numerics;
 
 namespace LantaDor.Data

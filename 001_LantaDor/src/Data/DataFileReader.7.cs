@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using WbcsData.Data.DataFile;
 using WbcsData;
 
 namespace LantaDor.Data

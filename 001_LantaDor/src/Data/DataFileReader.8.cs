@@ -12,24 +12,6 @@ namespace LantaDor.Data
     {
         #region --- Member Variables
 
-        private int _PrevCycNo;                 // 최근 Read 된 Cycle 번호
-        /// <summary>
-        /// This is the last accepted test time, used to reject records that do not move forward.
-        /// </summary>
-        private TimeSpan _PrevTestTime;
-        /// <summary>
-        /// A step time lower than this one marks the start of a new step.
-        /// </summary>
-        private TimeSpan _PrevStepTime;
-        private int _StepNo;                    // 최근 Read 된 Step 번호
-        /// <summary>
-        /// This counts steps by step-time resets, not by step-number changes.
-        /// </summary>
-        private int _PrevTotalStep;
-        /// <summary>
-        /// This holds raw frames appended by the list-building readers.
-        /// </summary>
-        private List<UnitRawDataBase> _rdList;
 
         #endregion
 

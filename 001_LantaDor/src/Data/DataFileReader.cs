@@ -593,7 +593,7 @@ namespace LantaDor.Data
             try
             {
                 // Version 1.6 이후 데이터 변환 시의 네임스페이스 문제 해결을 위해 추가
-                _BinaryFormatter.Binder = new LantaDor.PreMergeToMergedDeserializationBinder();
+                _BinaryFormatter.Binder = new PreMergeToMergedDeserializationBinder();
 
                 ret = _BinaryFormatter.Deserialize(_mainStream);
             }
@@ -714,11 +714,11 @@ namespace LantaDor.Data
                             headerValues = new DataHeaderValues();
                             headerValues.seqDataSet = new LantaDor.Sequence.Schedule.SeqDataSet();
                             headerValues.seqDataSet.SeqDataList.Add(new LantaDor.Sequence.Schedule.SeqData());
-                            headerValues.seqDataSet.SeqDataList[0].Report = new LantaDor.Sequence.TestReport();
+                            headerValues.seqDataSet.SeqDataList[0].Report = new TestReport();
                         }
                         else
                         {
-                            headerValues = CoSerialize.ToObject<DataHeaderValues>(byHeader, new LantaDor.PreMergeToMergedDeserializationBinder());
+                            headerValues = CoSerialize.ToObject<DataHeaderValues>(byHeader, new PreMergeToMergedDeserializationBinder());
                         }
 
                         _mainStream.Position = _dataHeaderBase.HeaderSize;
@@ -836,7 +836,7 @@ namespace LantaDor.Data
                 headerValues.DataCount = -1L;
 
                 // Schedule File Information이 없으므로... 생성해준다.
-                LantaDor.Sequence.TestReport tr = new LantaDor.Sequence.TestReport();
+                TestReport tr = new TestReport();
                 tr.CellWeight = _RfdHeader.weight <= 0 ? 1.0f : _RfdHeader.weight;  // in order to prevent be zero when the weight is zero
                 tr.Memo = ConvToString(_RfdHeader.memo);
                 tr.Name = ConvToString(_RfdHeader.tester);
@@ -893,7 +893,7 @@ namespace LantaDor.Data
                 headerValues.DataCount = -1L;
 
                 // Schedule File Information이 없으므로... 생성해준다.
-                LantaDor.Sequence.TestReport tr = new LantaDor.Sequence.TestReport();
+                TestReport tr = new TestReport();
                 tr.CellWeight = _RfdHeader.weight <= 0 ? 1.0f : _RfdHeader.weight;  // in order to prevent be zero when the weight is zero
                 tr.Memo = ConvToString(_RfdHeader.memo);
                 tr.Name = ConvToString(_RfdHeader.tester);

@@ -1,5 +1,5 @@
 using CommonLib;
-using RfdDataFile;
+using static LantaDor.Data.RfdDataFile;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -756,7 +756,7 @@ namespace LantaDor.Data
 
         }
 
-        public bool WriteBinaryData(stSampleData sdata)
+        public bool WriteBinaryData(stCoSampleData sdata)
         {
             try
             {
@@ -873,21 +873,6 @@ namespace LantaDor.Data
 
 
 
-        public sealed class PreMergeToMergedDeserializationBinder : SerializationBinder
-        {
-            public override Type BindToType(string assemblyName, string typeName)
-            {
-                string myAssembly = Assembly.GetExecutingAssembly().FullName;
-                // 버전번호가 변경되면 기존 WRD과 호환이 안되는 문제로 인해
-                // 어셈블리 이름만 비교되도록 수정
-                string myAssemblyName = myAssembly.Split(',')[0];
-
-                if (assemblyName.StartsWith(myAssemblyName))
-                    assemblyName = myAssembly;
-
-                return Type.GetType(String.Format("{0}, {1}", typeName, assemblyName));
-            }
-        }
 
     }
 }

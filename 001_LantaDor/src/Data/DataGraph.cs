@@ -27,6 +27,10 @@ namespace LantaDor.Data
 		public object YDataObj { get; set; }
 	}
 
+    public class GraphDataList : List<GraphDataFormat>
+    {
+    }
+
     public class GraphDataFormatX
     {
         public uint Step { get; set; }

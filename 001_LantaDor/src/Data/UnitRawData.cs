@@ -48,7 +48,7 @@ namespace LantaDor.Data
         public double Temperature { get; set; }
         public double Ocp { get; set; }
 
-        public eCtrlStatus CtrlStatus { get; set; }
+        public eCoCtrlStatus CtrlStatus { get; set; }
         public double CtrlValue { get; set; }
 
         public void SetData(stUnitFileData sufd)

@@ -1,7 +1,7 @@
 namespace LantaDor.Data
 {
     using LantaDor.Data.BZMData;
-    using LantaDor.Data.RfdDataFile;
+    using static LantaDor.Data.RfdDataFile;
     using LantaDor.Data.SMData;
 
     public class UnitRawDataBase

@@ -4,7 +4,6 @@ using System.Linq;
 
 using WbcsData;
 using LantaDor.Data;
-using LantaDor.Settings;
 using LantaDor.Sequence.Schedule;
 
 namespace LantaDor.Sequence
@@ -355,7 +354,7 @@ namespace LantaDor.Sequence
 
     public static bool IsModifySeqData(string datfile)
     {
-      DataFileHeader dfh = DataFileReader.GetDataFileHeader(datfile);
+      DataHeaderValues dfh = DataFileReader.GetDataFileHeader(datfile);
       SeqData pre_sdsdata = dfh.seqDataSet.SeqDataList.First();
 
       return false;

@@ -3,7 +3,6 @@ using System;
 
 using System.Xml.Serialization;
 
-using RendaVik.WbcsData;
 
 
 namespace LantaDor.Sequence.Schedule

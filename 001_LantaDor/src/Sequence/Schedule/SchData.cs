@@ -7,7 +7,6 @@ using System.Xml.Serialization;
 
 using LantaDor.Sequence.Technique.BAT;
 
-using RendaVik.WbcsData;
 
 namespace LantaDor.Sequence.Schedule
 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 
 using System.Xml.Serialization;
 
-using RendaVik.WbcsData;
 
 namespace LantaDor.Sequence.Schedule
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using LantaDor.Sequence.Schedule;
-using LantaDor.Sequence.Execution;
 
 namespace LantaDor.Sequence.Technique.BAT
 {
@@ -164,7 +163,7 @@ namespace LantaDor.Sequence.Technique.BAT
                         step.Control.Option3 = (byte)tech.CycleList[i].Charging.LimitType;
                         // Option3 and Value3 must stay paired: Option3 holds the LimitType code,
                         // and Value3 holds LimitMinusdV for dV or LimitC for any other type.
-                        step.Control.Value3 = (tech.CycleList[i].Charging.LimitType == TechCharging.eLimitType.dV) ? tech.CycleList[i].Charging.LimitMinusdV : tech.CycleList[i].Charging.LimitC;
+                        step.Control.Value3 = (tech.CycleList[i].Charging.LimitType == eLimitType.dV) ? tech.CycleList[i].Charging.LimitMinusdV : tech.CycleList[i].Charging.LimitC;
                         // The sign follows the electrode. For a Cathode the charge value is
                         // negated and the discharge value is not, and every other electrode gets
                         // the reverse. A charging Value of 0.5 becomes -0.5 on a Cathode and stays
@@ -327,7 +326,7 @@ namespace LantaDor.Sequence.Technique.BAT
                             // With LimitType dV the magnitude of LimitMinusdV becomes a Current
                             // threshold; otherwise the magnitude of LimitC becomes a C-rate
                             // threshold.
-                            if (tech.CycleList[i].Charging.LimitType == TechCharging.eLimitType.dV)
+                            if (tech.CycleList[i].Charging.LimitType == eLimitType.dV)
                             {
                                 cutoff = new CutOffConds(false); cutoff.TurnStep = "Next Step"; cutoff.CutOff1.Type = eCutoffType.Current; cutoff.CutOff1.Condition = eCondition.MoreThan; cutoff.CutOff1.Value = Math.Abs(tech.CycleList[i].Charging.LimitMinusdV); cutoff.And2 = false; step.CutOffCondsList.Add(cutoff);
                             }
@@ -418,7 +417,7 @@ namespace LantaDor.Sequence.Technique.BAT
                         }
                         step.Control.Value2 = tech.CycleList[i].Charging.LimitVolt;
                         step.Control.Option3 = (byte)tech.CycleList[i].Charging.LimitType;
-                        step.Control.Value3 = (tech.CycleList[i].Charging.LimitType == TechCharging.eLimitType.dV) ? tech.CycleList[i].Charging.LimitMinusdV : tech.CycleList[i].Charging.LimitC;
+                        step.Control.Value3 = (tech.CycleList[i].Charging.LimitType == eLimitType.dV) ? tech.CycleList[i].Charging.LimitMinusdV : tech.CycleList[i].Charging.LimitC;
                         step.Control.Value = tech.Electrode == eElectrode.Cathode ? tech.CycleList[i].Charging.Value * -1.0 : tech.CycleList[i].Charging.Value;
                         step.Control.IRange = 0;
                         // The block closes here unless a charging rest follows. In that case the
@@ -543,7 +542,7 @@ namespace LantaDor.Sequence.Technique.BAT
                         }
                         step.Control.Value2 = tech.CycleList[i].Charging.LimitVolt;
                         step.Control.Option3 = (byte)tech.CycleList[i].Charging.LimitType;
-                        step.Control.Value3 = (tech.CycleList[i].Charging.LimitType == TechCharging.eLimitType.dV) ? tech.CycleList[i].Charging.LimitMinusdV : tech.CycleList[i].Charging.LimitC;
+                        step.Control.Value3 = (tech.CycleList[i].Charging.LimitType == eLimitType.dV) ? tech.CycleList[i].Charging.LimitMinusdV : tech.CycleList[i].Charging.LimitC;
                         step.Control.Value = tech.Electrode == eElectrode.Cathode ? tech.CycleList[i].Charging.Value * -1.0 : tech.CycleList[i].Charging.Value;
                         step.Control.IRange = 0;
                         step.Control.Loop.Type = eLoopType.Next;
@@ -698,7 +697,7 @@ namespace LantaDor.Sequence.Technique.BAT
                         }
                         step.Control.Value2 = tech.CycleList[i].Charging.LimitVolt;
                         step.Control.Option3 = (byte)tech.CycleList[i].Charging.LimitType;
-                        step.Control.Value3 = (tech.CycleList[i].Charging.LimitType == TechCharging.eLimitType.dV) ? tech.CycleList[i].Charging.LimitMinusdV : tech.CycleList[i].Charging.LimitC;
+                        step.Control.Value3 = (tech.CycleList[i].Charging.LimitType == eLimitType.dV) ? tech.CycleList[i].Charging.LimitMinusdV : tech.CycleList[i].Charging.LimitC;
                         step.Control.Value = tech.Electrode == eElectrode.Cathode ? tech.CycleList[i].Charging.Value * -1.0 : tech.CycleList[i].Charging.Value;
                         step.Control.IRange = 0;
                         // Same closing rule as the charge-first layout without HalfCycle: the

@@ -126,7 +126,7 @@ namespace LantaDor.Sequence.Technique.BAT
         public static SchData ConvertToSchData(TechCV techCV)
         {
             SchData schdata = new SchData();
-            schdata.Mode = WbcsData.eSchMode.Potentiostat;
+            schdata.Mode = eSchMode.Potentiostat;
             schdata.SchStepList = new System.Collections.Generic.List<SchStep>();
             int stepno = 1;
 
@@ -137,13 +137,13 @@ namespace LantaDor.Sequence.Technique.BAT
             if (techCV.InitialDelay.Enable)
             {
                 step = new SchStep(stepno.ToString() + "STEP");
-                step.Control.Type = WbcsData.eCtrlType.CNDR;
+                step.Control.Type = eCtrlType.CNDR;
 
                 cutoff = new CutOffConds(false);
                 cutoff.And2 = false;
                 cutoff.TurnStep = "Next Step";
-                cutoff.CutOff1.Type = WbcsData.eCutoffType.StepTime;
-                cutoff.CutOff1.Condition = WbcsData.eCondition.MoreThan;
+                cutoff.CutOff1.Type = eCutoffType.StepTime;
+                cutoff.CutOff1.Condition = eCondition.MoreThan;
                 cutoff.CutOff1.TimeValue = techCV.InitialDelay.Duration;
                 step.CutOffCondsList.Add(cutoff);
                 // A negative stability is flipped on the caller's own object, so this call changes
@@ -159,8 +159,8 @@ namespace LantaDor.Sequence.Technique.BAT
                     cutoff = new CutOffConds(false);
                     cutoff.And2 = false;
                     cutoff.TurnStep = "Next Step";
-                    cutoff.CutOff1.Type = WbcsData.eCutoffType.dVdt;
-                    cutoff.CutOff1.Condition = WbcsData.eCondition.LessThan;
+                    cutoff.CutOff1.Type = eCutoffType.dVdt;
+                    cutoff.CutOff1.Condition = eCondition.LessThan;
                     cutoff.CutOff1.Value = techCV.InitialDelay.Stability;
                     cutoff.CutOff1.DeltaT = new TimeSpan(0, 0, 1);
                     step.CutOffCondsList.Add(cutoff);
@@ -174,7 +174,7 @@ namespace LantaDor.Sequence.Technique.BAT
             if (techCV.Deposition.Enable)
             {
                 step = new SchStep(stepno.ToString() + "STEP");
-                step.Control.Type = WbcsData.eCtrlType.CNDV;
+                step.Control.Type = eCtrlType.CNDV;
                 step.Control.Value = techCV.Deposition.Potential;
                 step.Control.Option = techCV.Deposition.Option;
                 step.Control.IRange = techCV.IRangeIndex;
@@ -182,8 +182,8 @@ namespace LantaDor.Sequence.Technique.BAT
                 cutoff = new CutOffConds(false);
                 cutoff.And2 = false;
                 cutoff.TurnStep = "Next Step";
-                cutoff.CutOff1.Type = WbcsData.eCutoffType.StepTime;
-                cutoff.CutOff1.Condition = WbcsData.eCondition.MoreThan;
+                cutoff.CutOff1.Type = eCutoffType.StepTime;
+                cutoff.CutOff1.Condition = eCondition.MoreThan;
                 cutoff.CutOff1.TimeValue = techCV.Deposition.Duration;
                 step.CutOffCondsList.Add(cutoff);
 
@@ -196,7 +196,7 @@ namespace LantaDor.Sequence.Technique.BAT
             // This step is always present. It holds the same InitPotential and option that the
             // scan step below starts from, for QuietTime.
             step = new SchStep(stepno.ToString() + "STEP");
-            step.Control.Type = WbcsData.eCtrlType.CNDV;
+            step.Control.Type = eCtrlType.CNDV;
             step.Control.Value = techCV.InitPotential;
             step.Control.Option = techCV.InitOption;
             step.Control.IRange = techCV.IRangeIndex;
@@ -204,8 +204,8 @@ namespace LantaDor.Sequence.Technique.BAT
             cutoff = new CutOffConds(false);
             cutoff.And2 = false;
             cutoff.TurnStep = "Next Step";
-            cutoff.CutOff1.Type = WbcsData.eCutoffType.StepTime;
-            cutoff.CutOff1.Condition = WbcsData.eCondition.MoreThan;
+            cutoff.CutOff1.Type = eCutoffType.StepTime;
+            cutoff.CutOff1.Condition = eCondition.MoreThan;
             cutoff.CutOff1.TimeValue = techCV.QuietTime;
             step.CutOffCondsList.Add(cutoff);
 
@@ -215,7 +215,7 @@ namespace LantaDor.Sequence.Technique.BAT
 
             #region CV Scan
             step = new SchStep(stepno.ToString() + "STEP");
-            step.Control.Type = WbcsData.eCtrlType.VSCAN;
+            step.Control.Type = eCtrlType.VSCAN;
             step.Control.Value = techCV.InitPotential;
             step.Control.Option = techCV.InitOption;
 
@@ -234,23 +234,23 @@ namespace LantaDor.Sequence.Technique.BAT
             // exceeds LimitCurrent, so stepno is not advanced after it.
             cutoff = new CutOffConds(false);
             cutoff.TurnStep = "End";
-            cutoff.CutOff1.Type = WbcsData.eCutoffType.StepEnd;
+            cutoff.CutOff1.Type = eCutoffType.StepEnd;
             cutoff.And2 = false;
             step.CutOffCondsList.Add(cutoff);
 
             cutoff = new CutOffConds(false);
             cutoff.And2 = false;
             cutoff.TurnStep = "End";
-            cutoff.CutOff1.Type = WbcsData.eCutoffType.Current;
-            cutoff.CutOff1.Condition = WbcsData.eCondition.MoreThan;
+            cutoff.CutOff1.Type = eCutoffType.Current;
+            cutoff.CutOff1.Condition = eCondition.MoreThan;
             cutoff.CutOff1.Value = techCV.LimitCurrent;
             step.CutOffCondsList.Add(cutoff);
 
             // Indexes 0 to 4 must already exist on a new SchStep. Only the time-based sample rule
             // is turned on.
             step.SampCondList[0].Enable = true;
-            step.SampCondList[0].Condition = WbcsData.eCondition.MoreThan;
-            step.SampCondList[0].Type = WbcsData.eSampType.Time;
+            step.SampCondList[0].Condition = eCondition.MoreThan;
+            step.SampCondList[0].Type = eSampType.Time;
             // The interval in 100 ns ticks is SamplePeriod divided by the scan rate in V/s. The
             // defaults give 0.001 / (100 / 1000) = 0.01 s = 100000 ticks. Fractional ticks are
             // truncated, and ScanRate must be nonzero or the quotient is infinite.

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using LantaDor.Sequence.Schedule;
-using CommonLib.UTyDatum;
 
 namespace LantaDor.Sequence.Technique.BAT {
     /// <summary>

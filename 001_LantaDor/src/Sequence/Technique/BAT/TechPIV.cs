@@ -2,7 +2,6 @@ using System;
 
 using System.Collections.Generic;
 
-using RendaVik.WbcsData;
 using LantaDor.Sequence.Schedule;
 
 namespace LantaDor.Sequence.Technique.BAT

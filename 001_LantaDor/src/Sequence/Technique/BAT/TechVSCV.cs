@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using RendaVik.WbcsData;
 using LantaDor.Sequence.Schedule;
 
 namespace LantaDor.Sequence.Technique.BAT

@@ -120,7 +120,7 @@ namespace LantaDor.Sequence.Technique.BAT
             // A Segment below 1 matches no branch. The schedule then holds only the settling
             // delay, or no step at all when the delay is disabled.
             LantaDor.Sequence.Schedule.SchData schdata = new LantaDor.Sequence.Schedule.SchData();
-            schdata.Mode = WbcsData.eSchMode.Cycle;
+            schdata.Mode = eSchMode.Cycle;
             schdata.SchStepList = new System.Collections.Generic.List<LantaDor.Sequence.Schedule.SchStep>();
             int stepno = 1;
             //Initial Delay
@@ -143,7 +143,7 @@ namespace LantaDor.Sequence.Technique.BAT
             if (techevs.Segment == 1)
             {
                 //1st step
-                schdata.SchStepList.Add(GenVoltageStep(stepno++, techevs.InitPotential, techevs.InitOption, techevs.IRangeIndex, WbcsData.eLoopType.Next, 0, techevs.Limit, "Next Step", techevs.SamplePeriod));
+                schdata.SchStepList.Add(GenVoltageStep(stepno++, techevs.InitPotential, techevs.InitOption, techevs.IRangeIndex, eLoopType.Next, 0, techevs.Limit, "Next Step", techevs.SamplePeriod));
                 //2nd step
                 schdata.SchStepList.Add(GenLastVStep(stepno++, step_potential, techevs.IRangeIndex, techevs.MidPotential, techevs.MidOption, "End", techevs.Limit, techevs.SamplePeriod));
             }
@@ -153,7 +153,7 @@ namespace LantaDor.Sequence.Technique.BAT
             else if (techevs.Segment == 2)
             {
                 //1st step
-                schdata.SchStepList.Add(GenVoltageStep(stepno++, techevs.InitPotential, techevs.InitOption, techevs.IRangeIndex, WbcsData.eLoopType.Next, 0, techevs.Limit, "Next Step", techevs.SamplePeriod));
+                schdata.SchStepList.Add(GenVoltageStep(stepno++, techevs.InitPotential, techevs.InitOption, techevs.IRangeIndex, eLoopType.Next, 0, techevs.Limit, "Next Step", techevs.SamplePeriod));
                 //2nd step
                 schdata.SchStepList.Add(GenLastVStep(stepno++, techevs.StepPotential, techevs.IRangeIndex, techevs.MidPotential, techevs.MidOption, "Next Step", techevs.Limit, techevs.SamplePeriod));
 
@@ -162,7 +162,7 @@ namespace LantaDor.Sequence.Technique.BAT
                 step_potential = step_potential * (-1.0);
 
                 //3rd step
-                schdata.SchStepList.Add(GenVoltageStep(stepno++, techevs.MidPotential, techevs.MidOption, techevs.IRangeIndex, WbcsData.eLoopType.Next, 0, techevs.Limit, "Next Step", techevs.SamplePeriod));
+                schdata.SchStepList.Add(GenVoltageStep(stepno++, techevs.MidPotential, techevs.MidOption, techevs.IRangeIndex, eLoopType.Next, 0, techevs.Limit, "Next Step", techevs.SamplePeriod));
                 //4th step
                 schdata.SchStepList.Add(GenLastVStep(stepno++, step_potential, techevs.IRangeIndex, techevs.FinalPotential, techevs.FinalOption, "End", techevs.Limit, techevs.SamplePeriod));
             }
@@ -176,7 +176,7 @@ namespace LantaDor.Sequence.Technique.BAT
                 {
                     #region Odd three or above
                     //1st step (initial potential)
-                    schdata.SchStepList.Add(GenVoltageStep(stepno++, techevs.InitPotential, techevs.InitOption, techevs.IRangeIndex, WbcsData.eLoopType.Next, 0, techevs.Limit, "Next Step", techevs.SamplePeriod));
+                    schdata.SchStepList.Add(GenVoltageStep(stepno++, techevs.InitPotential, techevs.InitOption, techevs.IRangeIndex, eLoopType.Next, 0, techevs.Limit, "Next Step", techevs.SamplePeriod));
                     //2nd step (towards +mid, start of cycle)
                     schdata.SchStepList.Add(GenLastVStep(stepno++, techevs.StepPotential, techevs.IRangeIndex, techevs.MidPotential, techevs.MidOption, "Next Step", techevs.Limit, techevs.SamplePeriod));
 
@@ -204,7 +204,7 @@ namespace LantaDor.Sequence.Technique.BAT
                 {
                     #region Even four or above
                     //1st step (initial potential)
-                    schdata.SchStepList.Add(GenVoltageStep(stepno++, techevs.InitPotential, techevs.InitOption, techevs.IRangeIndex, WbcsData.eLoopType.Next, 0, techevs.Limit, "Next Step", techevs.SamplePeriod));
+                    schdata.SchStepList.Add(GenVoltageStep(stepno++, techevs.InitPotential, techevs.InitOption, techevs.IRangeIndex, eLoopType.Next, 0, techevs.Limit, "Next Step", techevs.SamplePeriod));
                     //2nd step(towards mid, start of cycle)
                     schdata.SchStepList.Add(GenLastVStep(stepno++, techevs.StepPotential, techevs.IRangeIndex, techevs.MidPotential, techevs.MidOption, "Next Step", techevs.Limit, techevs.SamplePeriod));
 
@@ -248,12 +248,12 @@ namespace LantaDor.Sequence.Technique.BAT
         private static LantaDor.Sequence.Schedule.SchStep GenInitDelayStep(int stepNo, TechEVS techevs)
         {
             var init_delay = new LantaDor.Sequence.Schedule.SchStep(stepNo.ToString() + "STEP");
-            init_delay.Control.Type = WbcsData.eCtrlType.CNDR;
+            init_delay.Control.Type = eCtrlType.CNDR;
             var init_delay_cutoff = new LantaDor.Sequence.Schedule.CutOffConds(false);
             init_delay_cutoff.And2 = false;
             init_delay_cutoff.TurnStep = "Next Step";
-            init_delay_cutoff.CutOff1.Type = WbcsData.eCutoffType.StepTime;
-            init_delay_cutoff.CutOff1.Condition = WbcsData.eCondition.MoreThan;
+            init_delay_cutoff.CutOff1.Type = eCutoffType.StepTime;
+            init_delay_cutoff.CutOff1.Condition = eCondition.MoreThan;
             init_delay_cutoff.CutOff1.TimeValue = techevs.InitialDelay.Duration;
             init_delay.CutOffCondsList.Add(init_delay_cutoff);
             if (techevs.InitialDelay.Stability < 0)
@@ -265,8 +265,8 @@ namespace LantaDor.Sequence.Technique.BAT
                 init_delay_cutoff = new LantaDor.Sequence.Schedule.CutOffConds(false);
                 init_delay_cutoff.And2 = false;
                 init_delay_cutoff.TurnStep = "Next Step";
-                init_delay_cutoff.CutOff1.Type = WbcsData.eCutoffType.dVdt;
-                init_delay_cutoff.CutOff1.Condition = WbcsData.eCondition.LessThan;
+                init_delay_cutoff.CutOff1.Type = eCutoffType.dVdt;
+                init_delay_cutoff.CutOff1.Condition = eCondition.LessThan;
                 init_delay_cutoff.CutOff1.Value = techevs.InitialDelay.Stability;
                 init_delay_cutoff.CutOff1.DeltaT = new TimeSpan(0, 0, 1);
                 init_delay.CutOffCondsList.Add(init_delay_cutoff);
@@ -279,10 +279,10 @@ namespace LantaDor.Sequence.Technique.BAT
         /// (And2 on). With dIdt, the step ends on dI/dt below LimitdI over Limitdt. Any other Type
         /// value adds no cut-off.
         /// </summary>
-        private static LantaDor.Sequence.Schedule.SchStep GenVoltageStep(int stepNo, double volt, eRefOption opt, int irng, WbcsData.eLoopType ltype, int lcnt, EvsLimit lmt, string turnstep, TimeSpan samptime)
+        private static LantaDor.Sequence.Schedule.SchStep GenVoltageStep(int stepNo, double volt, eRefOption opt, int irng, eLoopType ltype, int lcnt, EvsLimit lmt, string turnstep, TimeSpan samptime)
         {
             var step1 = new LantaDor.Sequence.Schedule.SchStep(stepNo.ToString() + "STEP");
-            step1.Control.Type = WbcsData.eCtrlType.Voltage;
+            step1.Control.Type = eCtrlType.Voltage;
             step1.Control.Value = volt;
             step1.Control.Option = opt;
             step1.Control.IRange = irng;
@@ -295,11 +295,11 @@ namespace LantaDor.Sequence.Technique.BAT
                 coffcond1 = new LantaDor.Sequence.Schedule.CutOffConds(false);
                 coffcond1.TurnStep = turnstep;
                 coffcond1.And2 = true;
-                coffcond1.CutOff1.Type = WbcsData.eCutoffType.AbsI;
-                coffcond1.CutOff1.Condition = WbcsData.eCondition.LessThan;
+                coffcond1.CutOff1.Type = eCutoffType.AbsI;
+                coffcond1.CutOff1.Condition = eCondition.LessThan;
                 coffcond1.CutOff1.Value = lmt.LimitI;
-                coffcond1.CutOff2.Type = WbcsData.eCutoffType.StepTime;
-                coffcond1.CutOff2.Condition = WbcsData.eCondition.MoreThan;
+                coffcond1.CutOff2.Type = eCutoffType.StepTime;
+                coffcond1.CutOff2.Condition = eCondition.MoreThan;
                 coffcond1.CutOff2.TimeValue = lmt.LimitTime;
                 step1.CutOffCondsList.Add(coffcond1);
             }
@@ -308,16 +308,16 @@ namespace LantaDor.Sequence.Technique.BAT
                 coffcond1 = new LantaDor.Sequence.Schedule.CutOffConds(false);
                 coffcond1.TurnStep = turnstep;
                 coffcond1.And2 = false;
-                coffcond1.CutOff1.Type = WbcsData.eCutoffType.dIdt;
-                coffcond1.CutOff1.Condition = WbcsData.eCondition.LessThan;
+                coffcond1.CutOff1.Type = eCutoffType.dIdt;
+                coffcond1.CutOff1.Condition = eCondition.LessThan;
                 coffcond1.CutOff1.Value = lmt.LimitdI;
                 coffcond1.CutOff1.DeltaT = lmt.Limitdt;
                 step1.CutOffCondsList.Add(coffcond1);
             }
             // Indexes 0 to 4 must already exist on a new SchStep.
             step1.SampCondList[0].Enable = true;
-            step1.SampCondList[0].Type = WbcsData.eSampType.Time;
-            step1.SampCondList[0].Condition = WbcsData.eCondition.MoreThan;
+            step1.SampCondList[0].Type = eSampType.Time;
+            step1.SampCondList[0].Condition = eCondition.MoreThan;
             step1.SampCondList[0].TimeValue = samptime;
             step1.SampCondList[1].Enable = false;
             step1.SampCondList[2].Enable = false;
@@ -329,10 +329,10 @@ namespace LantaDor.Sequence.Technique.BAT
         private static LantaDor.Sequence.Schedule.SchStep GenLastVStep(int stepNo, double stepv, int irng, double vlimit, eRefOption vopt, string turnstep, EvsLimit lmt, TimeSpan samptime)
         {
             var step2 = new LantaDor.Sequence.Schedule.SchStep(stepNo.ToString() + "STEP");
-            step2.Control.Type = WbcsData.eCtrlType.LastV;
+            step2.Control.Type = eCtrlType.LastV;
             step2.Control.Value = stepv;
             step2.Control.IRange = irng;
-            step2.Control.Loop.Type = WbcsData.eLoopType.Next;
+            step2.Control.Loop.Type = eLoopType.Next;
             step2.Control.Loop.Count = 0;
 
             var coffcond2_1 = new LantaDor.Sequence.Schedule.CutOffConds(false);
@@ -340,9 +340,9 @@ namespace LantaDor.Sequence.Technique.BAT
             coffcond2_1.And2 = false;
             // An option of Eref compares against Voltage, and any other option compares against
             // EocVolt.
-            coffcond2_1.CutOff1.Type = vopt == eRefOption.Eref ? WbcsData.eCutoffType.Voltage : WbcsData.eCutoffType.EocVolt;
+            coffcond2_1.CutOff1.Type = vopt == eRefOption.Eref ? eCutoffType.Voltage : eCutoffType.EocVolt;
             // A stepv of zero counts as rising and gets MoreThan.
-            coffcond2_1.CutOff1.Condition = (stepv >= 0) ? WbcsData.eCondition.MoreThan : WbcsData.eCondition.LessThan;
+            coffcond2_1.CutOff1.Condition = (stepv >= 0) ? eCondition.MoreThan : eCondition.LessThan;
             coffcond2_1.CutOff1.Value = vlimit;
             step2.CutOffCondsList.Add(coffcond2_1);
             //「limits」
@@ -353,11 +353,11 @@ namespace LantaDor.Sequence.Technique.BAT
                 // through the voltage cut-off above, which carries turnstep.
                 coffcond2_1.TurnStep = "This Step";// Current Threshold:This Step
                 coffcond2_1.And2 = true;
-                coffcond2_1.CutOff1.Type = WbcsData.eCutoffType.AbsI;
-                coffcond2_1.CutOff1.Condition = WbcsData.eCondition.LessThan;
+                coffcond2_1.CutOff1.Type = eCutoffType.AbsI;
+                coffcond2_1.CutOff1.Condition = eCondition.LessThan;
                 coffcond2_1.CutOff1.Value = lmt.LimitI;
-                coffcond2_1.CutOff2.Type = WbcsData.eCutoffType.StepTime;
-                coffcond2_1.CutOff2.Condition = WbcsData.eCondition.MoreThan;
+                coffcond2_1.CutOff2.Type = eCutoffType.StepTime;
+                coffcond2_1.CutOff2.Condition = eCondition.MoreThan;
                 coffcond2_1.CutOff2.TimeValue = lmt.LimitTime;
                 step2.CutOffCondsList.Add(coffcond2_1);
             }
@@ -366,8 +366,8 @@ namespace LantaDor.Sequence.Technique.BAT
                 coffcond2_1 = new LantaDor.Sequence.Schedule.CutOffConds(false);
                 coffcond2_1.TurnStep = "This Step";
                 coffcond2_1.And2 = false;
-                coffcond2_1.CutOff1.Type = WbcsData.eCutoffType.dIdt;
-                coffcond2_1.CutOff1.Condition = WbcsData.eCondition.LessThan;
+                coffcond2_1.CutOff1.Type = eCutoffType.dIdt;
+                coffcond2_1.CutOff1.Condition = eCondition.LessThan;
                 coffcond2_1.CutOff1.Value = lmt.LimitdI;
                 coffcond2_1.CutOff1.DeltaT = lmt.Limitdt;
                 step2.CutOffCondsList.Add(coffcond2_1);
@@ -376,8 +376,8 @@ namespace LantaDor.Sequence.Technique.BAT
 
             //Sample Condition
             step2.SampCondList[0].Enable = true;
-            step2.SampCondList[0].Type = WbcsData.eSampType.Time;
-            step2.SampCondList[0].Condition = WbcsData.eCondition.MoreThan;
+            step2.SampCondList[0].Type = eSampType.Time;
+            step2.SampCondList[0].Condition = eCondition.MoreThan;
             step2.SampCondList[0].TimeValue = samptime;
             step2.SampCondList[1].Enable = false;
             step2.SampCondList[2].Enable = false;
@@ -393,21 +393,21 @@ namespace LantaDor.Sequence.Technique.BAT
         private static LantaDor.Sequence.Schedule.SchStep GenCycleLoopStep(int stepNo, int cycno, string cycturnstep, string endstep, bool loop = false)
         {
             var step = new LantaDor.Sequence.Schedule.SchStep(stepNo.ToString() + "STEP");
-            step.Control.Type = loop ? WbcsData.eCtrlType.LOOP : WbcsData.eCtrlType.CYCLE;
+            step.Control.Type = loop ? eCtrlType.LOOP : eCtrlType.CYCLE;
             step.Control.Segment = cycno;
-            step.Control.Loop.Type = WbcsData.eLoopType.Next;
+            step.Control.Loop.Type = eLoopType.Next;
             step.Control.Loop.Count = 0;
 
             var coffcond1 = new LantaDor.Sequence.Schedule.CutOffConds(true);
             coffcond1.TurnStep = cycturnstep;
             coffcond1.And2 = false;
-            coffcond1.CutOff1.Type = WbcsData.eCutoffType.Loop;
+            coffcond1.CutOff1.Type = eCutoffType.Loop;
             step.CutOffCondsList.Add(coffcond1);
 
             coffcond1 = new LantaDor.Sequence.Schedule.CutOffConds(true);
             coffcond1.TurnStep = endstep;
             coffcond1.And2 = false;
-            coffcond1.CutOff1.Type = WbcsData.eCutoffType.StepEnd;
+            coffcond1.CutOff1.Type = eCutoffType.StepEnd;
             step.CutOffCondsList.Add(coffcond1);
             return step;
         }

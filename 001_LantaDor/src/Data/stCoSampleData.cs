@@ -1,0 +1,35 @@
+using System.Runtime.InteropServices;
+using CommonLib;
+
+namespace LantaDor.Data
+{
+    /// <summary>
+    /// WRD 1.6 File 의 Data Record (Header 다음에 압축 없이 고정 크기로 기록됨)
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, Pack = 1)]
+    public struct stCoSampleData
+    {
+        public int Channel;
+        public long TickCount;              // Test Time (Tick)
+        public long StepTickCount;          // Step Time (Tick)
+        public long CycleTickCount;         // Cycle Time (Tick)
+        public uint StepIndex;              // bit 0~7 : Step, bit 8~15 : eCoCtrlType
+        public uint TotalStep;
+        public uint CycleIndex;
+        public DataFile.eDevRunStatus RunStatus;
+        public DataFile.eRunningStatus RunningStatus;
+        public DataFile.eCellStatus CellStatus;
+        public int IRangeIndex;             // DataHeaderValues.IRangeString 의 Index
+        public double Voltage;
+        public double Current;
+        public double ChargeQ;
+        public double DischargeQ;
+        public double ChargeE;
+        public double DischargeE;
+        public double AuxVolt;
+        public double Temperature;
+        public double OCP;
+        public eCoCtrlStatus CtrlStatus;
+        public double CtrlValue;
+    }
+}
