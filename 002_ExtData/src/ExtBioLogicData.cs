@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using LantaDor;
-using LantaDor.Common;
-using LantaDor.Const;
-using LantaDor.Setting;
 using System.Text;
 using System.Data;
+using Columns = LantaDor.Data.BiologicData.DataCols;
 
 namespace ExtData {
     /// <summary>
