@@ -101,7 +101,7 @@ namespace LantaDor.Data.SMData
                     // The pointer targets the local copy tm, which cannot move, so no fixed block
                     // is needed; the copy is boxed back afterwards. Aux must hold at least three
                     // entries.
-                    float* ss = &tm.mData.mNormal.AUX.FixedElementField;
+                    float* ss = &tm.mData.mNormal.AUX[0];
                     for (int i = 0; i < 3; i++)
                     {
                         ss[i] = (float)Aux[i];
@@ -112,7 +112,7 @@ namespace LantaDor.Data.SMData
                 {
                     var tm1 = (stDefTestData1)this.RawData;
 
-                    float* ss = &tm1.mData.mNormal.AUX.FixedElementField;
+                    float* ss = &tm1.mData.mNormal.AUX[0];
                     for (int i = 0; i < 3; i++)
                     {
                        ss[i] = (float)Aux[i];
@@ -200,7 +200,7 @@ namespace LantaDor.Data.SMData
             this.temperature = ndata.Temperature;
             for (int i = 0; i < 3; i++)
             {
-                Aux[i] = (&ndata.AUX.FixedElementField)[i];
+                Aux[i] = (&ndata.AUX[0])[i];
             }
             this.ACapacity = ndata.ACapacity;
             this.Energy = ndata.Energy;
@@ -224,7 +224,7 @@ namespace LantaDor.Data.SMData
             this.temperature = ndata.Temperature;
             for (int i = 0; i < 3; i++)
             {
-                Aux[i] = (&ndata.AUX.FixedElementField)[i];
+                Aux[i] = (&ndata.AUX[0])[i];
             }
             this.ACapacity = ndata.ACapacity;
             this.Energy = ndata.Energy;

@@ -77,7 +77,7 @@ namespace LantaDor.Data.SMData
 
                 // RawData is a field of a heap object, so it is pinned while writing. Only the
                 // first three entries of Aux are copied, and Aux keeps the caller's array.
-                fixed (float* ss = &this.RawData.mData.mNormal.AUX.FixedElementField)
+                fixed (float* ss = &this.RawData.mData.mNormal.AUX[0])
                 {
                     for (int i = 0; i < 3; i++)
                     {
@@ -143,7 +143,7 @@ namespace LantaDor.Data.SMData
             this.Temperature = ndata2.Temperature;
             for (int i = 0; i < 3; i++)
             {
-                Aux[i] = (&ndata2.AUX.FixedElementField)[i];
+                Aux[i] = (&ndata2.AUX[0])[i];
             }
             this.PlusCapa = ndata2.PlusCapa;
             this.MinusCapa = ndata2.MinusCapa;

@@ -57,7 +57,7 @@ namespace LantaDor.Data.SMData
                 // RawData is inside a heap object, so it is pinned while the three values are
                 // written. Aux keeps the caller's array rather than a copy and must hold at least
                 // three entries.
-                fixed (float* ss = &RawData.mData.mData.mNormal.AUX.FixedElementField)
+                fixed (float* ss = &RawData.mData.mData.mNormal.AUX[0])
                 {
                     for (int i = 0; i < 3; i++)
                     {
@@ -111,7 +111,7 @@ namespace LantaDor.Data.SMData
             this.temperature = ndata.Temperature;
             for (int i = 0; i < 3; i++)
             {
-                Aux[i] = (&ndata.AUX.FixedElementField)[i];
+                Aux[i] = (&ndata.AUX[0])[i];
             }
             this.ACapacity = ndata.ACapacity;
             this.Energy = ndata.Energy;
@@ -137,7 +137,7 @@ namespace LantaDor.Data.SMData
             this.temperature = ndata.Temperature;
             for (int i = 0; i < 3; i++)
             {
-                Aux[i] = (&ndata.AUX.FixedElementField)[i];
+                Aux[i] = (&ndata.AUX[0])[i];
             }
             this.ACapacity = ndata.Capacity;
             this.Energy = ndata.Energy;
