@@ -416,7 +416,7 @@ namespace ExtData {
                             }
                         }
                     }
-                    else if (devicetype == 1) {
+                    else if (devicetype == 1 || devicetype == 2) {
                         // デバイスがVMP
                         if (line.Contains("ctrl_type")) {
                             // Splitting on single spaces yields empty tokens for runs of spaces.
@@ -466,7 +466,7 @@ namespace ExtData {
 
             int index = 0;
             // EISのみを抽出する
-            if (devicetype == 1) {
+            if (devicetype == 1 || devicetype == 2) {
                 List<int> list = new List<int>();
                 foreach (ushort o in dicCols["Ns"].Data) {
                     // A row whose Ns has no entry in technicType is dropped rather than throwing.

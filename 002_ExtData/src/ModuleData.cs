@@ -119,7 +119,7 @@ namespace ExtData
                             break;
                         case 5:
                             bluData.control_v_i = BitConverter.ToSingle(temp, index);
-                            index += 8;
+                            index += 4;
                             break;
                         case 6:
                             bluData.Ewe = BitConverter.ToSingle(temp, index);

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.IO;
+using System.Globalization;
 
 namespace ExtData
 {
@@ -64,8 +65,8 @@ namespace ExtData
                     _scanRate = FindScanRate(_lines);
                     _sampInterval = FindSamplingInterval(_lines);
                     // Time step between points in seconds. Example: a 1 mV interval (0.001 V) at
-                    // 100 mV/s (0.1 V/s) gives 0.01 s. A missing header leaves its value at -1, so
-                    // the step comes out negative, or 1 if both are missing.
+                    // 100 mV/s (0.1 V/s) gives 0.01 s. A header line in a form the Find methods do not
+                    // match leaves its value at -1, so the step comes out negative (1 if both).
                     _timeBase = _sampInterval / _scanRate;
                 }
 
@@ -95,13 +96,13 @@ namespace ExtData
             string strLinearSweepVoltammetry = "Linear Sweep Voltammetry";
             string strSamplInterval = "Scan rate";
             string strScanRate = "Sample Interval";
-            // BAS data needs "Experiment Type", one of the two voltammetry names, and either "Scan
-            // rate" or "Sample Interval" anywhere in the text.
+            // BAS data needs "Experiment Type", one of the two voltammetry names, and both "Scan
+            // rate" and "Sample Interval" anywhere in the text.
             if (text.Contains(strExperimentType))
             {
                 if (text.Contains(strCyclicVoltammetry) || text.Contains(strLinearSweepVoltammetry))
                 {
-                    if (text.Contains(strSamplInterval) || text.Contains(strScanRate))
+                    if (text.Contains(strSamplInterval) && text.Contains(strScanRate))
                     {
                         fBasData = true;
                     }
@@ -126,7 +127,7 @@ namespace ExtData
                     string[] buf = words[1].Trim().Split(' ');
                     if (buf.Length == 2)
                     {
-                        scanrate = double.Parse(buf[0].Trim());
+                        scanrate = double.Parse(buf[0].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture);
                         // Example: "100 (mV/s)" gives 0.1. Other units are kept as written. A
                         // number that fails to parse throws to OpenRead.
                         if (buf[1].Trim() == "(mV/s)") scanrate /= 1000;
@@ -155,7 +156,7 @@ namespace ExtData
                     string[] buf = words[1].Trim().Split(' ');
                     if (buf.Length == 2)
                     {
-                        sampleInterval = double.Parse(buf[0].Trim());
+                        sampleInterval = double.Parse(buf[0].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture);
                         // Units are written without parentheses here. "5 mV" gives 0.005; any
                         // other unit is kept as written.
                         if (buf[1].Trim() == "mV") sampleInterval /= 1000;
@@ -182,9 +183,9 @@ namespace ExtData
                     foreach (string w in buf)
                     {
                         double a;
-                        // Parsing uses the current culture. A line counts as data only if every
-                        // token parses.
-                        if (!double.TryParse(w.Trim(), out a))
+                        // Parsing uses '.' as the decimal point whatever the current culture. A
+                        // line counts as data only if every token parses.
+                        if (!double.TryParse(w.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out a))
                         {
                             fnum = false;
                             break;
@@ -236,7 +237,7 @@ namespace ExtData
                     foreach (string w in buf)
                     {
                         double a;
-                        if (!double.TryParse(w.Trim(), out a))
+                        if (!double.TryParse(w.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out a))
                         {
                             fnum = false;
                             break;
@@ -281,7 +282,7 @@ namespace ExtData
                         foreach (string w in buf)
                         {
                             double a;
-                            if (!double.TryParse(w.Trim(), out a))
+                            if (!double.TryParse(w.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out a))
                             {
                                 fnum = false;
                                 break;
@@ -301,7 +302,7 @@ namespace ExtData
                                 foreach (string w in buf)
                                 {
                                     double a;
-                                    if (double.TryParse(w.Trim(), out a))
+                                    if (double.TryParse(w.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out a))
                                     {
                                         _datas[datapointno, colpointno++] = a;
                                     }
@@ -325,7 +326,7 @@ namespace ExtData
                         foreach (string w in buf)
                         {
                             double a;
-                            if (!double.TryParse(w.Trim(), out a))
+                            if (!double.TryParse(w.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out a))
                             {
                                 fnum = false;
                                 break;
@@ -342,7 +343,7 @@ namespace ExtData
                                 foreach (string w in buf)
                                 {
                                     double a;
-                                    if (double.TryParse(w.Trim(), out a))
+                                    if (double.TryParse(w.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out a))
                                     {
                                         // Scaling is skipped when no header line had exactly colno
                                         // fields.

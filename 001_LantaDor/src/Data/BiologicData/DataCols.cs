@@ -52,8 +52,7 @@ namespace LantaDor.Data.BiologicData
                 case 65: Set("counter_inc", typeof(byte), 0); break;
 
                 case 4: Set("Time(s)", typeof(double), 8); break;
-                // Read as a float but 8 bytes wide, as the binary data decoder reads it.
-                case 5: Set("control_v_i", typeof(float), 8); break;
+                case 5: Set("control_v_i", typeof(float), 4); break;
                 case 6: Set("Ewe/V", typeof(float), 4); break;
                 case 7: Set("dq", typeof(double), 8); break;
                 case 8: Set("I/mA", typeof(float), 4); break;
