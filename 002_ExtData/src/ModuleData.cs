@@ -100,15 +100,15 @@ namespace ExtData
                             if (!fFlag)
                             {
                                 // Bit layout: bits 0-1 mode, bit 2 ox_red, bit 3 error, bit 4
-                                // control_changes, bit 5 Ns_changes, bit 7 counter_inc; bit 6 is
-                                // not read. Example: 0x95 gives mode 1, ox_red 1, error 0,
-                                // control_changes 1, Ns_changes 0, counter_inc 1.
+                                // control_changes, bit 5 Ns_changes, bit 6 counter_inc (as the
+                                // LantaDor reader reads it). Example: 0x55 gives mode 1, ox_red 1,
+                                // error 0, control_changes 1, Ns_changes 0, counter_inc 1.
                                 bluData.mode = (byte)(temp[index] & 3);
                                 bluData.ox_red = (byte)((temp[index] >> 2) & 1);
                                 bluData.error = (byte)((temp[index] >> 3) & 1);
                                 bluData.control_changes = (byte)((temp[index] >> 4) & 1);
                                 bluData.Ns_changes = (byte)((temp[index] >> 5) & 1);
-                                bluData.counter_inc = (byte)((temp[index] >> 7) & 1);
+                                bluData.counter_inc = (byte)((temp[index] >> 6) & 1);
                                 index++;
                                 fFlag = true;
                             }

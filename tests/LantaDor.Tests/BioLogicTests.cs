@@ -218,7 +218,7 @@ namespace LantaDor.Tests
 
         // Version 0 stores one-byte ids and points at +100; version 3 points at +406; others right after
         // the id list. Every id advances by its own width (id 5 is a 4-byte float), and the flag ids share
-        // one byte at the first flag's position.
+        // one byte at the first flag's position, counter_inc at bit 6 as 001 reads it.
         [Theory]
         [InlineData(0u, 100)]
         [InlineData(3u, 406)]
@@ -235,7 +235,7 @@ namespace LantaDor.Tests
             if (dataStart > 0) w.Write(new byte[7 + dataStart - w.BaseStream.Position]);
             for (int i = 0; i < 2; i++)
             {
-                w.Write(10.0 + i); w.Write(0.25f); w.Write((byte)(i == 0 ? 0x3D : 0x02)); w.Write(3.5f + i); w.Write((ushort)41); w.Write((ushort)(i + 1));
+                w.Write(10.0 + i); w.Write(0.25f); w.Write((byte)(i == 0 ? 0x7D : 0x02)); w.Write(3.5f + i); w.Write((ushort)41); w.Write((ushort)(i + 1));
             }
 
             var md = new ModuleData(((MemoryStream)w.BaseStream).ToArray(), 7, version);
@@ -244,7 +244,7 @@ namespace LantaDor.Tests
             Assert.Equal(2, md.UnitDataList.Count);
             var p = md.UnitDataList[0];
             Assert.Equal((10.0, 0.25f, 3.5f, (ushort)41, (ushort)1), (p.time, p.control_v_i, p.Ewe, p.I_Range, p.Ns));
-            Assert.Equal(new byte[] { 1, 1, 1, 1, 1 }, new[] { p.mode, p.ox_red, p.error, p.control_changes, p.Ns_changes });
+            Assert.Equal(new byte[] { 1, 1, 1, 1, 1, 1 }, new[] { p.mode, p.ox_red, p.error, p.control_changes, p.Ns_changes, p.counter_inc });
             var q = md.UnitDataList[1];
             Assert.Equal((11.0, 4.5f, (byte)2, (byte)0, (ushort)2), (q.time, q.Ewe, q.mode, q.ox_red, q.Ns));
         }
