@@ -336,12 +336,8 @@ namespace LantaDor.Data
 
                 //적산절대용량, 일단 이렇게 계산함.
                 double dABSAHCapa = (_PrevCurr + oused.Idc) / 2 * (oused.CycleTime - _PrevCycTime).TotalHours;
-                _PrevAccAbsQ += dABSAHCapa;
-                // Only _prevStepQM is accumulated here, with the sign kept, and StepAbsQ below
-                // reports it whatever the direction.
-                _prevStepQM += dABSAHCapa;
-                // This is the magnitude of a signed running total since the cycle start, so charge
-                // and discharge cancel each other.
+                _PrevAccAbsQ += Math.Abs(dABSAHCapa);
+                _prevStepQM += Math.Abs(dABSAHCapa);
                 oused.AbsQ = Math.Abs(_PrevAccAbsQ);
                 _PrevCurr = oused.Idc;
                 _PrevCycTime = oused.CycleTime;
@@ -353,7 +349,7 @@ namespace LantaDor.Data
                 ourgd.CycleNo = zmf.RawData.nCycle;
                 ourgd.CycleTime = TimeSpan.FromTicks((long)(zmf.RawData.CycleTime * 1e+7));
                 ourgd.StepNo = zmf.RawData.nTaskNo;
-                ourgd.TotalStep = _PrevTotalStep;
+                ourgd.TotalStep = _TotalStep;
 
                 ourgd.StepTime = TimeSpan.FromTicks((long)(zmf.RawData.TaskTime * 1e+7));
                 ourgd.Current = zmf.RawData.Idc;

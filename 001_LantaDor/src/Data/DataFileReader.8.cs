@@ -697,9 +697,7 @@ namespace LantaDor.Data
                 // previous 1.0 A, now 3.0 A, cycle time from 0 s to 1800 s gives (1 + 3) / 2 * 0.5
                 // = 1.0 Ah.
                 double _dQstep = ((this._PrevCurr + oused.Idc) / 2) * (oused.CycleTime - this._PrevCycTime).TotalHours;
-                // This sum is signed, so charge and discharge cancel. AbsQ is the magnitude of the
-                // net value.
-                this._PrevAccAbsQ += _dQstep;
+                this._PrevAccAbsQ += Math.Abs(_dQstep);
                 // In this reader the step total goes into _prevStepQM whatever the current's sign,
                 // and _prevStepQP stays 0.
                 this._prevStepQM += Math.Abs(_dQstep);
@@ -717,9 +715,7 @@ namespace LantaDor.Data
                 ourgd.CycleNo = (int)_bza.nCycle;
                 ourgd.CycleTime = TimeSpan.FromTicks((long)(_bza.CycleTime * TimeSpan.TicksPerSecond));
                 ourgd.StepNo = (int)_bza.nTaskNo;
-                // TotalStep comes from _PrevTotalStep, which this method never changes.
-                // _TotalStep, incremented above, is a separate counter.
-                ourgd.TotalStep = this._PrevTotalStep;
+                ourgd.TotalStep = this._TotalStep;
                 ourgd.StepTime = TimeSpan.FromTicks((long)(_bza.TaskTime * TimeSpan.TicksPerSecond));
                 ourgd.Current = _bza.Idc;
                 ourgd.Voltage = _bza.Vdc;

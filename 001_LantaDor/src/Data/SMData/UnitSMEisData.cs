@@ -622,8 +622,8 @@ namespace LantaDor.Data.SMData
             System.Numerics.Complex auxCom;
             for (int i = 0; i < 12; i++)
             {
-                this.AuxZre[i] = eData.mdata[0].mdata[1].Zre;
-                this.AuxZim[i] = eData.mdata[0].mdata[1].Zim;
+                this.AuxZre[i] = eData.mdata[i / 4].mdata[i % 4].Zre;
+                this.AuxZim[i] = eData.mdata[i / 4].mdata[i % 4].Zim;
 
                 auxCom = new Complex(this.AuxZre[i],this.AuxZim[i]);
                 this.AuxZmag[i] = auxCom.Magnitude;
