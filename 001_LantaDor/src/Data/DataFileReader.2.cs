@@ -492,8 +492,8 @@ namespace LantaDor.Data
             header.SIFVersion = string.Format("SIF : {0}, ZIM : {1}", SIFversion, ZIMversion);
             header.SerialNo = string.Format("SIF : {0}, ZIM : {1}", SIFserial, ZIMserial);
             DateTime time = DateTime.MinValue;
-            // Parsed with the current culture; StartTime is set only when parsing succeeds.
-            if (DateTime.TryParse(version, out time))
+            // Parsed with the invariant culture; StartTime is set only when parsing succeeds.
+            if (DateTime.TryParse(version, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out time))
                 header.StartTime = time;
             header.EndTime = DateTime.MaxValue;
             header.PauseTime = DateTime.MaxValue;

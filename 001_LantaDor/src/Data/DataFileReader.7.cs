@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Globalization;
 using WbcsData;
 
 namespace LantaDor.Data
@@ -970,19 +971,20 @@ namespace LantaDor.Data
                     // data row rather than end of file.
                     if (ss.Length == 10 && ss[0].Trim() != "Frequency")
                     {
-                        // Here the first column is impedance and the last is frequency. A field
-                        // that does not parse becomes 0 instead of failing the row.
-                        if (!double.TryParse(ss[0].Trim(), out Impedance)) Impedance = 0;
-                        if (!double.TryParse(ss[1].Trim(), out ph)) ph = 0;
-                        if (!double.TryParse(ss[2].Trim(), out zreal)) zreal = 0;
-                        if (!double.TryParse(ss[3].Trim(), out zimg1)) zimg1 = 0;
-                        if (!double.TryParse(ss[4].Trim(), out zimg2)) zimg2 = 0;
-                        if (!double.TryParse(ss[5].Trim(), out zmod1)) zmod1 = 0;
-                        if (!double.TryParse(ss[6].Trim(), out zmod2)) zmod2 = 0;
-                        if (!double.TryParse(ss[7].Trim(), out zmod)) zmod = 0;
-                        if (!double.TryParse(ss[8].Trim(), out zph1)) zph1 = 0;
-                        if (!double.TryParse(ss[8].Trim(), out zph1)) zph1 = 0;
-                        if (!double.TryParse(ss[9].Trim(), out freq)) freq = 0;
+                        // The first column is the frequency (the header row names it so), the next
+                        // two are Zre and Zim, and the last goes to the test time. Fields are read
+                        // with '.' decimals; a field that does not parse becomes 0.
+                        if (!double.TryParse(ss[0].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out Impedance)) Impedance = 0;
+                        if (!double.TryParse(ss[1].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out ph)) ph = 0;
+                        if (!double.TryParse(ss[2].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out zreal)) zreal = 0;
+                        if (!double.TryParse(ss[3].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out zimg1)) zimg1 = 0;
+                        if (!double.TryParse(ss[4].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out zimg2)) zimg2 = 0;
+                        if (!double.TryParse(ss[5].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out zmod1)) zmod1 = 0;
+                        if (!double.TryParse(ss[6].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out zmod2)) zmod2 = 0;
+                        if (!double.TryParse(ss[7].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out zmod)) zmod = 0;
+                        if (!double.TryParse(ss[8].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out zph1)) zph1 = 0;
+                        if (!double.TryParse(ss[8].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out zph1)) zph1 = 0;
+                        if (!double.TryParse(ss[9].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out freq)) freq = 0;
                         oused = new SMData.UnitSMEisData(++_zsharpDataIndex, freq, Impedance, ph, zreal, zimg1, zimg2, zmod, zmod1, zph2);
                         nRunValue = 0;
                     }
@@ -1005,16 +1007,16 @@ namespace LantaDor.Data
                                 cs = ',';
                         }
                         bool isErr = false;
-                        // Three or four columns hold frequency, impedance and phase. "NaN" in any
-                        // letter case ends the read with -1.
+                        // Three or four columns hold frequency, Zre and Zim. "NaN" in any letter
+                        // case ends the read with -1.
                         if (rs.Length == 3 || rs.Length == 4)
                         {
                             if (rs[0].Trim().ToUpper() == "NAN" || rs[1].Trim().ToUpper() == "NAN" || rs[2].Trim().ToUpper() == "NAN")
                                 return -1;
 
-                            if (!double.TryParse(rs[0].Trim(), out freq)) isErr = true;
-                            if (!double.TryParse(rs[1].Trim(), out Impedance)) isErr = true;
-                            if (!double.TryParse(rs[2].Trim(), out ph)) isErr = true;
+                            if (!double.TryParse(rs[0].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out freq)) isErr = true;
+                            if (!double.TryParse(rs[1].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out Impedance)) isErr = true;
+                            if (!double.TryParse(rs[2].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out ph)) isErr = true;
 
                             if (isErr)
                                 return -1;
@@ -1026,15 +1028,15 @@ namespace LantaDor.Data
                         else if (rs.Length >= 11)
                         {
                             if (!int.TryParse(rs[0].Trim(), out freqno)) isErr = true;
-                            if (!double.TryParse(rs[1].Trim(), out freq)) isErr = true;
-                            if (!double.TryParse(rs[2].Trim(), out Impedance)) isErr = true;
-                            if (!double.TryParse(rs[3].Trim(), out ph)) isErr = true;
-                            if (!double.TryParse(rs[4].Trim(), out zreal)) isErr = true;
-                            if (!double.TryParse(rs[5].Trim(), out zimg1)) isErr = true;
-                            if (!double.TryParse(rs[6].Trim(), out zimg2)) isErr = true;
-                            if (!double.TryParse(rs[7].Trim(), out zmod)) isErr = true;
-                            if (!double.TryParse(rs[8].Trim(), out zmod1)) isErr = true;
-                            if (!double.TryParse(rs[9].Trim(), out zmod2)) isErr = true;
+                            if (!double.TryParse(rs[1].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out freq)) isErr = true;
+                            if (!double.TryParse(rs[2].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out Impedance)) isErr = true;
+                            if (!double.TryParse(rs[3].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out ph)) isErr = true;
+                            if (!double.TryParse(rs[4].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out zreal)) isErr = true;
+                            if (!double.TryParse(rs[5].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out zimg1)) isErr = true;
+                            if (!double.TryParse(rs[6].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out zimg2)) isErr = true;
+                            if (!double.TryParse(rs[7].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out zmod)) isErr = true;
+                            if (!double.TryParse(rs[8].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out zmod1)) isErr = true;
+                            if (!double.TryParse(rs[9].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out zmod2)) isErr = true;
 
                             if (isErr)
                                 return -1;
@@ -1066,9 +1068,9 @@ namespace LantaDor.Data
                                 // Only an exact "NaN" stops the scan here. The loop then ends with
                                 // -1 and the data section is not marked found.
                                 if (rls[0].Trim() == "NaN") break;
-                                if (!double.TryParse(rls[0].Trim(), out freq)) isErr = true;
-                                if (!double.TryParse(rls[1].Trim(), out Impedance)) isErr = true;
-                                if (!double.TryParse(rls[2].Trim(), out ph)) isErr = true;
+                                if (!double.TryParse(rls[0].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out freq)) isErr = true;
+                                if (!double.TryParse(rls[1].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out Impedance)) isErr = true;
+                                if (!double.TryParse(rls[2].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out ph)) isErr = true;
 
                                 // Even when parsing fails, the data section is marked found, so
                                 // the next call reads rows directly.
@@ -1085,15 +1087,15 @@ namespace LantaDor.Data
                             {
 
                                 if (!int.TryParse(rls[0].Trim(), out freqno)) isErr = true;
-                                if (!double.TryParse(rls[1].Trim(), out freq)) isErr = true;
-                                if (!double.TryParse(rls[2].Trim(), out Impedance)) isErr = true;
-                                if (!double.TryParse(rls[3].Trim(), out ph)) isErr = true;
-                                if (!double.TryParse(rls[4].Trim(), out zreal)) isErr = true;
-                                if (!double.TryParse(rls[5].Trim(), out zimg1)) isErr = true;
-                                if (!double.TryParse(rls[6].Trim(), out zimg2)) isErr = true;
-                                if (!double.TryParse(rls[7].Trim(), out zmod)) isErr = true;
-                                if (!double.TryParse(rls[8].Trim(), out zmod1)) isErr = true;
-                                if (!double.TryParse(rls[9].Trim(), out zmod2)) isErr = true;
+                                if (!double.TryParse(rls[1].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out freq)) isErr = true;
+                                if (!double.TryParse(rls[2].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out Impedance)) isErr = true;
+                                if (!double.TryParse(rls[3].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out ph)) isErr = true;
+                                if (!double.TryParse(rls[4].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out zreal)) isErr = true;
+                                if (!double.TryParse(rls[5].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out zimg1)) isErr = true;
+                                if (!double.TryParse(rls[6].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out zimg2)) isErr = true;
+                                if (!double.TryParse(rls[7].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out zmod)) isErr = true;
+                                if (!double.TryParse(rls[8].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out zmod1)) isErr = true;
+                                if (!double.TryParse(rls[9].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out zmod2)) isErr = true;
 
                                 if (!isErr)
                                 {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using LantaDor.Data;
 using LantaDor.Data.BiologicData;
@@ -377,8 +378,8 @@ namespace LantaDor.Data
 
             if (this._streamReader.EndOfStream == false)
             {
-                    // The line is split on commas only. double.TryParse here follows the current
-                    // culture's number format.
+                    // The line is split on commas only. Numbers are read with '.' decimals,
+                    // whatever the current culture.
                     string _s = this._streamReader.ReadLine().Trim();
                     string[] st = _s.Split(',');
 
@@ -387,9 +388,10 @@ namespace LantaDor.Data
                     {
                         case 0: // CMX(Txt)
                         case 1: // ZMT
-                            if (st != null && st.Length > 5)
+                            if (st != null && st.Length > 21)
                             {
-                                // Any field that fails to parse rejects the whole line with -1. A
+                                // A line of fewer than 22 fields, or any field that fails to
+                                // parse, rejects the whole line with -1. A
                                 // header or blank line therefore returns the same code as end of
                                 // stream.
                                 if (!int.TryParse(st[0].Trim(), out ctr_type))
@@ -397,7 +399,7 @@ namespace LantaDor.Data
                                     return _rn;
                                 }
 
-                                if (!double.TryParse(st[1].Trim(), out cycle_time))
+                                if (!double.TryParse(st[1].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out cycle_time))
                                 {
                                     return _rn;
                                 }
@@ -407,7 +409,7 @@ namespace LantaDor.Data
                                     return _rn;
                                 }
 
-                                if (!double.TryParse(st[3].Trim(), out testtime))
+                                if (!double.TryParse(st[3].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out testtime))
                                 {
                                     return _rn;
                                 }
@@ -417,7 +419,7 @@ namespace LantaDor.Data
                                     return _rn;
                                 }
 
-                                if (!double.TryParse(st[5].Trim(), out time))
+                                if (!double.TryParse(st[5].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out time))
                                 {
                                     return _rn;
                                 }
@@ -427,66 +429,66 @@ namespace LantaDor.Data
                                     return _rn;
                                 }
 
-                                if (!double.TryParse(st[7].Trim(), out oldCycle))
+                                if (!double.TryParse(st[7].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out oldCycle))
                                 {
                                     return _rn;
                                 }
 
-                                if (!double.TryParse(st[8].Trim(), out cur ))
+                                if (!double.TryParse(st[8].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out cur ))
                                 {
                                     return _rn;
                                 }
 
-                                if (!double.TryParse(st[9].Trim(), out volt))
+                                if (!double.TryParse(st[9].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out volt))
                                 {
                                     return _rn;
                                 }
 
-                                if (!double.TryParse(st[10].Trim(), out aux ))
+                                if (!double.TryParse(st[10].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out aux ))
                                 {
                                     return _rn;
                                 }
 
-                                if (!double.TryParse(st[11].Trim(), out PWinPower ))
+                                if (!double.TryParse(st[11].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out PWinPower ))
                                 {
                                     return _rn;
                                 }
 
-                                if (!double.TryParse(st[12].Trim(), out pwr ))
+                                if (!double.TryParse(st[12].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out pwr ))
                                 {
                                     return _rn;
                                 }
                                 // Column 14 is read into previousV before column 13 into Cap. The
                                 // field mapping follows the index, not the order of these checks.
-                                if (!double.TryParse(st[14].Trim(), out previousV ))
+                                if (!double.TryParse(st[14].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out previousV ))
                                 {
                                     return _rn;
                                 }
-                                if (!double.TryParse(st[13].Trim(), out Cap ))
+                                if (!double.TryParse(st[13].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out Cap ))
                                 {
                                     return _rn;
                                 }
-                                if (!double.TryParse(st[15].Trim(), out Pw))
+                                if (!double.TryParse(st[15].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out Pw))
                                 {
                                     return _rn;
                                 }
-                                if (!double.TryParse(st[16].Trim(), out Energy ))
+                                if (!double.TryParse(st[16].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out Energy ))
                                 {
                                     return _rn;
                                 }
-                                if (!double.TryParse(st[17].Trim(), out EC_num))
+                                if (!double.TryParse(st[17].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out EC_num))
                                 {
                                     return _rn;
                                 }
-                                if (!double.TryParse(st[18].Trim(), out ecStepTime))
+                                if (!double.TryParse(st[18].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out ecStepTime))
                                 {
                                     return _rn;
                                 }
-                                if (!double.TryParse(st[19].Trim(), out StepTime))
+                                if (!double.TryParse(st[19].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out StepTime))
                                 {
                                     return _rn;
                                 }
-                                if (!double.TryParse(st[20].Trim(), out Ecell_V))
+                                if (!double.TryParse(st[20].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out Ecell_V))
                                 {
                                     return _rn;
                                 }
@@ -508,45 +510,45 @@ namespace LantaDor.Data
                                     return _rn;
                                 }
 
-                                if (!double.TryParse(st[1].Trim(), out cycle_time))
+                                if (!double.TryParse(st[1].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out cycle_time))
                                 {
                                     return _rn;
                                 }
 
-                                if (!double.TryParse(st[2].Trim(), out freq))
+                                if (!double.TryParse(st[2].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out freq))
                                 {
                                     return _rn;
                                 }
 
-                                if (!double.TryParse(st[3].Trim(), out Zre))
+                                if (!double.TryParse(st[3].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out Zre))
                                 {
                                     return _rn;
                                 }
-                                if (!double.TryParse(st[4].Trim(), out Zimg ))
-                                {
-                                    return _rn;
-                                }
-
-                                if (!double.TryParse(st[5].Trim(), out Zmag ))
+                                if (!double.TryParse(st[4].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out Zimg ))
                                 {
                                     return _rn;
                                 }
 
-                                if (!double.TryParse(st[6].Trim(), out Zphase ))
+                                if (!double.TryParse(st[5].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out Zmag ))
                                 {
                                     return _rn;
                                 }
-                                if (!double.TryParse(st[7].Trim(), out cur))
+
+                                if (!double.TryParse(st[6].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out Zphase ))
                                 {
                                     return _rn;
                                 }
-                                if (!double.TryParse(st[8].Trim(), out volt))
+                                if (!double.TryParse(st[7].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out cur))
+                                {
+                                    return _rn;
+                                }
+                                if (!double.TryParse(st[8].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out volt))
                                 {
                                     return _rn;
                                 }
 
                                 // For ZSP rows, aux carries the temperature.
-                                if (!double.TryParse(st[9].Trim(), out aux )) // Temperature
+                                if (!double.TryParse(st[9].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out aux )) // Temperature
                                 {
                                     return _rn;
                                 }

@@ -1,6 +1,7 @@
 namespace LantaDor.Data
 {
     using System;
+    using System.Globalization;
 
     public class ZSharpData
     {
@@ -48,33 +49,37 @@ namespace LantaDor.Data
                     IsData = false;
                 }
 
-                if (Double.TryParse(s[0].Trim(), out Freq) == false) IsData = false;
-                if (Double.TryParse(s[1].Trim(), out Zre) == false) IsData = false;
-                if (Double.TryParse(s[2].Trim(), out Zimg) == false) IsData = false;
+                if (Double.TryParse(s[0].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out Freq) == false) IsData = false;
+                if (Double.TryParse(s[1].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out Zre) == false) IsData = false;
+                if (Double.TryParse(s[2].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out Zimg) == false) IsData = false;
                 if (IsData)
                 {
                     Type = false;
                 }
             }
-            else if (s.Length > 4)
+            else if (s.Length > 10)
             {
                 if (Int32.TryParse(s[0].Trim(), out Point) == false) IsData = false;
-                if (Double.TryParse(s[1].Trim(), out Time) == false) IsData = false;
-                if (Double.TryParse(s[2].Trim(), out Freq) == false) IsData = false;
-                if (Double.TryParse(s[3].Trim(), out Zre) == false) IsData = false;
-                if (Double.TryParse(s[4].Trim(), out Zimg) == false) IsData = false;
-                if (Double.TryParse(s[5].Trim(), out Zmag) == false) IsData = false;
-                if (Double.TryParse(s[6].Trim(), out Zphase) == false) IsData = false;
-                if (Double.TryParse(s[7].Trim(), out Idc) == false) IsData = false;
-                if (Double.TryParse(s[8].Trim(), out Vdc) == false) IsData = false;
-                if (Double.TryParse(s[9].Trim(), out Temp) == false) IsData = false;
+                if (Double.TryParse(s[1].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out Time) == false) IsData = false;
+                if (Double.TryParse(s[2].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out Freq) == false) IsData = false;
+                if (Double.TryParse(s[3].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out Zre) == false) IsData = false;
+                if (Double.TryParse(s[4].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out Zimg) == false) IsData = false;
+                if (Double.TryParse(s[5].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out Zmag) == false) IsData = false;
+                if (Double.TryParse(s[6].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out Zphase) == false) IsData = false;
+                if (Double.TryParse(s[7].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out Idc) == false) IsData = false;
+                if (Double.TryParse(s[8].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out Vdc) == false) IsData = false;
+                if (Double.TryParse(s[9].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out Temp) == false) IsData = false;
 
-                if (Double.TryParse(s[10].Trim(), out IRange) == false) IsData = false;
+                if (Double.TryParse(s[10].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out IRange) == false) IsData = false;
 
                 if (IsData)
                 {
                     Type = true;
                 }
+            }
+            else
+            {
+                IsData = false;
             }
         }
 
@@ -97,7 +102,7 @@ namespace LantaDor.Data
         {
             if (Type)
             {
-                Line = string.Format("{0}{11}{1}{11}{2}{11}{3}{11}{4}{11}{5}{11}{6}{11}{7}{11}{8}{11}{9}{11}{10}"
+                Line = string.Format(CultureInfo.InvariantCulture, "{0}{11}{1}{11}{2}{11}{3}{11}{4}{11}{5}{11}{6}{11}{7}{11}{8}{11}{9}{11}{10}"
                                         , Point    // 0
                                         , Time     // 1
                                         , Freq     // 2
@@ -114,7 +119,7 @@ namespace LantaDor.Data
             }
             else
             {
-                Line = string.Format("{0}{3}{1}{3}{2}"
+                Line = string.Format(CultureInfo.InvariantCulture, "{0}{3}{1}{3}{2}"
                     , Freq
                     , Zre
                     , Zimg
