@@ -357,7 +357,7 @@ namespace LantaDor.Sequence
       DataHeaderValues dfh = DataFileReader.GetDataFileHeader(datfile);
       SeqData pre_sdsdata = dfh.seqDataSet.SeqDataList.First();
 
-      return false;
+      return DataFileReader.AvailableModifyItems.Contains(pre_sdsdata.Type);
     }
   }
 }

@@ -45,8 +45,8 @@ namespace LantaDor.Sequence.Schedule
         public CutOffConds(bool fix = false)
         {
             Fixed = fix;
-            // The default turn target is the first entry of SeqComm.TurnStepString. Every builder
-            // above overwrites it.
+            // The default turn target is the first entry of SeqComm.TurnStepString. Builders that
+            // never set TurnStep, such as TechDCHT, rely on it.
             TurnStep = SeqComm.TurnStepString[0];            
             
             this.CutOff1 = new CutOffCond();

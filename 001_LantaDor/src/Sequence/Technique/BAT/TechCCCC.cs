@@ -122,7 +122,7 @@ namespace LantaDor.Sequence.Technique.BAT
             SchStep step;
             CutOffConds cutoffconds;
             // Step numbers start at 1. Every added step takes the current number and then bumps
-            // it, even when a rest is skipped.
+            // it; a skipped rest bumps nothing, so the names stay contiguous.
             int stepNo = 1;
             string nextStepName = "1STEP";
 

@@ -244,10 +244,10 @@ namespace LantaDor.Sequence.Technique.EAS {
             schStep.SampCondList[0].Enable = true;
             schStep.SampCondList[0].Condition = eCondition.MoreThan;
             schStep.SampCondList[0].Type = eSampType.Time;
-            // The interval is SamplePeriod divided by the scan rate in V/s (ScanRate / 1000),
+            // The interval is SamplePeriod divided by the scan rate in V/s (|ScanRate| / 1000),
             // times 1E7 ticks per second. With the defaults: 0.001 / (100 / 1000) = 0.01 s =
             // 100000 ticks = 10 ms. This assumes a nonzero ScanRate.
-            schStep.SampCondList[0].TimeValue = new TimeSpan((Int64)(techLsv.SamplePeriod / (techLsv.ScanRate / 1000d) * 1E7));
+            schStep.SampCondList[0].TimeValue = new TimeSpan((Int64)(techLsv.SamplePeriod / (Math.Abs(techLsv.ScanRate) / 1000d) * 1E7));
             // 측정 데이터의 전류값에 대해..
             schStep.SampCondList[1].Enable = false;
 
