@@ -46,11 +46,10 @@ namespace LantaDor.Data
                 header.FirmVer = string.Format("USB{0:D4}, FPGA{1:D4}, DSP{2:D4}",
                                                  0, 0, 0);
                 header.AppVer = "Smart Manager";
-                // Times are seconds since the Unix epoch. The epoch value has unspecified kind,
-                // which ToLocalTime treats as UTC, so the result is local time. A stored 3600
-                // gives one hour past the epoch in local time.
-                header.StartTime = new DateTime(1970, 1, 1).ToLocalTime().AddSeconds(fileHeader.StartTime);
-                header.EndTime = new DateTime(1970, 1, 1).ToLocalTime().AddSeconds(fileHeader.LastTime);
+                // Times are seconds since the Unix epoch (UTC), converted to local time with the
+                // offset in force at the stored time. A stored 3600 gives 01:00 UTC in local time.
+                header.StartTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(fileHeader.StartTime).ToLocalTime();
+                header.EndTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(fileHeader.LastTime).ToLocalTime();
                 header.PauseTime = DateTime.MaxValue;
                 // No run status is read from the file; these formats are always reported as
                 // completed with a normal end.
@@ -76,7 +75,6 @@ namespace LantaDor.Data
                     SeqData seqdata = new SeqData();
                     seqdata.Report = report;
                     seqdata.Type = GetSeqType(_WdfBatchSchs[i].mInfo);
-                    seqData.SeqDataList = new List<SeqData>();
                     seqData.SeqDataList.Add(seqdata);
                 }
                 header.seqDataSet = seqData;
@@ -108,8 +106,8 @@ namespace LantaDor.Data
                 header.FirmVer = string.Format("USB{0:D4}, FPGA{1:D4}, DSP{2:D4}",
                                                  0, 0, 0);
                 header.AppVer = "Smart Manager";
-                header.StartTime = new DateTime(1970, 1, 1).ToLocalTime().AddSeconds(fileHeader.StartTime);
-                header.EndTime = new DateTime(1970, 1, 1).ToLocalTime().AddSeconds(fileHeader.LastTime);
+                header.StartTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(fileHeader.StartTime).ToLocalTime();
+                header.EndTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(fileHeader.LastTime).ToLocalTime();
                 header.PauseTime = DateTime.MaxValue;
                 header.LastRunStatus = eCoDevRunStatus.eStatusCompleteBit | eCoDevRunStatus.eNormalEndBit;
                 header.Format = DataFile.eFormat.WdfData;
@@ -130,7 +128,6 @@ namespace LantaDor.Data
                     SeqData seqdata = new SeqData();
                     seqdata.Report = report;
                     seqdata.Type = GetSeqType(_WdfBatchSchs[i].mInfo);
-                    seqData.SeqDataList = new List<SeqData>();
                     seqData.SeqDataList.Add(seqdata);
                 }
                 header.seqDataSet = seqData;
@@ -155,8 +152,8 @@ namespace LantaDor.Data
             try
             {
                 fileHeader = SMDataReadFunc.ReadFileResHeader<WEM_File_ResHeader1>(br);
-                (new DateTime(1970, 1, 1)).ToLocalTime().AddSeconds(fileHeader.StartTime);
-                (new DateTime(1970, 1, 1)).ToLocalTime().AddSeconds(fileHeader.LastTime);
+                new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(fileHeader.StartTime).ToLocalTime();
+                new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(fileHeader.LastTime).ToLocalTime();
             }
             catch (Exception)
             {
@@ -165,16 +162,17 @@ namespace LantaDor.Data
             return true;
         }
         /// <summary>
-        /// Same probe for layout 0; it reads from the reader's current position, not from the
-        /// start.
+        /// Same probe for layout 0. It runs after the layout-1 probe has moved the reader, so it
+        /// rewinds to the start before reading.
         /// </summary>
         private bool IsWdfResHeader0(System.IO.BinaryReader br)
         {
             try
             {
+                br.BaseStream.Seek(0, SeekOrigin.Begin);
                 WEM_File_ResHeader0 fileHeader = SMDataReadFunc.ReadFileResHeader<WEM_File_ResHeader0>(br);
-                (new DateTime(1970, 1, 1)).ToLocalTime().AddSeconds(fileHeader.StartTime);
-                (new DateTime(1970, 1, 1)).ToLocalTime().AddSeconds(fileHeader.LastTime);
+                new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(fileHeader.StartTime).ToLocalTime();
+                new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(fileHeader.LastTime).ToLocalTime();
             }
             catch (Exception)
             {
@@ -204,8 +202,8 @@ namespace LantaDor.Data
                                              _SmFileHeader.VerUSB, _SmFileHeader.VerFPGA, _SmFileHeader.VerDSP);
             header.SerialNo = ConvToString(_SmFileHeader.cSerial);
             header.AppVer = "Smart Manager";
-            header.StartTime = new DateTime(1970, 1, 1).ToLocalTime().AddSeconds(_SmFileHeader.StartTime);
-            header.EndTime = new DateTime(1970, 1, 1).ToLocalTime().AddSeconds(_SmFileHeader.LastTime);
+            header.StartTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(_SmFileHeader.StartTime).ToLocalTime();
+            header.EndTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(_SmFileHeader.LastTime).ToLocalTime();
             header.PauseTime = DateTime.MaxValue;
             header.LastRunStatus = eCoDevRunStatus.eStatusCompleteBit | eCoDevRunStatus.eNormalEndBit;
             header.Format = DataFile.eFormat.SmData;

@@ -191,7 +191,7 @@ namespace LantaDor.Data
                     retType = eSeqType.GDN;
                     break;
                 case (int)25:
-                    retType = eSeqType.CPP;
+                    retType = eSeqType.CPR;
                     break;
                 case (int)26:
                     retType = eSeqType.ECO;
@@ -395,7 +395,7 @@ namespace LantaDor.Data
                     retType = eSeqType.GDN;
                     break;
                 case (int)25:
-                    retType = eSeqType.CPP;
+                    retType = eSeqType.CPR;
                     break;
                 case (int)26:
                     retType = eSeqType.ECO;
@@ -537,7 +537,7 @@ namespace LantaDor.Data
                     smSize = System.Runtime.InteropServices.Marshal.SizeOf(typeof(stDefTestData2));
                 }
                 dhd.DataCount = (_mainStream.Length - _SmFileHeader.HeadSize) / smSize;
-                dhd.EndTime = new DateTime(1970, 1, 1).ToLocalTime().AddSeconds(_SmFileHeader.LastTime).Ticks;
+                dhd.EndTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(_SmFileHeader.LastTime).ToLocalTime().Ticks;
                 dhd.PauseTime = -1;
                 dhd.LastRunStatus = CommonLib.eCoDevRunStatus.CHANNEL_EO;
             }

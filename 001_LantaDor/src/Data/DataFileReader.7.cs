@@ -824,10 +824,10 @@ namespace LantaDor.Data
                 if (_UnitC)
                     ourgd.ConvertUnitC();
 
-                // _ChangeStep stays true for one record only. _PrevVolt takes the CalcPrevV result
-                // rather than the raw voltage.
+                // _ChangeStep stays true for one record only. _PrevVolt takes the raw voltage, the
+                // previous voltage of the next record's trapezoid in SetChgDchgValue.
                 _ChangeStep = false;
-                _PrevVolt = prevOCV;
+                _PrevVolt = urd.voltage;
             }
             catch (Exception)
             {

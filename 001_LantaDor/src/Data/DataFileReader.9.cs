@@ -462,7 +462,7 @@ namespace LantaDor.Data
                     rawdata = ReadSmRawDatas1();
                     break;
                 case "2":
-                    rawdata = ReadSmRawDatas2();
+                    rawdata = ReadSmRawDatas1();
                     break;
             }
             return rawdata;

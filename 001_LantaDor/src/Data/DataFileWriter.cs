@@ -409,14 +409,14 @@ namespace LantaDor.Data
 						WriteData(((UnitRfdData)data).RfdData);
 						break;
 					case DataFileReader.eFileType.WDF:
-						WriteWdfData(data);
+						if (!WriteWdfData(data)) return false;
 						break;
 
 					case DataFileReader.eFileType.SDO:
 					case DataFileReader.eFileType.SDE:
 					case DataFileReader.eFileType.SEO:
 					case DataFileReader.eFileType.ZMF:
-						WriteSmData(data);
+						if (!WriteSmData(data)) return false;
 						break;
 
 					case DataFileReader.eFileType.ZSharp:
@@ -468,7 +468,7 @@ namespace LantaDor.Data
                 }
                 else if (data is UnitSMEisData)
                 {
-                    data = ((UnitSMEisData)data).RawDataBase;
+                    data = ((UnitSMEisData)data).RawDataBase.RawData;
                 }
                 else if (data is ZmfData)
                 {
@@ -500,7 +500,7 @@ namespace LantaDor.Data
                 }
                 else if (data is UnitSMEisData)
                 {
-                    data = ((UnitSMEisData)data).RawDataBase;
+                    data = ((UnitSMEisData)data).RawDataBase.RawData;
                 }
 
                 byte[] buf = CoSerialize.StructureToByteArray(data);

@@ -233,6 +233,7 @@ namespace LantaDor.Data.SMData
                     if (dt.mType == 0)
                     {
                         usd = new UnitSMData2(dt.mData.mNormal);
+                        usd.RawData = dt;
                     }
                 }
 

@@ -15,7 +15,8 @@ namespace LantaDor.Data.SMData
     //
     // File:   header | stDefBatchSchInfo | stDefBatchSchStep x nSteps (only if nBatchOn > 0)
     //         | for each of nSteps: stDefineTech(0), stDefProjectInfo(0), stDefTaskInfo(0) x nTaskCount
-    //         | ... up to HeadSize | records (stDefTestData0/1/2 by header ver, WEM_File_Data in WDF)
+    //         | ... up to HeadSize | records (stDefTestData0 for header ver 0, stDefTestData1 for
+    //         ver 1 and 2, WEM_File_Data in WDF; stDefTestData2 only through ReadSMData2)
     //
     // Sizes (Marshal.SizeOf): WEM_File_ResHeader0 596, WEM_File_ResHeader1 604,
     // WEM_File_ResHeader 648, stDefBatchSchInfo 12, stDefBatchSchStep 268, stDefineTech0 100,
@@ -70,8 +71,8 @@ namespace LantaDor.Data.SMData
     }
 
     /// <summary>
-    /// SM file header. ver selects the record layout: 0 stDefTestData0, 1 stDefTestData1,
-    /// otherwise stDefTestData2.
+    /// SM file header. ver selects the record layout: 0 stDefTestData0, 1 and 2 stDefTestData1
+    /// (every DataFileReader path groups "1" and "2"); stDefTestData2 is read by ReadSMData2.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Pack = 1)]
     public struct WEM_File_ResHeader
@@ -471,7 +472,7 @@ namespace LantaDor.Data.SMData
         public stDefTestUnion1 mData;
     }
 
-    /// <summary>SM record, header ver 2 and later.</summary>
+    /// <summary>SM record of layout 2 (ReadSMData2, SMDataReadFunc.ReadSMDatas).</summary>
     [StructLayout(LayoutKind.Sequential, Pack = 1)]
     public struct stDefTestData2
     {

@@ -1100,9 +1100,9 @@ namespace LantaDor.Data.SMData
         /// </summary>
         private void SetExtValue()
         {
-            // Admittance is forced to zero when either component is zero, not only when both are,
-            // so a purely real impedance also yields Y = 0.
-            if (Zre == 0 || Zim == 0)
+            // Admittance is set to zero only when both components are zero; a purely real 5 + 0j
+            // gives Y = 0.2.
+            if (Zre == 0 && Zim == 0)
             {
                 this.Yre = 0;
                 this.Yim = 0;
@@ -1126,7 +1126,7 @@ namespace LantaDor.Data.SMData
             // Example: Zim = -4 at 1000 Hz gives 1/(2π·1000·4) ≈ 39.8 µF. Double division never
             // throws, so zero frequency or zero Zim gives infinity here.
             this.Cs_RC = 1 / (2 * Math.PI * this.Frequency * -1 * this.Zim);
-            // With Yre forced to zero this is infinity. Example: Yre = 0.12 gives ≈ 8.33 Ω.
+            // A zero Yre (Z = 0 or purely imaginary) gives infinity. Example: Yre = 0.12 gives ≈ 8.33 Ω.
             this.Rp_RC = 1 / this.Yre;
             // Example: 0.16/(2π·1000) ≈ 25.5 µF. Zero frequency gives infinity, or NaN when Yim is
             // also zero.
