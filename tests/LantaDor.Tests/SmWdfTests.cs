@@ -86,13 +86,6 @@ namespace LantaDor.Tests
                         else { Fill(false, i, ref r.mData.mNormal.TestTime, ref r.mData.mNormal.CycleTime, ref r.mData.mNormal.TaskTime, r.mData.mNormal.AUX, out r.mType); r.mData.mNormal.Voltage = v; r.mData.mNormal.Ampere = 1; r.mData.mNormal.nCycle = 1; r.mData.mNormal.IR = 60331.12f; }
                         return B(r);
                     }
-                case 2:
-                    {
-                        var r = new stDefTestData2();
-                        if (eis) { Fill(true, i, ref r.mData.mEis.TestTime, ref r.mData.mEis.CycleTime, ref r.mData.mEis.TaskTime, r.mData.mEis.AUX, out r.mType); r.mData.mEis.Zre = 10 + i; r.mData.mEis.Zim = -1; r.mData.mEis.fFreq = 1000; r.mData.mEis.nCycle = 1; }
-                        else { Fill(false, i, ref r.mData.mNormal.TestTime, ref r.mData.mNormal.CycleTime, ref r.mData.mNormal.TaskTime, r.mData.mNormal.AUX, out r.mType); r.mData.mNormal.Voltage = v; r.mData.mNormal.Ampere = 1; r.mData.mNormal.nCycle = 1; r.mData.mNormal.IR = 60331.12f; }
-                        return B(r);
-                    }
                 case 1:
                     {
                         var r = new stDefTestData1();
@@ -211,6 +204,7 @@ namespace LantaDor.Tests
         }
 
         [Theory]
+        [InlineData(0)]
         [InlineData(1)]
         [InlineData(2)]
         public void ReadSm_ListPathRawAndBaseData(int ver)
@@ -228,8 +222,9 @@ namespace LantaDor.Tests
             r = Open(path);
             var raws = new List<object>();
             for (object o; (o = r.ReadRawDatas()) != null;) raws.Add(o);
-            Assert.Equal(new[] { 0, 1, 0, 1 }, raws.Select(o => ((stDefTestData1)o).mType));
-            Assert.Equal(3.8f, ((stDefTestData1)raws[2]).mData.mNormal.Voltage);
+            // ver 2 records have layout 1, as on every other read path.
+            Assert.Equal(Enumerable.Repeat(ver == 0 ? typeof(stDefTestData0) : typeof(stDefTestData1), 4), raws.Select(o => o.GetType()));
+            Assert.Equal(new[] { 0, 1, 0, 1 }, raws.Select(o => (int)((dynamic)o).mType));
             r.Close();
 
             r = Open(path);
@@ -302,6 +297,16 @@ namespace LantaDor.Tests
             r.Close();
             Assert.Equal(File.ReadAllBytes(src), File.ReadAllBytes(dst));
             AssertRows(ReadAll(Open(dst)));
+        }
+
+        [Fact]
+        public void ReadSMDatas_Ver2_KeepsTheRecordItRead()
+        {
+            var rec = new stDefTestData2();
+            rec.mData.mNormal.Ampere = 2; rec.mData.mNormal.Voltage = 3.5f; rec.mData.mNormal.IR = 60331.12f;
+            using var br = new BinaryReader(new MemoryStream(B(rec)));
+            Assert.True(SMDataReadFunc.ReadSMDatas(br, 2, out UnitSMData2 usd));
+            Assert.Equal((2f, 3.5f), (usd.RawData.mData.mNormal.Ampere, usd.RawData.mData.mNormal.Voltage));
         }
 
         [Fact]
