@@ -72,7 +72,8 @@ namespace LantaDor.Data.SMData
 
     /// <summary>
     /// SM file header. ver selects the record layout: 0 stDefTestData0, 1 and 2 stDefTestData1
-    /// (every DataFileReader path groups "1" and "2"); stDefTestData2 is read by ReadSMData2.
+    /// (the DataFileReader record readers group "1" and "2"); stDefTestData2 is read by
+    /// ReadSMData2, and only the uncalled MakeSmDataHeader sizes ver 2 records by it.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Pack = 1)]
     public struct WEM_File_ResHeader

@@ -1126,7 +1126,8 @@ namespace LantaDor.Data.SMData
             // Example: Zim = -4 at 1000 Hz gives 1/(2π·1000·4) ≈ 39.8 µF. Double division never
             // throws, so zero frequency or zero Zim gives infinity here.
             this.Cs_RC = 1 / (2 * Math.PI * this.Frequency * -1 * this.Zim);
-            // A zero Yre (Z = 0 or purely imaginary) gives infinity. Example: Yre = 0.12 gives ≈ 8.33 Ω.
+            // A zero Yre (Z = 0 or purely imaginary) gives infinity. Example: Yre = 0.12 gives
+            // ≈ 8.33 Ω.
             this.Rp_RC = 1 / this.Yre;
             // Example: 0.16/(2π·1000) ≈ 25.5 µF. Zero frequency gives infinity, or NaN when Yim is
             // also zero.
