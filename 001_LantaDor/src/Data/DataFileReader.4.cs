@@ -188,12 +188,12 @@ namespace LantaDor.Data
                     _StepNo = (int)data.stepno;
                     _StepTime = 0;
                     _TotalStep++;
-                    _PrevVolt = data.voltage;
-                    _prevQ = data.capacity;
-                    // Ocp is taken from the first voltage of a step only when the previous record
-                    // was at rest.
+                    // Ocp is the last voltage of the previous step, taken only when that record
+                    // was at rest, before _PrevVolt moves on to this step's first voltage.
                     if (_PrevCurr == 0)
                         _Ocp = _PrevVolt;
+                    _PrevVolt = data.voltage;
+                    _prevQ = data.capacity;
                     _FirstStepV = data.voltage;
                     _ChangeStep = true;
                     _prevStepQM = 0;

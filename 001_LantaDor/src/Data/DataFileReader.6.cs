@@ -28,7 +28,7 @@ namespace LantaDor.Data
 
             try
             {
-                UnitRfdData urd = urdb.RawData as UnitRfdData;
+                UnitRfdData urd = urdb == null ? null : urdb.RawData as UnitRfdData;
 
                 // Raw data that is not a UnitRfdData is treated as the end of the data. The
                 // pending cycle summary is flushed, the header count is set to the rows accepted,
@@ -58,11 +58,11 @@ namespace LantaDor.Data
                     _StepTime = 0f;
                     _TotalStep++;
 
-                    _PrevVolt = urd.RfdData.voltage;
-                    _prevQ = urd.RfdData.capacity;
                     //ocp - Current이전 0일때 전압을 OCP로...
                     if (_PrevCurr == 0f)
                         _Ocp = _PrevVolt;
+                    _PrevVolt = urd.RfdData.voltage;
+                    _prevQ = urd.RfdData.capacity;
                     _FirstStepV = urd.RfdData.voltage;
                     _ChangeStep = true;
                     _prevStepQP = 0f;
@@ -115,6 +115,9 @@ namespace LantaDor.Data
                     _prevStepQP += Math.Abs(dStepQ);
                 else if (urd.RfdData.current < 0f)
                     _prevStepQM += Math.Abs(dStepQ);
+
+                _StepTime += urd.RfdData.timepoint - _PrevTime;
+                _CycleTime += urd.RfdData.timepoint - _PrevTime;
 
                 //////////////////////
                 // Make General Data

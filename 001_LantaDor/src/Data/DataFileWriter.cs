@@ -307,6 +307,8 @@ namespace LantaDor.Data
             try
             {
                 header.Ver = 2;
+                header.syear -= 1900;
+                header.eyear -= 1900;
                 byte[] headerbufsm = CoSerialize.StructureToByteArray(header);
                 _fileStream.Write(headerbufsm, 0, headerbufsm.Length);
             }

@@ -348,6 +348,9 @@ namespace LantaDor.Data
         {
             try
             {
+                header.Ver = 2;
+                header.syear -= 1900;
+                header.eyear -= 1900;
                 byte[] byData = CoSerialize.StructureToByteArray(header);
                 fs.Write(byData, 0, byData.Length);
             }

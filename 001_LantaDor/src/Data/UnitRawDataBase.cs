@@ -179,8 +179,7 @@ namespace LantaDor.Data
                 }
                 else if (RawData is UnitRfdData)
                 {
-                    ((UnitRfdData)RawData).Auxiliary = value;
-                    ((UnitRfdData)RawData).Auxs[1] = value;
+                    ((UnitRfdData)RawData).Auxs = new double[] { ((UnitRfdData)RawData).Auxiliary, value };
                 }
                 else if (RawData is WEM_File_Data)
                 {
@@ -235,7 +234,6 @@ namespace LantaDor.Data
                 }
                 else if (RawData is UnitRfdData)
                 {
-                    ((UnitRfdData)RawData).Auxiliary = value;
                     ((UnitRfdData)RawData).Auxs[2] = value;
                 }
                 else if (RawData is WEM_File_Data)
