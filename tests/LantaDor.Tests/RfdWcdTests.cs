@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using CommonLib;
 using LantaDor.Data;
 using Xunit;
@@ -24,11 +26,12 @@ namespace LantaDor.Tests
             chgenergy = chg * 4, disenergy = dis * 3, voltage2 = v / 10, voltage3 = v / 100, temp = 25 + t
         };
 
-        // Cycle 1: a rest ending at 3.60 V, then a charge at 1 A; cycle 2: a discharge at -1 A.
+        // Cycle 1: a rest ending at 3.60 V, then a charge at 1 A; cycle 2: a discharge at -1 A, whose last
+        // record repeats the timepoint before it and is dropped by the report readers.
         static readonly Rfd.ResultData[] Recs =
         {
             Rec(1, 1, 1, 0, 3.60f, 0, 0), Rec(2, 1, 2, 1, 3.65f, 0.1f, 0), Rec(3, 1, 2, 1, 3.70f, 0.2f, 0),
-            Rec(4, 2, 3, -1, 3.50f, 0, 0.1f), Rec(5, 2, 3, -1, 3.40f, 0, 0.25f),
+            Rec(4, 2, 3, -1, 3.50f, 0, 0.1f), Rec(5, 2, 3, -1, 3.40f, 0, 0.25f), Rec(5, 2, 3, -1, 3.30f, 0, 0.3f),
         };
 
         static Rfd.RfdHeader Header() => new Rfd.RfdHeader
@@ -120,7 +123,7 @@ namespace LantaDor.Tests
 
             var r = Open(path);
             while (r.ReadDatas() != -1) { }
-            Assert.Equal(5, r.GetDataCount());
+            Assert.Equal(6, r.GetDataCount());
             r.Analysis();
             Assert.Equal(g.Select(Key), r.UrgdList.Select(Key));
             Assert.Equal(c.Select(y => (y.CycleNo, y.ChgQ, y.DChgQ, y.AccQ, y.VAvg)),
@@ -155,8 +158,9 @@ namespace LantaDor.Tests
             Assert.Equal((TimeSpan.FromSeconds(4), 3, 2, DataFile.eCellStatus.DCHG), (u.TestTime, u.StepIndex, u.CycleIndex, u.CellStatus));
             Assert.Equal(new[] { 3.5, -1, 0.35, 0.035, 29 }, new[] { u.Voltage, u.Current, u.Auxs[0], u.Auxs[1], u.Temperature }.Select(y => Math.Round(y, 5)));
             Assert.IsType<UnitRawData>(r.ReadData());
+            Assert.IsType<UnitRawData>(r.ReadData());
             var tail = Assert.IsType<DataFileTail>(r.ReadData());
-            Assert.Equal((2L, End), (tail.DataCount, tail.EndTime));
+            Assert.Equal((3L, End), (tail.DataCount, tail.EndTime));
             Assert.False(r.ReadRfdData(out _));
             Assert.Null(r.ReadRawDatas());
             r.Close();
@@ -254,6 +258,127 @@ namespace LantaDor.Tests
             var r = Open(path);
             while (r.ReadDatas() != -1) { }
             Assert.Equal(3, r.GetDataCount());
+            r.Close();
+        }
+
+        #region WCD helpers
+        static GridGenRowData Gen(int i) => new GridGenRowData
+        {
+            Index = i, TestTime = TimeSpan.FromSeconds(10 * i), CycNo = i, CycTime = TimeSpan.FromSeconds(i), StepNo = i + 1,
+            StepTime = TimeSpan.FromSeconds(2 * i), Current = 0.5 * i, Voltage = 3 + i, AuxV1 = 0.1 * i, Temp = 20 + i, Ocp = 3.5,
+            Power = 2 * i, Load = 6, AccQ = 0.25 * i, AbsQ = 0.5 * i, IRange = "R" + i, Rest = i == 2
+        };
+
+        static GridCycRowData Cyc(int i) => new GridCycRowData
+        {
+            Index = i, CycNo = i, ChgQ = 0.2 * i, DchgQ = 0.1 * i, AccQ = 0.1, ChgE = 0.8 * i, DchgE = 0.3 * i, AccE = 0.5,
+            CEff = 50, EEff = 37.5, MaxV = 4 + i, ChgLV = 4.1, DchgLV = 3.1, ChgQs = 0.4 * i, DchgQs = 0.2 * i
+        };
+
+        // The charges of a file kept in coulombs are 3600 times larger.
+        static T InUnit<T>(T row, bool c) where T : class
+        {
+            var k = c ? 3600 : 1;
+            if (row is GridGenRowData g) { g.AccQ *= k; g.AbsQ *= k; }
+            if (row is GridCycRowData y) { y.ChgQ *= k; y.DchgQ *= k; y.ChgQs *= k; y.DchgQs *= k; y.AccQ *= k; }
+            return row;
+        }
+
+        // Header as the reader reads it: a DataHeaderBase holding the deflated DataHeaderValues, sized to itself.
+        static byte[] WcdHeader(string ver, bool unitC)
+        {
+            var hb = new DataHeaderBase { Version = ver, HeaderData = CoCompress.DeflateCompress(new DataHeaderValues { UnitCoulomb = unitC }.ToByteArray()) };
+            hb.HeaderSize = hb.ToByteArray().Length;
+            return hb.ToByteArray();
+        }
+
+        // Version 1.1 rows as BinaryFormatter objects; the unset RawDataBase member is of a type without [Serializable].
+        sealed class NullSurrogate : ISerializationSurrogate
+        {
+            public void GetObjectData(object obj, SerializationInfo info, StreamingContext context) { }
+            public object SetObjectData(object obj, SerializationInfo info, StreamingContext context, ISurrogateSelector selector) => obj;
+        }
+
+        static byte[] Obj(object o)
+        {
+            var ss = new SurrogateSelector();
+            ss.AddSurrogate(typeof(UnitRawDataBase), new StreamingContext(StreamingContextStates.All), new NullSurrogate());
+            var ms = new MemoryStream();
+            new BinaryFormatter { SurrogateSelector = ss }.Serialize(ms, o);
+            return ms.ToArray();
+        }
+
+        // A general row of version 1.2-1.5 as ReadWcdBinary reads it, behind its false flag.
+        static byte[] GenBytes(GridGenRowData g)
+        {
+            var ms = new MemoryStream();
+            var bw = new BinaryWriter(ms);
+            bw.Write(false); bw.Write(g.Index); bw.Write(g.TestTime.Ticks); bw.Write(g.CycNo); bw.Write(g.CycTime.Ticks);
+            bw.Write(g.StepNo); bw.Write(g.StepTime.Ticks);
+            foreach (var d in new[] { g.Current, g.Voltage, g.AuxV1, g.Temp, g.Ocp, g.Power, g.Load, g.AccQ, g.AbsQ }) bw.Write(d);
+            bw.Write(g.IRange); bw.Write(g.Rest);
+            return ms.ToArray();
+        }
+
+        string WriteWcd(string ver, bool fileC, Action<DataFileWriter> tail = null)
+        {
+            var path = Path.Combine(_dir, "a.wcd");
+            var w = new DataFileWriter(0, DataFileReader.eFileType.WCD);
+            Assert.True(w.Create(path));
+            Assert.True(w.WriteHeader(WcdHeader(ver, fileC)));
+            if (ver == "1.1.0.0")
+            {
+                foreach (var i in new[] { 1, 2 }) Assert.True(w.WriteBinaryData(Obj(new UnitReportGeneralData(InUnit(Gen(i), fileC)))));
+                foreach (var i in new[] { 1, 2 }) Assert.True(w.WriteBinaryData(Obj(new UnitReportCycleData(InUnit(Cyc(i), fileC)))));
+            }
+            else
+            {
+                foreach (var i in new[] { 1, 2 }) Assert.True(w.WriteBinaryData(GenBytes(InUnit(Gen(i), fileC))));
+                Assert.True(w.WriteBinaryData(new byte[] { 1 }));
+                foreach (var i in new[] { 1, 2 }) Assert.True(w.WriteData(InUnit(Cyc(i), fileC)));
+                tail?.Invoke(w);
+            }
+            w.Close();
+            return path;
+        }
+
+        static object GenKey(UnitReportGeneralData x) => (x.TestTime, x.CycleNo, x.CycleTime, x.StepNo, x.StepTime, x.Range, x.Rest,
+            (x.Current, x.Voltage, x.Auxiliary, x.Temperature, x.Ocp, x.Power, x.Load, (Math.Round(x.AccQ, 9), Math.Round(x.AbsQ, 9))));
+
+        static object CycKey(UnitReportCycleData x) => (x.CycleNo, Math.Round(x.ChgQ, 9), Math.Round(x.DChgQ, 9), Math.Round(x.AccQ, 9),
+            x.ChgEgy, x.DChgEgy, x.AccEgy, (x.CoulEff, x.EgyEff, x.MaxV, x.ChgLastV, x.DChgLastV, Math.Round(x.ChgQs, 9), Math.Round(x.DChgQs, 9)));
+
+        static void AssertWcdRows(List<UnitReportGeneralData> g, List<UnitReportCycleData> c, bool unitC)
+        {
+            Assert.Equal(new[] { 1, 2 }.Select(i => GenKey(new UnitReportGeneralData(InUnit(Gen(i), unitC)))), g.Select(GenKey));
+            Assert.Equal(new[] { 1, 2 }.Select(i => CycKey(new UnitReportCycleData(InUnit(Cyc(i), unitC)))), c.Select(CycKey));
+        }
+        #endregion
+
+        [Theory]
+        [InlineData("1.1.0.0", false, true)]
+        [InlineData("1.1.0.0", true, false)]
+        [InlineData("1.2.0.0", false, false)]
+        [InlineData("1.5.0.0", false, true)]
+        [InlineData("1.4.0.0", true, false)]
+        public void Wcd_ReadDatas_GivesRowsInReaderUnit(string ver, bool fileC, bool readC)
+        {
+            var (g, c) = Stream(Open(WriteWcd(ver, fileC), readC));
+            AssertWcdRows(g, c, readC);
+        }
+
+        [Fact]
+        public void Wcd_WrittenCycleRowsReadBackUpToEndMarker()
+        {
+            var path = WriteWcd("1.3.0.0", false, w =>
+            {
+                w.WriteData(new GridCycRowData { End = true });
+                Assert.True(w.WriteData(Cyc(3)));
+            });
+            var r = Open(path);
+            int n = 0;
+            while (r.ReadDatasII() != -1) Assert.True(++n < 10);
+            AssertWcdRows(r.UrgdList, r.UrcdList, false);
             r.Close();
         }
     }
