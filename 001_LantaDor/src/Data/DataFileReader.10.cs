@@ -326,7 +326,7 @@ namespace LantaDor.Data
                     urd.IRangeString = br.ReadString();
                     urd.Voltage = br.ReadDouble();
                     urd.Current = br.ReadDouble();
-                    urd.Auxiliary = br.ReadDouble();
+                    urd.Auxiliary = urd.Auxs[0] = br.ReadDouble(); // 1.4 이후와 같이 Auxs[0] 에도
                     urd.Temperature = br.ReadDouble();
                     urd.Ocp = br.ReadDouble();
                 }
@@ -352,7 +352,7 @@ namespace LantaDor.Data
                     urd.DischargeQ = br.ReadDouble();
                     urd.ChargeE = br.ReadDouble();
                     urd.DischargeE = br.ReadDouble();
-                    urd.Auxiliary = br.ReadDouble();
+                    urd.Auxiliary = urd.Auxs[0] = br.ReadDouble(); // 1.4 이후와 같이 Auxs[0] 에도
                     urd.Temperature = br.ReadDouble();
                     urd.Ocp = br.ReadDouble();
                     var reservedData = br.ReadInt64();
@@ -378,7 +378,7 @@ namespace LantaDor.Data
                     urd.DischargeQ = br.ReadDouble();
                     urd.ChargeE = br.ReadDouble();
                     urd.DischargeE = br.ReadDouble();
-                    urd.Auxiliary = br.ReadDouble();
+                    urd.Auxiliary = urd.Auxs[0] = br.ReadDouble(); // 1.4 이후와 같이 Auxs[0] 에도
                     urd.Temperature = br.ReadDouble();
                     urd.Ocp = br.ReadDouble();
                 }
@@ -408,7 +408,8 @@ namespace LantaDor.Data
                     sufd = (stUnitFileData)CoSerialize.ByteArrToStruct<stUnitFileData>(CoCompress.DeflateDeCompress(byteArr));
                     urd.SetData(sufd);
                 }
-                else if (_dataHeaderBase.Version == "1.6.0.0")
+                // Import 도 1.6 과 같이 읽는다 (분기가 없으면 스트림이 그대로라 읽기 루프가 끝나지 않음)
+                else if (_dataHeaderBase.Version == "1.6.0.0" || _dataHeaderBase.Version == "Import")
                 {
                     int nSize = Marshal.SizeOf(typeof(stCoSampleData));                  
                     byte[] typeDate = new byte[nSize];

@@ -476,9 +476,8 @@ namespace LantaDor.Data {
                 else
                 {
                     UnitRawData rd;
-                    // ReadBinary returns 0 for a sample and -2 at the end. On -1, Read() consumes
-                    // the next object and its result is discarded, so a tail met in this phase
-                    // does not set Tail.
+                    // ReadBinary returns 0 for a sample, -1 at the end of the stream and -2/-3 on a
+                    // read error.
                     int ret = ReadBinary(out rd);
 
                     if (ret == 0)
@@ -498,9 +497,12 @@ namespace LantaDor.Data {
                     }
                     else if (ret == -1)
                     {
-                        Read();
+                        // 레코드 뒤의 DataFileTail 은 보관하고, 없으면 끝
+                        var tail = Read() as DataFileTail;
+                        if (tail == null) break;
+                        Tail = tail;
                     }
-                    else if (ret == -2) // End
+                    else // -2, -3: 읽기 오류
                     {
                         break;
                     }
@@ -656,9 +658,12 @@ namespace LantaDor.Data {
                     }
                     else if (ret == -1)
                     {
-                        Read();
+                        // 레코드 뒤의 DataFileTail 은 보관하고, 없으면 끝
+                        var tail = Read() as DataFileTail;
+                        if (tail == null) break;
+                        Tail = tail;
                     }
-                    else if (ret == -2) // End
+                    else // -2, -3: 읽기 오류
                     {
                         break;
                     }

@@ -288,13 +288,13 @@ namespace LantaDor.Data
 			ourgdList = new List<UnitReportGeneralData>();
 			ourcdList = new List<UnitReportCycleData>();
 
-			// The first false return stops the loop. A repeated or earlier TestTime, or an
-			// exception, drops every record after it.
+			// A false return (a repeated or earlier TestTime, or an exception) skips that record
+			// only, as in the 1200/1600 loops.
 			foreach (UnitRawDataBase rd in this._rdList)
 			{
 				UnitReportGeneralData od;
 				UnitReportCycleData oc;
-				if (AnalysisWrd1000(rd, out od, out oc) == false) break;
+				if (AnalysisWrd1000(rd, out od, out oc) == false) continue;
 				if (od != null) ourgdList.Add(od);
 				if (oc != null) ourcdList.Add(oc);
 			}
@@ -525,13 +525,12 @@ namespace LantaDor.Data
 			ourgdList = new List<UnitReportGeneralData>();
 			ourcdList = new List<UnitReportCycleData>();
 
-			// Same as AnalysisWrd1000: the first false return stops the loop and drops the
-			// remaining records.
+			// Same as AnalysisWrd1000: a false return skips that record only.
 			foreach (UnitRawDataBase rd in this._rdList)
 			{
 				UnitReportGeneralData od;
 				UnitReportCycleData oc;
-				if (AnalysisWrd1100(rd, out od, out oc) == false) break;
+				if (AnalysisWrd1100(rd, out od, out oc) == false) continue;
 				if (od != null) ourgdList.Add(od);
 				if (oc != null) ourcdList.Add(oc);
 			}

@@ -890,7 +890,8 @@ namespace LantaDor.Data
                 // The flag is cleared only after CalcDq has used it, so only the first row of a
                 // total step passes true.
                 _ChangeStep = false;
-                _PrevVolt = avgV;
+                // 다음 샘플의 사다리꼴 평균에 쓰일 이전 샘플 전압
+                _PrevVolt = urd.Voltage;
 
                 if (_UnitC)
                     ourgd.ConvertUnitC();              

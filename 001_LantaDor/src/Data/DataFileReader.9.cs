@@ -249,6 +249,7 @@ namespace LantaDor.Data
                     rawdata = ReadWrdRawDatas1300();
                     break;
                 case "1.6.0.0":
+                case "Import":
                     rawdata = ReadWrdRawDatas1600();
                     break;
             }

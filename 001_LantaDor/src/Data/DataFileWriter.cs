@@ -102,7 +102,8 @@ namespace LantaDor.Data
         {
             try
             {
-                if (!Directory.Exists(Path.GetDirectoryName(filename)))
+                // 폴더 없는 파일명(현재 폴더)은 만들 폴더가 없다
+                if (Path.GetDirectoryName(filename) != "" && !Directory.Exists(Path.GetDirectoryName(filename)))
                 {
                     // Determine whether the directory exists.                    
                     // Try to create the directory.
@@ -131,6 +132,8 @@ namespace LantaDor.Data
                 _fileStream = File.Open(filename, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite);
                 res = ReadHeader();
                 _fileStream.Position = _dataHeaderBase.HeaderSize;
+                // 파일에 이미 있는 Data 수부터 센다 (DataFinalize 가 헤더에 기록한 값)
+                DataCount = _dataHeaderValues.DataCount;
             }
             catch (Exception)
             {
@@ -403,8 +406,8 @@ namespace LantaDor.Data
 				switch (_FileType)
 				{
 					case DataFileReader.eFileType.WRD:
-						WriteBinaryData((UnitRawData)data, _dataHeaderBase.Version);
-						break;
+						// 쓰기 실패를 그대로 돌려준다
+						return WriteBinaryData((UnitRawData)data, _dataHeaderBase.Version);
 					case DataFileReader.eFileType.RFD:
 						WriteData(((UnitRfdData)data).RfdData);
 						break;
@@ -711,7 +714,8 @@ namespace LantaDor.Data
             {
                 BinaryWriter bw = new BinaryWriter(_fileStream);
 
-                stUnitFileData unitFileData = new stUnitFileData(127, urd);
+                // 1.4 는 stUnitFileDataOld, 1.5 는 stUnitFileData (ReadBinary 의 버전별 구조체)
+                object unitFileData = _dataHeaderBase.Version == "1.4.0.0" ? (object)new stUnitFileDataOld(127, urd) : new stUnitFileData(127, urd);
                 byte[] rawData = CoCompress.DeflateCompress(CoSerialize.StructureToByteArray(unitFileData));
                 bw.Write(rawData.Length);
                 _fileStream.Write(rawData, 0, rawData.Length);
@@ -747,9 +751,14 @@ namespace LantaDor.Data
             {
                 res = WriteBinaryData1300(urd);
             }
-            else
+            else if (_dataHeaderBase.Version == "1.4.0.0" || _dataHeaderBase.Version == "1.5.0.0")
             {
                 res = WriteBinaryData1400(urd);
+            }
+            else
+            {
+                // 1.6 (및 Import) 는 stCoSampleData 를 압축 없이 기록한다
+                res = WriteBinaryData(new stCoSampleData(urd, _dataHeaderValues.IRangeString.IndexOf(urd.IRangeString)));
             }
 
             return res;
@@ -797,9 +806,14 @@ namespace LantaDor.Data
             {
                 res = WriteBinaryData1300(urd);
             }
-            else
+            else if (version == "1.4.0.0" || version == "1.5.0.0")
             {
                 res = WriteBinaryData1400(urd);
+            }
+            else
+            {
+                // 1.6 (및 Import) 는 stCoSampleData 를 압축 없이 기록한다
+                res = WriteBinaryData(new stCoSampleData(urd, _dataHeaderValues.IRangeString.IndexOf(urd.IRangeString)));
             }
 
             return res;

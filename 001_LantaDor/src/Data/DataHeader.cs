@@ -19,11 +19,11 @@ namespace LantaDor.Data
 
         public DataHeader()
         {
-            // -1 marks "not written yet", and DataHeaderValues turns a negative EndTime into
-            // MaxValue. PauseTime keeps 0, which is not negative, so it converts to
-            // DateTime.MinValue instead.
+            // -1 marks "not written yet", and DataHeaderValues turns a negative EndTime or
+            // PauseTime into MaxValue.
             DataCount = -1;
             EndTime = -1;
+            PauseTime = -1;
 
             ColumnList = new List<UnitDataInfor>();
 

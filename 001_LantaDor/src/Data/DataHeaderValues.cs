@@ -85,10 +85,10 @@ namespace LantaDor.Data
         }
 
         /// <summary>
-        /// Copies the file header and the data header. IRangeString and SeqDHistoryList are not
-        /// assigned here.
+        /// Copies the file header and the data header. IRangeString and SeqDHistoryList keep the
+        /// defaults of the constructor above (empty list, five empty history entries).
         /// </summary>
-        public DataHeaderValues(DataFileHeader dfh, DataHeader dh)
+        public DataHeaderValues(DataFileHeader dfh, DataHeader dh) : this()
         {
             Model = dfh.Model;
             SIFVersion = dfh.SIFVersion;

@@ -106,8 +106,7 @@ namespace LantaDor.Data
             // does not affect the other.
             dhv.seqDataSet.SeqDataList = this._seqDataSetList[0].SeqDataList.ToList();
 
-            // This replaces the five default history entries with an empty list.
-            dhv.SeqDHistoryList = new List<SeqHistory>();
+            // dhv keeps the five default history entries that ModifyDataHeader fills.
                 
             return dhv;
         }

@@ -42,7 +42,7 @@ namespace LantaDor.Data
         public double Auxiliary { get; set; }
         /// <summary>
         /// Three auxiliary slots are allocated, but file records carry only one, so SetData fills
-        /// index 0 only. Auxiliary is never set there.
+        /// index 0 and Auxiliary with it.
         /// </summary>
         public double[] Auxs { get; set; } = new double[3];
         public double Temperature { get; set; }
@@ -82,7 +82,7 @@ namespace LantaDor.Data
             this.DischargeQ = sufd.DischargeQ;
             this.ChargeE = sufd.ChargeE;
             this.DischargeE = sufd.DischargeE;
-            this.Auxs[0] = sufd.Aux;
+            this.Auxiliary = this.Auxs[0] = sufd.Aux;
             this.Temperature = sufd.Temperature;
             this.Ocp = sufd.Ocp;
 
@@ -120,7 +120,7 @@ namespace LantaDor.Data
             this.DischargeQ = sufd.DischargeQ;
             this.ChargeE = sufd.ChargeE;
             this.DischargeE = sufd.DischargeE;
-            this.Auxs[0] = sufd.Aux;
+            this.Auxiliary = this.Auxs[0] = sufd.Aux;
             this.Temperature = sufd.Temperature;
             this.Ocp = sufd.Ocp;
 

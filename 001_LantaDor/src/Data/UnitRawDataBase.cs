@@ -171,7 +171,7 @@ namespace LantaDor.Data
             {
                 if (RawData is UnitRawData)
                 {
-                    ((UnitRawData)RawData).Auxiliary = value;
+                    // Auxiliary 는 Aux 0 이므로 여기서 바꾸지 않는다
                     if ((((UnitRawData)RawData).Auxs != null) && (((UnitRawData)RawData).Auxs.Length > 1))
                     {
                         ((UnitRawData)RawData).Auxs[1] = value;
@@ -227,7 +227,7 @@ namespace LantaDor.Data
             {
                 if (RawData is UnitRawData)
                 {
-                    ((UnitRawData)RawData).Auxiliary = value;
+                    // Auxiliary 는 Aux 0 이므로 여기서 바꾸지 않는다
                     if ((((UnitRawData)RawData).Auxs != null) && (((UnitRawData)RawData).Auxs.Length > 2))
                     {
                         ((UnitRawData)RawData).Auxs[2] = value;

@@ -31,5 +31,34 @@ namespace LantaDor.Data
         public double OCP;
         public eCoCtrlStatus CtrlStatus;
         public double CtrlValue;
+
+        /// <summary>
+        /// DataFileReader.ReadBinary 의 1.6 변환의 역: Step 과 CtrlType 을 StepIndex 에 묶고, IRangeIndex 는 헤더 IRangeString 의 Index
+        /// </summary>
+        public stCoSampleData(UnitRawData urd, int iRangeIndex)
+        {
+            Channel = urd.Channel;
+            TickCount = urd.TestTime.Ticks;
+            StepTickCount = urd.StepTime.Ticks;
+            CycleTickCount = urd.CycleTime.Ticks;
+            StepIndex = (uint)(urd.StepIndex & 0xFF) | ((uint)urd.CtrlType << 8);
+            TotalStep = (uint)urd.TotalStep;
+            CycleIndex = (uint)urd.CycleIndex;
+            RunStatus = urd.RunStatus;
+            RunningStatus = urd.RunningStatus;
+            CellStatus = urd.CellStatus;
+            IRangeIndex = iRangeIndex;
+            Voltage = urd.Voltage;
+            Current = urd.Current;
+            ChargeQ = urd.ChargeQ;
+            DischargeQ = urd.DischargeQ;
+            ChargeE = urd.ChargeE;
+            DischargeE = urd.DischargeE;
+            AuxVolt = urd.Auxs[0];
+            Temperature = urd.Temperature;
+            OCP = urd.Ocp;
+            CtrlStatus = urd.CtrlStatus;
+            CtrlValue = urd.CtrlValue;
+        }
     }
 }
