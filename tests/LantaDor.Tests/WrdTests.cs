@@ -113,21 +113,25 @@ namespace LantaDor.Tests
             return r.UrdbList;
         }
 
-        // Job 1: write (bare file name), schedule change, pause, reopen and append, finish.
+        // Job 1: write (bare file name, default header version), schedule change, pause, reopen and append, finish.
         [Fact]
         public void Write_ModifyHeader_Finalize_Append()
         {
+            var w = new DataFileWriter(0, DataFileReader.eFileType.WRD);
             string cwd = Environment.CurrentDirectory;
             try
             {
                 Environment.CurrentDirectory = _dir;
-                var w = NewWriter("job1.wrd", "1.6.0.0");
-                foreach (var r in Rows(3)) Assert.True(w.WriteData(r));
-                Assert.True(w.ModifyDataHeader(Schedule("next.sch")));
-                Assert.True(w.DataFinalize(eCoDevRunStatus.Paused));
-                w.Close();
+                Assert.True(w.Create("job1.wrd"));
             }
             finally { Environment.CurrentDirectory = cwd; }
+            w.DataHeaderValues = Header();
+            Assert.True(w.WriteHeader());
+            Assert.Equal("1.6.0.0", w.DataHeaderBase.Version);
+            foreach (var r in Rows(3)) Assert.True(w.WriteData(r));
+            Assert.True(w.ModifyDataHeader(Schedule("next.sch")));
+            Assert.True(w.DataFinalize(eCoDevRunStatus.Paused));
+            w.Close();
             string path = Path.Combine(_dir, "job1.wrd");
             var h = DataFileReader.GetDataFileHeader(path);
             Assert.Equal(3, h.DataCount);
