@@ -52,7 +52,7 @@ namespace LantaDor.Tests
             {
                 Channel = 1, TestTime = t, StepTime = t, CycleTime = t, StepIndex = 1, TotalStep = 1, CycleIndex = cycle,
                 RunStatus = DataFile.eDevRunStatus.Running, CellStatus = DataFile.eCellStatus.CHG, IRangeString = "1A",
-                Voltage = volt == 0 ? 3.6 + 0.01 * i : volt, Current = curr, ChargeQ = 0.01 * (i + 1), Auxiliary = 0.5, Temperature = 25, Ocp = 3.5,
+                Voltage = volt == 0 ? 3.6 + 0.01 * i : volt, Current = curr, ChargeQ = 0.01 * (i + 1), ChargeE = 0.037 * (i + 1), Auxiliary = 0.5, Temperature = 25, Ocp = 3.5,
             };
             urd.Auxs[0] = 0.5;
             return urd;
@@ -180,7 +180,7 @@ namespace LantaDor.Tests
                 Assert.Equal(25, g[i].Temperature);
                 Assert.Equal("1A", g[i].Range);
                 Assert.True(g[i].ChgQ > 0);
-                if (version != "1.1.0.0") Assert.Equal(0.01 * (i + 1), g[i].ChgQ, 9);
+                if (version != "1.1.0.0") Assert.Equal((Math.Round(0.01 * (i + 1), 9), Math.Round(0.037 * (i + 1), 9)), (Math.Round(g[i].ChgQ, 9), Math.Round(g[i].ChgWh, 9)));
             }
             Assert.Equal(g[4].AccQ * 3600, ReadAll(path, true).g[4].AccQ, 6);
         }
