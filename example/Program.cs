@@ -34,8 +34,11 @@ class Program
         UnitReportGeneralData g;
         UnitReportCycleData c;
         UnitSMEisData e;
-        while (reader.ReadDatas(out g, out c, out e, true) != -1)
+        int ret;
+        do
         {
+            // 마지막 Cycle 요약은 -1 과 함께 전달된다.
+            ret = reader.ReadDatas(out g, out c, out e, true);
             if (g != null)
                 Console.WriteLine("row   t={0} cycle={1} step={2} V={3:F4} I={4:F4} Q={5:F6}", g.TestTime, g.CycleNo, g.StepNo, g.Voltage, g.Current, g.AccQ);
             if (c != null)
@@ -43,6 +46,7 @@ class Program
             if (e != null)
                 Console.WriteLine("eis   f={0} Zre={1} Zim={2}", e.Frequency, e.Zre, e.Zim);
         }
+        while (ret != -1);
         reader.Close();
         return 0;
     }
