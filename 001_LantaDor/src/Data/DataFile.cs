@@ -329,7 +329,7 @@ namespace LantaDor.Data
                     if (_vData.Count >= sampleNo)
                     {
                         double l = (double)os[0];
-                        int n = (_vData.Count - 2) / 2;
+                        int n = (_vData.Count - 1) / 2;
 
                         double sum = 0;
                         int j = 1;
@@ -339,7 +339,7 @@ namespace LantaDor.Data
                             j = j + 2;
                         }
                         r = sum / n;
-                        isHppc = true;
+                        isHppc = n > 0;
                     }
                 }
             }
@@ -548,6 +548,7 @@ namespace LantaDor.Data
                         urgd.AccQ /= 3600;
                         urgd.ChgQ /= 3600;
                         urgd.DchgQ /= 3600;
+                        urgd.StepAbsQ /= 3600;
                     }
                     else if (!dhv.UnitCoulomb && unitCoulomb)
                     {
@@ -556,6 +557,7 @@ namespace LantaDor.Data
                         urgd.AccQ *= 3600;
                         urgd.ChgQ *= 3600;
                         urgd.DchgQ *= 3600;
+                        urgd.StepAbsQ *= 3600;
                     }
                     urgdList.Add((UnitReportGeneralData)objList[i]);
                 }

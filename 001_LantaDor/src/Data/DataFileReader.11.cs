@@ -160,13 +160,15 @@ namespace LantaDor.Data {
                 if (ret != -2 && reportData != null)
                     t_QReport.Add(reportData);
 
-                // An EIS record adds a sample to the time, step, cycle, voltage, current, aux,
-                // temperature and OCP lists. It adds nothing to the range, rest or x-series lists.
-                // Once an EIS record is seen, index i in CurrentRanges, Rest and the x arrays
-                // therefore refers to the i-th general record, not to the i-th entry of TestTime.
+                // An EIS record adds a sample to every list: its range, not-rest and NaN in the
+                // x-series lists, so index i refers to the same sample in all arrays.
                 if (ret != -2 && smEisData != null)
                 {
                     t_EisReport.Add(smEisData);
+                    t_range.Add(smEisData.Setting);
+                    t_rest.Add(false);
+                    foreach (var x in new[] { t_pwr, t_load, t_accQ, t_absQ, t_accAbsQ, t_accWh, t_chgPwr, t_dchgPwr, t_chgQ, t_dchgQ, t_chgWh, t_dchgWh })
+                        x.Add(double.NaN);
                     t_testTime.Add(smEisData.TestTime.TotalSeconds);
                     t_stepTime.Add(smEisData.StepTime.TotalSeconds);
                     t_cycleTime.Add(smEisData.CycleTime.TotalSeconds);

@@ -113,8 +113,8 @@ namespace LantaDor.Data
             // basis.
             ourcd.ChgVAvg = (_prevChgQ == 0) ? 0.0000 : (_PrevChgVAvg / _prevChgQ);
             ourcd.DChgVAvg = (_prevDchgQ == 0) ? 0.0000 : (_PrevDchgVAvg / _prevDchgQ);
-            // VAvg is the plain mean of the two side averages, not weighted by sample counts.
-            ourcd.VAvg = ((ourcd.ChgVAvg + ourcd.DChgVAvg) / 2);
+            // VAvg is the plain mean of the two side averages, or the one side that has samples.
+            ourcd.VAvg = _CycChgDataCnt == 0 ? ourcd.DChgVAvg : _CycDchgDataCnt == 0 ? ourcd.ChgVAvg : ((ourcd.ChgVAvg + ourcd.DChgVAvg) / 2);
             ourcd.ChgLastV = _PrevChgLastV;
             ourcd.DChgLastV = _PrevDchgLastV;
             ourcd.ChgQs = (seqData.Report.CellWeight == 0) ? 0.0000 : (_prevChgQ / seqData.Report.CellWeight);
@@ -524,9 +524,10 @@ namespace LantaDor.Data
                         {
                             var stdrct = (double)arg[0];
                             // Index 0 is skipped and voltages are paired as (1,2), (3,4), and so
-                            // on. With 6 voltages, inc is 2. With 4.00, 3.95, 4.01, 3.96 at
+                            // on. With 5 or 6 voltages, inc is 2. With 4.00, 3.95, 4.01, 3.96 at
                             // indexes 1 to 4 and stdrct 0.5, the result is (0.1 + 0.1) / 2 = 0.1.
-                            var inc = (irData.Count - 2) / 2;
+                            var inc = (irData.Count - 1) / 2;
+                            if (inc == 0) continue;
                             var total = 0.0;
                             var result = 0.0;
                             for (int i = 1, j = 0; j < inc; j++, i += 2)
@@ -785,7 +786,7 @@ namespace LantaDor.Data
                 _PrevMinV = Math.Min(_PrevMinV, usd.voltage);
 
 
-                SetChgDchgValue(usd.ampere, usd.voltage, power);
+                SetChgDchgValue(usd.ampere, usd.voltage, power, delCurrQ);
 
                 // These flags are cleared only after CalcAvgI and CalcPrevV have used them for
                 // this record.

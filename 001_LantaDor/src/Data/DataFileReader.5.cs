@@ -197,7 +197,7 @@ namespace LantaDor.Data
                 this._PrevMaxV = Math.Max(this._PrevMaxV, sm.voltage);
                 this._PrevMinV = Math.Min(this._PrevMinV, sm.voltage);
 
-                this.SetChgDchgValue(sm.ampere, sm.voltage, pwr);
+                this.SetChgDchgValue(sm.ampere, sm.voltage, pwr, chChgQ);
 
                 // The first flags are cleared here, so the next sample is averaged against this
                 // one.
@@ -437,7 +437,7 @@ namespace LantaDor.Data
                 this._PrevMaxV = Math.Max(this._PrevMaxV, raw.Voltage);
                 this._PrevMinV = Math.Min(this._PrevMinV, raw.Voltage);
 
-                this.SetChgDchgValue(raw.Current, raw.Voltage, pwr);
+                this.SetChgDchgValue(raw.Current, raw.Voltage, pwr, chChgQ);
 
                 this._FirstCycData = false;
                 this._FirstStepData = false;
@@ -666,7 +666,7 @@ namespace LantaDor.Data
                 this._PrevMaxV = Math.Max(this._PrevMaxV, raw.Voltage);
                 this._PrevMinV = Math.Min(this._PrevMinV, raw.Voltage);
 
-                this.SetChgDchgValue(raw.Current, raw.Voltage, pwr);
+                this.SetChgDchgValue(raw.Current, raw.Voltage, pwr, chChgQ);
 
                 this._FirstCycData = false;
                 this._FirstStepData = false;
@@ -884,6 +884,8 @@ namespace LantaDor.Data
                 // 1.250 after 1.200 gives 0.050. After a cycle change _prevChgQ is 0, so the first
                 // deltaQ equals the whole ChargeQ.
                 double deltaQ = raw.Current >= 0 ? Math.Abs(raw.ChargeQ - _prevChgQ) : Math.Abs(raw.DischargeQ - _prevDchgQ);
+                // Trapezoid voltage times |deltaQ|, as the 4-argument SetChgDchgValue adds it.
+                double qVolt = (raw.Voltage + this._PrevVolt) / 2 * Math.Abs(deltaQ);
 				// Net and energy totals use the absolute values from the record, so the sign
 				// convention of the stored discharge values does not matter.
 				double accQ = this._PrevAccQ + (Math.Abs(raw.ChargeQ) - Math.Abs(raw.DischargeQ));
@@ -995,14 +997,14 @@ namespace LantaDor.Data
 					// Charge and discharge counters and voltage sums are updated here directly
 					// rather than through SetChgDchgValue. Rest samples do not enter them.
 					this._CycChgDataCnt++;
-					this._PrevChgVAvg += raw.Voltage;
+					this._PrevChgVAvg += qVolt;
 					this._PrevChgLastV = raw.Voltage;
 					this._PrevChgPwr = pwr;
 				}
 				else if (raw.Current < 0)                             
 				{
 					this._CycDchgDataCnt++;
-					this._PrevDchgVAvg += raw.Voltage;
+					this._PrevDchgVAvg += qVolt;
 					this._PrevDchgLastV = raw.Voltage;
 					this._PrevDchgPwr = pwr;
 				}

@@ -586,7 +586,7 @@ namespace LantaDor.Data
                 _PrevMinV = Math.Min(_PrevMinV, urd.voltage);
 
 
-                SetChgDchgValue(urd.ampere, urd.voltage, dPwr);
+                SetChgDchgValue(urd.ampere, urd.voltage, dPwr, ccq);
 
                 // The flags are cleared only after the row is fully processed, so only the first
                 // row of a step or cycle is marked.

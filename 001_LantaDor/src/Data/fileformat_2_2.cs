@@ -173,7 +173,7 @@ namespace LantaDor.Data
         }
 
         /// <summary>
-        /// Auxs is left null on this path, and only the single Auxiliary value is filled.
+        /// Auxs is handed on from the raw record, as the readers do.
         /// </summary>
         public UnitReportGeneralData(UnitRawData urdata)
         {
@@ -187,6 +187,7 @@ namespace LantaDor.Data
             this.Current = urdata.Current;
             this.Voltage = urdata.Voltage;
             this.Auxiliary = urdata.Auxiliary;
+            this.Auxs = urdata.Auxs;
             this.Temperature = urdata.Temperature;
             this.Ocp = urdata.Ocp;
             this.Range = urdata.IRangeString;
@@ -200,11 +201,12 @@ namespace LantaDor.Data
 
         /// <summary>
         /// Auxs always gets three entries here. Auxiliary repeats AuxV1 so that readers of the
-        /// single value keep working. IR, FileNo, TotalStep and the per-direction charge fields
-        /// keep their defaults.
+        /// single value keep working. IR is NaN as in the other constructors; FileNo, TotalStep and
+        /// the per-direction charge fields keep their defaults.
         /// </summary>
         public UnitReportGeneralData(GridGenRowData ggrd)
         {
+            IR = Double.NaN;
             Auxs = new double[3];
 
             this.TestTime = ggrd.TestTime;
@@ -240,6 +242,7 @@ namespace LantaDor.Data
             AccAbsQ *= 3600;
             ChgQ *= 3600;
             DchgQ *= 3600;
+            StepAbsQ *= 3600;
             DVDQ *= 3600;
         }
 
@@ -254,6 +257,7 @@ namespace LantaDor.Data
             AccAbsQ /= 3600;
             ChgQ /= 3600;
             DchgQ /= 3600;
+            StepAbsQ /= 3600;
             DVDQ /= 3600;
         }
 
