@@ -231,6 +231,21 @@ namespace LantaDor.Tests
             AssertCycles(r.QReport.ToList());
         }
 
+        [Fact]
+        public void OpenRead_EisRowsKeepArraysAligned()
+        {
+            string path = Path.Combine(_dir, "e.z#");
+            File.WriteAllText(path, "Task: GEIS\nIRANGE: 1A\n\n1\t0\t3\t-4\t0\t0\t0\t5\t0\t1000\n2\t0\t6\t-8\t0\t0\t0\t10\t0\t100\n");
+            var r = new DataFileReader();
+            Assert.True(r.OpenRead(path));
+            r.Close();
+            Assert.Equal(2, r.EisReport.Length);
+            Assert.Equal(2, r.TestTime.Length);
+            Assert.Equal(2, r.CurrentRanges.Length);
+            Assert.Equal(new[] { false, false }, r.Rest);
+            Assert.All(new[] { r.xPowers, r.xAccumulateQ, r.xChargeQ, r.xDischargeEnergy }, x => Assert.Equal(new[] { double.NaN, double.NaN }, x));
+        }
+
         static List<object> RawObjects() => Rows(DchgV, stepStartRows: true).Cast<object>().ToList();
 
         [Fact]
