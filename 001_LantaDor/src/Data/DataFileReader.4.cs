@@ -775,7 +775,8 @@ namespace LantaDor.Data
 
                 _PrevCycTime = usd.CycleTime;
                 _PrevCurr = usd.ampere;
-                // This stores the value from CalcPrevV, not the raw voltage.
+                // The value from CalcPrevV is the trapezoid's previous voltage in SetChgDchgValue;
+                // the raw voltage is kept for the next record after that call.
                 _PrevVolt = prevVVal;
                 _prevChgQ = currChQ;
                 _prevDchgQ = currDchQ;
@@ -787,6 +788,7 @@ namespace LantaDor.Data
 
 
                 SetChgDchgValue(usd.ampere, usd.voltage, power, delCurrQ);
+                _PrevVolt = usd.voltage;
 
                 // These flags are cleared only after CalcAvgI and CalcPrevV have used them for
                 // this record.

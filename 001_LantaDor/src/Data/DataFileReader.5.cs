@@ -198,6 +198,7 @@ namespace LantaDor.Data
                 this._PrevMinV = Math.Min(this._PrevMinV, sm.voltage);
 
                 this.SetChgDchgValue(sm.ampere, sm.voltage, pwr, chChgQ);
+                this._PrevVolt = sm.voltage;
 
                 // The first flags are cleared here, so the next sample is averaged against this
                 // one.
@@ -438,6 +439,7 @@ namespace LantaDor.Data
                 this._PrevMinV = Math.Min(this._PrevMinV, raw.Voltage);
 
                 this.SetChgDchgValue(raw.Current, raw.Voltage, pwr, chChgQ);
+                this._PrevVolt = raw.Voltage;
 
                 this._FirstCycData = false;
                 this._FirstStepData = false;
@@ -667,6 +669,7 @@ namespace LantaDor.Data
                 this._PrevMinV = Math.Min(this._PrevMinV, raw.Voltage);
 
                 this.SetChgDchgValue(raw.Current, raw.Voltage, pwr, chChgQ);
+                this._PrevVolt = raw.Voltage;
 
                 this._FirstCycData = false;
                 this._FirstStepData = false;

@@ -570,8 +570,8 @@ namespace LantaDor.Data
                 //before값 정리
                 _PrevCycTime = urd.CycleTime;
                 _PrevCurr = urd.ampere;
-                // _PrevVolt keeps the averaged voltage, not the raw one, and the next row's
-                // CalcPrevV reads it.
+                // _PrevVolt holds CalcPrevV's value for the trapezoid in SetChgDchgValue below, and
+                // the raw voltage after it for the next row's CalcPrevV.
                 _PrevVolt = avgV;
 
 
@@ -587,6 +587,7 @@ namespace LantaDor.Data
 
 
                 SetChgDchgValue(urd.ampere, urd.voltage, dPwr, ccq);
+                _PrevVolt = urd.voltage;
 
                 // The flags are cleared only after the row is fully processed, so only the first
                 // row of a step or cycle is marked.
