@@ -857,8 +857,8 @@ namespace LantaDor.Data {
         }
         #endregion
         /// <summary>
-        /// This adds plain voltages; dividing a sum by its counter gives an arithmetic mean of the
-        /// charge or discharge voltages.
+        /// This adds plain voltages. SetWrdCycleData divides the sums by charge, so a reader that
+        /// builds cycle summaries calls the four-argument overload instead.
         /// </summary>
         private void SetChgDchgValue(double current, double voltage, double power)
         {
