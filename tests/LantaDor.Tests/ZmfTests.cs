@@ -142,6 +142,9 @@ namespace LantaDor.Tests
                 Assert.Equal(new[] { 0.0, 1.0, 2.0 }, r.UsedList.Select(x => Math.Round(x.AbsQ, 9)));
                 Assert.Equal(new[] { 0.0, 1.0, 1.0 }, r.UrgdList.Select(x => Math.Round(x.StepAbsQ, 9)));
                 Assert.Equal(3.05, r.UrgdList[0].Auxs[5], 9);
+                // an EIS row of the list path edits the record it came from
+                r.UsedList[1].ZRE = 9.5;
+                Assert.Equal(9.5, ((ZmfData)r.UrdbList[1].RawData).RawData.real);
             }
             finally { r.Close(); }
         }

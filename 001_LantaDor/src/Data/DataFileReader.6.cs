@@ -249,6 +249,7 @@ namespace LantaDor.Data
                 }
 
                 oused.RawDataBase = urdb;
+                oused.ZSharpData = item;
 
                 result = true;
             }
@@ -302,6 +303,7 @@ namespace LantaDor.Data
 
                 oused = new UnitSMEisData(zmf.RawData);
                 oused.RawDataBase = urdb;
+                oused.ZmfData = zmf;
 
 
                 //WDF 타입 1번, 12번 파일의 경우 Total Step 정보가 없어, 자체 카운팅을 통해 추가함.
