@@ -813,7 +813,6 @@ namespace LantaDor.Data
                 double dPwr = urd.Voltage * urd.Current;
                 double dLoad = urd.Current == 0.0 ? 0 : urd.Voltage / urd.Current;
                 double avgI = CalcAvgI(_FirstStepData, _FirstCycData, urd.Current, _PrevCurr);
-                double avgV = CalcPrevV(_FirstStepData, _FirstCycData, urd.Current, _PrevCurr, urd.Voltage, _PrevVolt);
 
                 double ccq = avgI * dSubTime;
                 double ccq_chg = urd.Current > 0 ? _prevChgQ + ccq : _prevChgQ;

@@ -726,7 +726,6 @@ namespace LantaDor.Data
                 double Load = urd.ampere == 0 ? 0 : urd.voltage / urd.ampere;
 
                 double curqI = CalcAvgI(_FirstStepData, _FirstCycData, urd.ampere, _PrevCurr);
-                double prevOCV = CalcPrevV(_FirstStepData, _FirstCycData, urd.ampere, _PrevCurr, urd.voltage, _PrevVolt);
                 // Charge comes from integrating current over time. Example: 2 A for 0.008333 h
                 // gives 0.016667 Ah.
                 double Dq = curqI * HourTime;
@@ -777,7 +776,7 @@ namespace LantaDor.Data
 
                 SetChgDchgValue(urd.ampere, urd.voltage, Power, Dq);
 
-                // The first-record flags are cleared after use, so CalcAvgI and CalcPrevV see them
+                // The first-record flags are cleared after use, so CalcAvgI sees them
                 // only on the first record of a step or cycle.
                 _FirstCycData = false;
                 _FirstStepData = false;
