@@ -104,6 +104,12 @@ namespace LantaDor.Tests
             r.Analysis();
             AssertRows(r.UsedList);
             r.Close();
+
+            r = Open(path);
+            var raws = new List<UnitSMEisData>();
+            for (object o; (o = r.ReadRawDatas()) != null;) { var z = Assert.IsType<ZSharpData>(o); raws.Add(new UnitSMEisData(0, z.Freq, z.Zre, z.Zimg)); }
+            AssertRows(raws);
+            r.Close();
         }
 
         [Theory]

@@ -199,8 +199,7 @@ namespace LantaDor.Tests
             finally { c.Close(); }
         }
 
-        [Fact]
-        public void Read_OldLayout1100()
+        string WriteOld()
         {
             string path = Path.Combine(_dir, "old.zmf");
             var head = new stResHeader1100 { mInfo = Info(1), inf_sif = Sif(1), inf_sifch = Sif(9) };
@@ -215,8 +214,13 @@ namespace LantaDor.Tests
                 }));
             }
             File.WriteAllBytes(path, buf.ToArray());
+            return path;
+        }
 
-            var r = Open(path);
+        [Fact]
+        public void Read_OldLayout1100()
+        {
+            var r = Open(WriteOld());
             try
             {
                 Assert.Equal("1.1.0.0", r.Version);
@@ -228,6 +232,25 @@ namespace LantaDor.Tests
                 Assert.Equal(new[] { 1, 1, 2 }, rows.Select(x => x.g.TotalStep));
             }
             finally { r.Close(); }
+        }
+
+        [Fact]
+        public void CopyOldLayout1100_WritesFileThatReadsBack()
+        {
+            string src = WriteOld(), copy = Path.Combine(_dir, "copy.zmf");
+            var r = Open(src);
+            var w = new DataFileWriter(1, DataFileReader.eFileType.ZMF);
+            try
+            {
+                while (r.ReadDatas() == 0) { }
+                Assert.True(w.Create(copy));
+                w.SmHeader = r.SmHeader;
+                Assert.True(w.WriteHeader());
+                foreach (var u in r.UrdbList) Assert.True(w.WriteData((ZmfData)u.RawData));
+            }
+            finally { w.Close(); r.Close(); }
+
+            Assert.Equal(File.ReadAllBytes(src), File.ReadAllBytes(copy));
         }
     }
 }

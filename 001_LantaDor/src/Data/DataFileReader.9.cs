@@ -615,7 +615,12 @@ namespace LantaDor.Data
             object rawdata = null;
             try
             {
-                string line = _streamReader.ReadLine();
+                // 목록 경로로 한 행을 읽고, 목록에 넣은 ZSharpData 를 꺼내 돌려준다
+                if (ReadZSharpDatas() == 0)
+                {
+                    rawdata = _rdList[_rdList.Count - 1].RawData;
+                    _rdList.RemoveAt(_rdList.Count - 1);
+                }
             }
             catch (EndOfStreamException e)
             {

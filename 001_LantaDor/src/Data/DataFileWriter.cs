@@ -24,6 +24,8 @@ namespace LantaDor.Data
         private DataHeaderValues _dataHeaderValues;
         private RfdHeader _RfdHeader;
         private byte[] _SmHeader;
+        // ZMF 1.0.0.0, 1.1.0.0 헤더면 레코드도 stDefBzaTestData20 으로 쓴다
+        private bool _ZmfOld;
         private List<string> _ZSharpHeader;
         private byte[] _WdfHeader;
         private byte[] _byteHeader;
@@ -224,6 +226,11 @@ namespace LantaDor.Data
                     case DataFileReader.eFileType.ZMF:
                         {
 							ret = WriteHeader(_SmHeader);
+                            if (_FileType == DataFileReader.eFileType.ZMF)
+                            {
+                                stBzaVersion v = CoSerialize.ByteArrToStruct<stBzaVersion>(_SmHeader);
+                                _ZmfOld = v.Major == 1 && (v.Minor == 0 || v.Minor == 1) && v.Revision == 0 && v.Build == 0;
+                            }
                             break;
                         }
                     case DataFileReader.eFileType.ZSharp:
@@ -478,6 +485,12 @@ namespace LantaDor.Data
                 else if (data is ZmfData)
                 {
                     data = ((ZmfData)data).RawData;
+                }
+                // 읽기(DataFileReader.9.cs ReadZmfRawData)의 반대: 없는 vdcrng, Aux 는 버린다
+                if (_ZmfOld && data is stDefBzaTestData d)
+                {
+                    data = new stDefBzaTestData20 { mType = d.mType, TestTime = d.TestTime, nCycle = d.nCycle, CycleTime = d.CycleTime, nTaskNo = d.nTaskNo, TaskTime = d.TaskTime,
+                        iacrng = d.iacrng, fFreq = d.fFreq, real = d.real, img = d.img, Idc = d.Idc, Vdc = d.Vdc, Veoc = d.Veoc, Temperature = d.Temperature };
                 }
 
                 byte[] buf = CoSerialize.StructureToByteArray(data);
