@@ -276,18 +276,20 @@ namespace LantaDor.Tests
             Assert.Equal(3.5, c.DChgLastV, 9);
             Assert.Equal(3.5, c.DchgPwr, 9);
             Assert.Equal(0.5, c.ChgQs, 9);
+            // Each cycle against the first cycle's charge and discharge, though its net charge is 0.
+            Assert.Equal(new[] { 100.0, 100, 100, 100 }, cyc.SelectMany(y => new[] { y.ChgQ_Q0, y.DchgQ_Q0 }).Select(x => Math.Round(x, 9)));
         }
 
         [Fact]
         public void ReportLists_ConvertAhAndCoulombBothWays()
         {
             var dhv = new DataHeaderValues { UnitCoulomb = true };
-            Func<UnitReportGeneralData> g = () => new UnitReportGeneralData { AccQ = 3600, ChgQ = 7200, StepAbsQ = 1800 };
+            Func<UnitReportGeneralData> g = () => new UnitReportGeneralData { AccQ = 3600, ChgQ = 7200, StepAbsQ = 1800, DVDQ = 7200 };
             var ah = DataFile.GetGeneralDataListInReportList(new List<object> { g(), "x" }, dhv, false).Single();
-            Assert.Equal(new[] { 1.0, 2.0, 0.5 }, new[] { ah.AccQ, ah.ChgQ, ah.StepAbsQ });
+            Assert.Equal(new[] { 1.0, 2.0, 0.5, 2.0 }, new[] { ah.AccQ, ah.ChgQ, ah.StepAbsQ, ah.DVDQ });
             dhv.UnitCoulomb = false;
             var cc = DataFile.GetGeneralDataListInReportList(new List<object> { g() }, dhv, true).Single();
-            Assert.Equal(3600 * 1800.0, cc.StepAbsQ);
+            Assert.Equal((3600 * 1800.0, 3600 * 7200.0), (cc.StepAbsQ, cc.DVDQ));
             var cy = DataFile.GetCycleDataListInReportList(new List<object> { new UnitReportCycleData { ChgQ = 2, AccQ_Q0 = 1 } }, dhv, true).Single();
             Assert.Equal(new[] { 7200.0, 3600.0 }, new[] { cy.ChgQ, cy.AccQ_Q0 });
             dhv.UnitCoulomb = true;

@@ -204,12 +204,23 @@ namespace LantaDor.Tests
             Assert.True(w.WriteHeader());
             foreach (var x in src.UrdbList) Assert.True(w.WriteData(x.RawData));
             w.Close();
+            Assert.False(w.WriteData(src.UrdbList[0].RawData));
 
             var l = Records(path);
             Assert.Equal((2f, 4.1f, 0.5f, 0.6f, 30f), (l[0].current, l[0].voltage, l[0].voltage2, l[0].voltage3, l[0].temp));
             Assert.Equal((-3f, 4.2f, 0.7f, 0.8f, 31f), (l[1].current, l[1].voltage, l[1].voltage2, l[1].voltage3, l[1].temp));
             Assert.Equal((0.4f, Recs[2].voltage3), (l[2].voltage2, l[2].voltage3));
             Assert.Equal(Recs.Skip(3), l.Skip(3));
+        }
+
+        [Fact]
+        public void Rfd_ReadHeader_GivesSampleNoAsProductInfo()
+        {
+            var ms = new MemoryStream(File.ReadAllBytes(WriteRfd(Recs)));
+            var r = new DataFileReader();
+            Assert.True(r.OpenMemoryStream(".rfd", ms));
+            ms.Position = 0;
+            Assert.Equal("S01", r.ReadHeader().seqDataSet.SeqDataList[0].Report.ProductInfo);
         }
 
         [Theory]

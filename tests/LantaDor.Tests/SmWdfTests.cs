@@ -83,21 +83,21 @@ namespace LantaDor.Tests
                     {
                         var r = new stDefTestData0();
                         if (eis) { Fill(true, i, ref r.mData.mEis.TestTime, ref r.mData.mEis.CycleTime, ref r.mData.mEis.TaskTime, r.mData.mEis.AUX, out r.mType); r.mData.mEis.Zre = 10 + i; r.mData.mEis.Zim = -1; r.mData.mEis.fFreq = 1000; r.mData.mEis.nCycle = 1; }
-                        else { Fill(false, i, ref r.mData.mNormal.TestTime, ref r.mData.mNormal.CycleTime, ref r.mData.mNormal.TaskTime, r.mData.mNormal.AUX, out r.mType); r.mData.mNormal.Voltage = v; r.mData.mNormal.Ampere = 1; r.mData.mNormal.nCycle = 1; r.mData.mNormal.IR = 60331.12f; }
+                        else { Fill(false, i, ref r.mData.mNormal.TestTime, ref r.mData.mNormal.CycleTime, ref r.mData.mNormal.TaskTime, r.mData.mNormal.AUX, out r.mType); r.mData.mNormal.Voltage = v; r.mData.mNormal.Ampere = 1; r.mData.mNormal.nCycle = 1; r.mData.mNormal.IR = 60331.12f; r.mData.mNormal.nBatStep = 7; }
                         return B(r);
                     }
                 case 1:
                     {
                         var r = new stDefTestData1();
                         if (eis) { Fill(true, i, ref r.mData.mEis.TestTime, ref r.mData.mEis.CycleTime, ref r.mData.mEis.TaskTime, r.mData.mEis.AUX, out r.mType); r.mData.mEis.Zre = 10 + i; r.mData.mEis.Zim = -1; r.mData.mEis.fFreq = 1000; r.mData.mEis.nCycle = 1; }
-                        else { Fill(false, i, ref r.mData.mNormal.TestTime, ref r.mData.mNormal.CycleTime, ref r.mData.mNormal.TaskTime, r.mData.mNormal.AUX, out r.mType); r.mData.mNormal.Voltage = v; r.mData.mNormal.Ampere = 1; r.mData.mNormal.nCycle = 1; r.mData.mNormal.IR = 60331.12f; }
+                        else { Fill(false, i, ref r.mData.mNormal.TestTime, ref r.mData.mNormal.CycleTime, ref r.mData.mNormal.TaskTime, r.mData.mNormal.AUX, out r.mType); r.mData.mNormal.Voltage = v; r.mData.mNormal.Ampere = 1; r.mData.mNormal.nCycle = 1; r.mData.mNormal.IR = 60331.12f; r.mData.mNormal.nBatStep = 7; }
                         return B(r);
                     }
                 default: // WDF
                     {
                         var d = new stDefTestData();
                         if (eis) { Fill(true, i, ref d.mData.mEis.TestTime, ref d.mData.mEis.CycleTime, ref d.mData.mEis.TaskTime, d.mData.mEis.AUX, out d.mType); d.mData.mEis.Zre = 10 + i; d.mData.mEis.Zim = -1; d.mData.mEis.fFreq = 1000; d.mData.mEis.nCycle = 1; }
-                        else { Fill(false, i, ref d.mData.mNormal.TestTime, ref d.mData.mNormal.CycleTime, ref d.mData.mNormal.TaskTime, d.mData.mNormal.AUX, out d.mType); d.mData.mNormal.Voltage = v; d.mData.mNormal.Ampere = 1; d.mData.mNormal.nCycle = 1; d.mData.mNormal.IR = 60331.12f; }
+                        else { Fill(false, i, ref d.mData.mNormal.TestTime, ref d.mData.mNormal.CycleTime, ref d.mData.mNormal.TaskTime, d.mData.mNormal.AUX, out d.mType); d.mData.mNormal.Voltage = v; d.mData.mNormal.Ampere = 1; d.mData.mNormal.nCycle = 1; d.mData.mNormal.IR = 60331.12f; d.mData.mNormal.nBatStep = 7; }
                         return B(new WEM_File_Data { mData = d });
                     }
             }
@@ -215,6 +215,7 @@ namespace LantaDor.Tests
             r.Analysis();
             Assert.Equal(4, r.UrdbList.Count);
             Assert.Equal(new[] { 3.6, 3.8 }, r.UrgdList.Select(x => Math.Round(x.Voltage, 4)));
+            Assert.Equal(new[] { 7, 7 }, r.UrgdList.Select(x => x.FileNo));
             Assert.Equal(new[] { 11.0, 13.0 }, r.UsedList.Select(x => x.Zre));
             Assert.Single(r.UrcdList);
             r.Close();
@@ -281,6 +282,7 @@ namespace LantaDor.Tests
             var r = Open(src);
             while (r.ReadDatas() == 0) { }
             r.Analysis();
+            Assert.Equal(new[] { 7, 7 }, r.UrgdList.Select(x => x.FileNo));
             var w = new DataFileWriter(0, ext == ".wdf" ? DataFileReader.eFileType.WDF : DataFileReader.eFileType.SDO);
             string dst = Path.Combine(_dir, "copy" + ext);
             Assert.True(w.Create(dst));
@@ -326,10 +328,12 @@ namespace LantaDor.Tests
             while (r.ReadDatas() == 0) { }
             var dc = r.UrdbList[0]; var eis = r.UrdbList[1];
             dc.Current = -2; dc.Voltage = 4.2; dc.AUX1 = 7; dc.AUX2 = 8; dc.AUX3 = 9; dc.TEMPERATURE = 25;
-            eis.ZRE = 5; eis.ZIM = -4; eis.VDC = 1.1; eis.IDC = 0.5; eis.AUX2 = 6; eis.TEMPERATURE = 30;
+            // On an EIS record Voltage and Current are its Vdc and Idc, and EOC has no field to set.
+            eis.ZRE = 5; eis.ZIM = -4; eis.Voltage = 1.1; eis.Current = 0.5; eis.EOC = 9; eis.AUX2 = 6; eis.TEMPERATURE = 30;
             var d1 = (stDefTestData1)dc.RawData; var e1 = (stDefTestData1)eis.RawData;
             Assert.Equal((-2f, 4.2f, 7f, 8f, 9f, 25f), (d1.mData.mNormal.Ampere, d1.mData.mNormal.Voltage, d1.mData.mNormal.AUX[0], d1.mData.mNormal.AUX[1], d1.mData.mNormal.AUX[2], d1.mData.mNormal.Temperature));
             Assert.Equal((5f, -4f, 1.1f, 0.5f, 6f, 30f), (e1.mData.mEis.Zre, e1.mData.mEis.Zim, e1.mData.mEis.Vdc, e1.mData.mEis.Idc, e1.mData.mEis.AUX[1], e1.mData.mEis.Temperature));
+            Assert.Equal((1000f, 2f), (e1.mData.mEis.fFreq, e1.mData.mEis.AUX[0]));
             r.Close();
 
             r = Open(Sm(1));
@@ -350,6 +354,8 @@ namespace LantaDor.Tests
             r = Open(Wdf(1));
             while (r.ReadDatas() == 0) { }
             r.Analysis();
+            r.UrgdList[0].SetRawCurrent(-2);
+            Assert.Equal(-2f, ((WEM_File_Data)r.UrdbList[0].RawData).mData.mData.mNormal.Ampere);
             var used = r.UsedList[0];
             used.ZRE = 5; used.ZIM = -4; used.VDC = 1.1; used.IDC = 0.5; used.AUX3 = 6; used.TEMPERATURE = 30;
             var we = ((WEM_File_Data)used.RawDataBase.RawData).mData.mData.mEis;

@@ -168,6 +168,7 @@ namespace LantaDor.Tests
             Assert.True(w.Create(dst));
             Assert.True(w.WriteHeader());
             foreach (var z in zsds) Assert.True(w.WriteData(z));
+            Assert.False(w.WriteData("not a row"));
             w.Close();
 
             Assert.Equal(File.ReadAllLines(src), File.ReadAllLines(dst));

@@ -201,12 +201,14 @@ namespace LantaDor.Data
 
             var dic = DataParse.GetDataByCycle(dataList.Select(s => (UnitRawData)s).ToList());
             double q = 0.0f;
+            double q1 = 0.0f;
+            double q2 = 0.0f;
             if (dic.Count > 1)
             {
                 List<UnitRawData> dataList1 = dic.First().Value;
                 q = DataParse.GetQ(dataList1);
-                double q1 = DataParse.GetChargeQ(dataList1);
-                double q2 = DataParse.GetDisChargeQ(dataList1);
+                q1 = DataParse.GetChargeQ(dataList1);
+                q2 = DataParse.GetDisChargeQ(dataList1);
             }
             IDictionaryEnumerator e = dic.GetEnumerator();
             double accQ = 0;
@@ -224,8 +226,8 @@ namespace LantaDor.Data
 
                 double coulEff = chgQ == 0.0f ? 0.0f : (Math.Abs(dischgQ)) / chgQ * 100;
                 double egyEff = chgEgy == 0.0f ? 0.0f : Math.Abs(dischgEgy) / chgEgy * 100;
-                double dQ0 = q == 0.0f ? 0.0f : Math.Abs(dischgQ / q) * 100;
-                double cQ0 = q == 0.0f ? 0.0f : Math.Abs(chgQ / q) * 100;
+                double dQ0 = q2 == 0.0f ? 0.0f : Math.Abs(dischgQ / q2) * 100;
+                double cQ0 = q1 == 0.0f ? 0.0f : Math.Abs(chgQ / q1) * 100;
                 double maxV = DataParse.GetMaxV(dataCycleList);
                 double minV = DataParse.GetMinV(dataCycleList);
                 double chgVAvg = DataParse.GetChargeVAvg(dataCycleList);
@@ -549,6 +551,7 @@ namespace LantaDor.Data
                         urgd.ChgQ /= 3600;
                         urgd.DchgQ /= 3600;
                         urgd.StepAbsQ /= 3600;
+                        urgd.DVDQ /= 3600;
                     }
                     else if (!dhv.UnitCoulomb && unitCoulomb)
                     {
@@ -558,6 +561,7 @@ namespace LantaDor.Data
                         urgd.ChgQ *= 3600;
                         urgd.DchgQ *= 3600;
                         urgd.StepAbsQ *= 3600;
+                        urgd.DVDQ *= 3600;
                     }
                     urgdList.Add((UnitReportGeneralData)objList[i]);
                 }

@@ -799,6 +799,7 @@ namespace LantaDor.Data
 
                 ourgd = new UnitReportGeneralData();
 
+                ourgd.FileNo = usd.nBatStep;
                 ourgd.TestTime = usd.TestTime;
                 ourgd.CycleNo = usd.nCycle;
                 ourgd.CycleTime = usd.CycleTime;

@@ -210,6 +210,7 @@ namespace LantaDor.Data
 
                 //출력값으로 데이터를 변환
                 ourgd = new UnitReportGeneralData();
+				ourgd.FileNo = sm.nBatStep;
 				// Test Time
 				ourgd.TestTime = sm.TestTime;
 				// Cycle Index

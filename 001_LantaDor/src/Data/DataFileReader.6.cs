@@ -599,6 +599,7 @@ namespace LantaDor.Data
 
                 //Make General Data
                 ourgd = new UnitReportGeneralData();
+                ourgd.FileNo = urd.nBatStep;
                 ourgd.TestTime = urd.TestTime;
                 ourgd.CycleNo = urd.nCycle;
                 ourgd.CycleTime = urd.CycleTime;

@@ -842,6 +842,7 @@ namespace LantaDor.Data
                 tr.Name = ConvToString(_RfdHeader.tester);
                 tr.CRate = _RfdHeader.crate.ToString();
                 tr.SchMaker = ConvToString(_RfdHeader.CycMaker);
+                tr.ProductInfo = ConvToString(_RfdHeader.sampleno);
 
                 LantaDor.Sequence.Schedule.SeqData seqData = new LantaDor.Sequence.Schedule.SeqData();
                 seqData.Report = tr;

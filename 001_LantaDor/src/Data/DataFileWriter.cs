@@ -411,7 +411,7 @@ namespace LantaDor.Data
 						// 쓰기 실패를 그대로 돌려준다
 						return WriteBinaryData((UnitRawData)data, _dataHeaderBase.Version);
 					case DataFileReader.eFileType.RFD:
-						WriteData(((UnitRfdData)data).RfdData);
+						if (!WriteData(((UnitRfdData)data).RfdData)) return false;
 						break;
 					case DataFileReader.eFileType.WDF:
 						if (!WriteWdfData(data)) return false;
@@ -425,7 +425,7 @@ namespace LantaDor.Data
 						break;
 
 					case DataFileReader.eFileType.ZSharp:
-						WriteZSharpData(data);
+						if (!WriteZSharpData(data)) return false;
 						break;
 				}
 			}

@@ -38,21 +38,30 @@ namespace LantaDor.Data
                 else if (RawData is WEM_File_Data)
                 {
                     WEM_File_Data raw = (WEM_File_Data)RawData;
-                    raw.mData.mData.mNormal.Ampere = (float)value;
+                    if (raw.mData.mType == (int)LantaDor.Model.CoConstDef.eCmdType.WAVE)
+                        raw.mData.mData.mNormal.Ampere = (float)value;
+                    else
+                        raw.mData.mData.mEis.Idc = (float)value;
                     RawData = raw;
                 }
                 else if (RawData is stDefTestData0)
                 {
                     stDefTestData0 raw = (stDefTestData0)RawData;
                    
-                    raw.mData.mNormal.Ampere = (float)value;
+                    if (raw.mType == (int)LantaDor.Model.CoConstDef.eCmdType.WAVE)
+                        raw.mData.mNormal.Ampere = (float)value;
+                    else
+                        raw.mData.mEis.Idc = (float)value;
                     RawData = raw;
                 }
                 else if (RawData is stDefTestData1)
                 {
                     stDefTestData1 raw = (stDefTestData1)RawData;
 
-                    raw.mData.mNormal.Ampere = (float)value;
+                    if (raw.mType == (int)LantaDor.Model.CoConstDef.eCmdType.WAVE)
+                        raw.mData.mNormal.Ampere = (float)value;
+                    else
+                        raw.mData.mEis.Idc = (float)value;
                     RawData = raw;
                 }
                 else if (RawData is ZmfData)
@@ -81,21 +90,30 @@ namespace LantaDor.Data
                 else if (RawData is WEM_File_Data)
                 {
                     WEM_File_Data raw = (WEM_File_Data)RawData;
-                    raw.mData.mData.mNormal.Voltage = (float)value;
+                    if (raw.mData.mType == (int)LantaDor.Model.CoConstDef.eCmdType.WAVE)
+                        raw.mData.mData.mNormal.Voltage = (float)value;
+                    else
+                        raw.mData.mData.mEis.Vdc = (float)value;
                     RawData = raw;
                 }
                 else if (RawData is stDefTestData0)
                 {
                     stDefTestData0 raw = (stDefTestData0)RawData;
                     
-                    raw.mData.mNormal.Voltage = (float)value;
+                    if (raw.mType == (int)LantaDor.Model.CoConstDef.eCmdType.WAVE)
+                        raw.mData.mNormal.Voltage = (float)value;
+                    else
+                        raw.mData.mEis.Vdc = (float)value;
                     RawData = raw;
                 }
                 else if (RawData is stDefTestData1)
                 {
                     stDefTestData1 raw = (stDefTestData1)RawData;
 
-                    raw.mData.mNormal.Voltage = (float)value;
+                    if (raw.mType == (int)LantaDor.Model.CoConstDef.eCmdType.WAVE)
+                        raw.mData.mNormal.Voltage = (float)value;
+                    else
+                        raw.mData.mEis.Vdc = (float)value;
                     RawData = raw;
                 }
                 else if (RawData is ZmfData)
@@ -341,20 +359,23 @@ namespace LantaDor.Data
                 {
                     WEM_File_Data raw = (WEM_File_Data)RawData;
 
-                    raw.mData.mData.mNormal.fOCP = (float)value;
+                    if (raw.mData.mType == (int)LantaDor.Model.CoConstDef.eCmdType.WAVE)
+                        raw.mData.mData.mNormal.fOCP = (float)value;
                     RawData = raw;
                 }
                 else if (RawData is stDefTestData0)
                 {
                     stDefTestData0 raw = (stDefTestData0)RawData;
-                    raw.mData.mNormal.fOCP = (float)value;
+                    if (raw.mType == (int)LantaDor.Model.CoConstDef.eCmdType.WAVE)
+                        raw.mData.mNormal.fOCP = (float)value;
 
                     RawData = raw;
                 }
                 else if (RawData is stDefTestData1)
                 {
                     stDefTestData1 raw = (stDefTestData1)RawData;
-                    raw.mData.mNormal.fOCP = (float)value;
+                    if (raw.mType == (int)LantaDor.Model.CoConstDef.eCmdType.WAVE)
+                        raw.mData.mNormal.fOCP = (float)value;
 
                     RawData = raw;
                 }

@@ -265,6 +265,7 @@ namespace LantaDor.Data
         {
             if (RawDataBase == null)
                 return;
+            RawDataBase.Current = current;
         }
 
         /// <summary>
