@@ -67,21 +67,21 @@ namespace LantaDor.Tests
 
         private static IEnumerable<UnitRawData> Rows(int n) => Enumerable.Range(0, n).Select(i => Row(i, i < 3 ? 1 : 2));
 
-        private static DataFileWriter NewWriter(string path, string version)
+        private static DataFileWriter NewWriter(string path, string version, byte[] header = null)
         {
             var w = new DataFileWriter(0, DataFileReader.eFileType.WRD);
             Assert.True(w.Create(path));
             w.DataHeaderValues = Header();
             w.DataHeaderBase = new DataHeaderBase { Version = version };
-            if (version != "1.5.0.0" && version != "1.6.0.0") w.ByteHeader = ByteHeader(version);
+            if (version != "1.5.0.0" && version != "1.6.0.0") w.ByteHeader = header ?? ByteHeader(version);
             Assert.True(w.WriteHeader());
             return w;
         }
 
-        private string Write(string version, IEnumerable<UnitRawData> rows, string name = null)
+        private string Write(string version, IEnumerable<UnitRawData> rows, string name = null, byte[] header = null)
         {
             string path = Path.Combine(_dir, (name ?? version) + ".wrd");
-            var w = NewWriter(path, version);
+            var w = NewWriter(path, version, header);
             foreach (var r in rows) Assert.True(w.WriteData(r));
             Assert.True(w.DataFinalize(eCoDevRunStatus.Finished));
             w.Close();
@@ -106,10 +106,10 @@ namespace LantaDor.Tests
             return (null, null);
         }
 
-        private static List<UnitRawDataBase> ReadRows(DataFileReader r, string path)
+        private static List<UnitRawDataBase> ReadRows(DataFileReader r, string path, bool skipDamaged = false)
         {
             Assert.True(r.Open(path));
-            for (int n = 0; r.ReadDatas() != -1; n++) Assert.True(n < 1000, "the read loop never ends");
+            for (int n = 0; (skipDamaged ? r.ReadDatas1() : r.ReadDatas()) != -1; n++) Assert.True(n < 1000, "the read loop never ends");
             return r.UrdbList;
         }
 
@@ -254,26 +254,26 @@ namespace LantaDor.Tests
             Assert.Equal("1.6.0.0", Assert.IsType<DataHeaderBase>(r.Read()).Version);
             ms.Position = 0;
             Assert.Equal(3, r.ReadWrdHeader().DataCount);
+            Assert.Equal(3, ReadRows(new DataFileReader(), path, true).Count);
+            Assert.False(new DataFileReader().OpenMemoryStream(".wrd", new MemoryStream(new byte[16])));
         }
 
-        // Job 6: tail a file while a writer appends to it.
+        // Job 6: tail a file while a writer appends to it, from before its header is written.
         [Fact]
         public void RealTime_TailsGrowingFile()
         {
             string path = Path.Combine(_dir, "rt.wrd");
-            NewWriter(path, "1.6.0.0").Close();
-            var w = new DataFileWriter(0);
             var rt = new RealTimeWrdFile();
+            Assert.False(rt.Open(path));
+            var w = NewWriter(path, "1.6.0.0");
             int keep = SIStatic.displayGraphDataCount;
             try
             {
-                Assert.True(rt.Open(path));
+                Assert.True(rt.CheckOpen(path));
                 Assert.False(rt.CheckExistData());
                 Assert.Empty(rt.ReadData());
-                Assert.True(w.OpenWithHeader(path));
-                w.GotoEndofStream();
                 foreach (var r in Rows(3)) Assert.True(w.WriteData(r));
-                Assert.True(rt.CheckOpen(path));
+                Assert.True(rt.Open(path));
                 Assert.True(rt.CheckExistData());
                 Assert.Equal(3, rt.ReadData().Count);
                 SIStatic.displayGraphDataCount = 2;
@@ -329,14 +329,45 @@ namespace LantaDor.Tests
             Assert.Equal(new[] { 1, 2, 3, 4 }, r.UrgdList.Select(x => (int)x.TestTime.TotalSeconds / 36 - 1));
         }
 
-        // 1.1 streaming: the charge mean voltage uses each previous sample's voltage (trapezoid).
+        // 1.1 streaming: the charge mean voltage uses each previous sample's voltage (trapezoid),
+        // and a cycle's first sample its own.
         [Fact]
         public void Stream11_ChargeMeanVoltageFollowsSamples()
         {
-            var rows = new[] { Row(0, 1, 3.6, 0), Row(1, 1, 3.7), Row(2, 1, 3.8), Row(3, 1, 3.9) };
-            var c = ReadAll(Write("1.1.0.0", rows)).c.Single();
+            var rows = new[] { Row(0, 1, 3.6, 0), Row(1, 1, 3.7), Row(2, 1, 3.8), Row(3, 1, 3.9), Row(4, 2, 3.6), Row(5, 2, 3.7) };
+            var c = ReadAll(Write("1.1.0.0", rows)).c;
             // charge per row: 0.005, 0.01, 0.01 Ah; trapezoid voltages 3.65, 3.75, 3.85
-            Assert.Equal((3.65 * 0.005 + 3.75 * 0.01 + 3.85 * 0.01) / 0.025, c.ChgVAvg, 6);
+            Assert.Equal((3.65 * 0.005 + 3.75 * 0.01 + 3.85 * 0.01) / 0.025, c[0].ChgVAvg, 6);
+            // cycle 2: 0.05 Ah at 3.6 V, then 0.01 Ah at 3.65 V
+            Assert.Equal((3.6 * 0.05 + 3.65 * 0.01) / 0.06, c[1].ChgVAvg, 6);
+        }
+
+        // The older header classes (DataFileHeader1 + DataHeader1) open with their version, start time and rows.
+        [Fact]
+        public void OldHeaderClasses_OpenWithTheirFields()
+        {
+            var start = new DateTime(2024, 1, 2, 3, 4, 5);
+            var fh = new DataFileHeader1 { Version = "1.3.0.0", SerialNo = "S1", StartTime = start, SeqDataSet = new SeqDataSet1 { SeqDataList = Schedule("a.sch").SeqDataList }, StartReport = new TestReport() };
+            byte[] header = fh.ToByteArray().Concat(new DataHeader1 { ColumnList = new List<UnitDataInfor>() }.ToByteArray()).ToArray();
+            var r = new DataFileReader();
+            Assert.Equal(2, ReadRows(r, Write("1.3.0.0", Rows(2), "old1", header)).Count);
+            Assert.Equal(("1.3.0.0", "S1", start, ""), (r.DataHeaderBase.Version, r.DataHeaderValues.SerialNo, r.DataHeaderValues.StartTime, r.DataHeaderValues.GetPauseTimeString()));
+        }
+
+        // A refused header rewrite (a reopened 1.3 file keeps no header bytes) leaves the stream at the end.
+        [Fact]
+        public void RefusedHeaderRewrite_KeepsFile()
+        {
+            string path = Write("1.3.0.0", Rows(2));
+            var w = new DataFileWriter(0);
+            Assert.True(w.OpenWithHeader(path));
+            w.GotoEndofStream();
+            Assert.False(w.ModifyDataHeader(Schedule("b.sch")));
+            Assert.True(w.WriteData(Row(2)));
+            Assert.False(w.DataFinalize(eCoDevRunStatus.Finished));
+            Assert.True(w.WriteData(Row(3)));
+            w.Close();
+            Assert.Equal(4, ReadAll(path).g.Count);
         }
     }
 }

@@ -237,7 +237,11 @@ namespace LantaDor.Data
                     {
                         int nSize = Marshal.SizeOf(typeof(stCoSampleData));
                         byte[] typeDate = new byte[nSize];
-                        _mainStream.Read(typeDate, 0, nSize);
+                        if (_mainStream.Read(typeDate, 0, nSize) != nSize)
+                        {
+                            urd = null;
+                            return -1;
+                        }
                         stCoSampleData scd = (stCoSampleData)CoSerialize.ByteArrToStruct<stCoSampleData>(typeDate);
                         urd.Channel = scd.Channel;
                         urd.TestTime = new TimeSpan(scd.TickCount);

@@ -813,6 +813,7 @@ namespace LantaDor.Data
                 double dPwr = urd.Voltage * urd.Current;
                 double dLoad = urd.Current == 0.0 ? 0 : urd.Voltage / urd.Current;
                 double avgI = CalcAvgI(_FirstStepData, _FirstCycData, urd.Current, _PrevCurr);
+                double avgV = CalcPrevV(_FirstStepData, _FirstCycData, urd.Current, _PrevCurr, urd.Voltage, _PrevVolt);
 
                 double ccq = avgI * dSubTime;
                 double ccq_chg = urd.Current > 0 ? _prevChgQ + ccq : _prevChgQ;
@@ -838,6 +839,8 @@ namespace LantaDor.Data
                 //before값 정리
                 _PrevCycTime = urd.CycleTime;
                 _PrevCurr = urd.Current;
+                // SetChgDchgValue 의 사다리꼴은 CalcPrevV 값을 쓴다 (원 전압은 아래에서 다음 샘플용으로)
+                _PrevVolt = avgV;
 
                 _prevChgQ = ccq_chg;
                 _prevDchgQ = ccq_dchg;

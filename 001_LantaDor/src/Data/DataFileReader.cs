@@ -557,7 +557,7 @@ namespace LantaDor.Data
             }
 
 
-            return true;
+            return _IsHeader;
         }
 
 
@@ -671,6 +671,11 @@ namespace LantaDor.Data
                         fileHeader.Format = fileHeader1.Format;
                         fileHeader.Model = fileHeader1.Model;
                         fileHeader.OrderNo = fileHeader1.OrderNo;
+                        fileHeader.SerialNo = fileHeader1.SerialNo;
+                        fileHeader.SIFVersion = fileHeader1.SIFVersion;
+                        fileHeader.StartTime = fileHeader1.StartTime;
+                        fileHeader.UnitCoulomb = fileHeader1.UnitCoulomb;
+                        fileHeader.Version = fileHeader1.Version;
 
                         fileHeader.SeqDataSet = new LantaDor.Sequence.Schedule.SeqDataSet(fileHeader1.SeqDataSet.FileName, fileHeader1.SeqDataSet.RangeItemSet);
                         fileHeader.SeqDataSet.SeqDataList = fileHeader1.SeqDataSet.SeqDataList.ToList();
@@ -685,7 +690,7 @@ namespace LantaDor.Data
                             dataHeader.DataCount = dataHeader1.DataCount;
                             dataHeader.EndTime = dataHeader1.EndTime;
                             dataHeader.LastRunStatus = eCoDevRunStatus.None;
-                            dataHeader.PauseTime = 0;
+                            dataHeader.PauseTime = -1;
 
                             headerValues = new DataHeaderValues(fileHeader, dataHeader);
 

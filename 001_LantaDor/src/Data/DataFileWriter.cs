@@ -179,6 +179,8 @@ namespace LantaDor.Data
 
             if (!WriteWrdHeader())
             {
+                // 거절된 헤더 자리(0)에 다음 Data 가 덮어쓰지 않도록 끝으로 (닫힌 스트림은 그대로 false)
+                if (_fileStream?.CanSeek == true) GotoEndofStream();
                 return false;
             }
 
@@ -286,6 +288,8 @@ namespace LantaDor.Data
                         _dataHeaderBase.HeaderSize = _byteHeader.Length;
                         _fileStream.Write(_byteHeader, 0, _byteHeader.Length);
                     }
+                    // Data 기록과 같이 디스크까지 (헤더만 쓴 파일도 바로 열리도록)
+                    _fileStream.Flush(true);
 
                 }
                 else
@@ -865,6 +869,8 @@ namespace LantaDor.Data
 
             if (!WriteWrdHeader())
             {
+                // 거절된 헤더 자리(0)에 다음 Data 가 덮어쓰지 않도록 끝으로
+                GotoEndofStream();
                 return false;
             }
             GotoEndofStream();

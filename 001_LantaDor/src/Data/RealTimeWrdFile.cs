@@ -73,7 +73,7 @@ namespace LantaDor.Data
                 _fs = null;
                 _nHeadsize = 0;
                 _prevLength = -1;
-                _sFilename = sGrpFile;
+                _sFilename = "";
                 _fs = File.Open(sGrpFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                 if (_fs == null)
                 {
