@@ -165,11 +165,11 @@ namespace LantaDor.Tests
             finally { r.Close(); }
         }
 
-        [Fact]
-        public void CopyAndEdit_WritesFileThatReadsBack()
+        // Copies src with DataFileWriter(ZMF): the reader's header, then every row after edit.
+        string Copy(string src, Action<List<UnitRawDataBase>> edit)
         {
             string copy = Path.Combine(_dir, "copy.zmf");
-            var r = Open(WriteNew());
+            var r = Open(src);
             var w = new DataFileWriter(1, DataFileReader.eFileType.ZMF);
             try
             {
@@ -177,12 +177,21 @@ namespace LantaDor.Tests
                 Assert.True(w.Create(copy));
                 w.SmHeader = r.SmHeader;
                 Assert.True(w.WriteHeader());
-                var edit = r.UrdbList[1];
-                edit.ZRE = 7; edit.ZIM = -8; edit.VDC = 4.1; edit.IDC = 0.5; edit.EOC = 3.3; edit.TEMPERATURE = 40;
+                edit(r.UrdbList);
                 foreach (var u in r.UrdbList) Assert.True(w.WriteData((ZmfData)u.RawData));
             }
             finally { w.Close(); r.Close(); }
+            return copy;
+        }
 
+        [Fact]
+        public void CopyAndEdit_WritesFileThatReadsBack()
+        {
+            string copy = Copy(WriteNew(), rows =>
+            {
+                var edit = rows[1];
+                edit.ZRE = 7; edit.ZIM = -8; edit.VDC = 4.1; edit.IDC = 0.5; edit.EOC = 3.3; edit.TEMPERATURE = 40;
+            });
             Assert.Equal(new FileInfo(Path.Combine(_dir, "new.zmf")).Length, new FileInfo(copy).Length);
             var c = Open(copy);
             try
@@ -237,20 +246,8 @@ namespace LantaDor.Tests
         [Fact]
         public void CopyOldLayout1100_WritesFileThatReadsBack()
         {
-            string src = WriteOld(), copy = Path.Combine(_dir, "copy.zmf");
-            var r = Open(src);
-            var w = new DataFileWriter(1, DataFileReader.eFileType.ZMF);
-            try
-            {
-                while (r.ReadDatas() == 0) { }
-                Assert.True(w.Create(copy));
-                w.SmHeader = r.SmHeader;
-                Assert.True(w.WriteHeader());
-                foreach (var u in r.UrdbList) Assert.True(w.WriteData((ZmfData)u.RawData));
-            }
-            finally { w.Close(); r.Close(); }
-
-            Assert.Equal(File.ReadAllBytes(src), File.ReadAllBytes(copy));
+            string src = WriteOld();
+            Assert.Equal(File.ReadAllBytes(src), File.ReadAllBytes(Copy(src, rows => { })));
         }
     }
 }
