@@ -216,11 +216,8 @@ namespace LantaDor.Tests
         [Fact]
         public void Rfd_ReadHeader_GivesSampleNoAsProductInfo()
         {
-            var ms = new MemoryStream(File.ReadAllBytes(WriteRfd(Recs)));
-            var r = new DataFileReader();
-            Assert.True(r.OpenMemoryStream(".rfd", ms));
-            ms.Position = 0;
-            Assert.Equal("S01", r.ReadHeader().seqDataSet.SeqDataList[0].Report.ProductInfo);
+            var h = Open(WriteRfd(Recs)).ReadHeader();
+            Assert.Equal(("S01", Start, "sch.cct"), (h.seqDataSet.SeqDataList[0].Report.ProductInfo, h.StartTime, h.seqDataSet.FileName));
         }
 
         [Theory]

@@ -279,6 +279,10 @@ namespace LantaDor.Tests
                 SIStatic.displayGraphDataCount = 2;
                 foreach (var r in Rows(5).Skip(3)) Assert.True(w.WriteData(r));
                 Assert.Equal(new[] { 3.63, 3.64 }, rt.ReadData().Select(x => Math.Round(x.Voltage, 6)));
+                // a failed switch to another file keeps no name, so switching back reopens the file
+                Assert.False(rt.CheckOpen(Path.Combine(_dir, "none.wrd")));
+                Assert.True(rt.CheckOpen(path));
+                Assert.True(rt.CheckExistData());
             }
             finally { SIStatic.displayGraphDataCount = keep; rt.Close(); w.Close(); }
         }

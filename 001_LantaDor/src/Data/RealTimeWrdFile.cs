@@ -57,6 +57,7 @@ namespace LantaDor.Data
                 _fs = null;
                 _nHeadsize = 0;
                 _prevLength = -1;
+                _sFilename = "";
                 return false;
             }
             return true;

@@ -241,6 +241,7 @@ namespace LantaDor.Data
             {
                 byte[] byData = null;
                 BinaryReader br = new BinaryReader(fs);
+                br.BaseStream.Seek(0, SeekOrigin.Begin);
                 Int16 iVer = br.ReadInt16();
                 br.BaseStream.Seek(0, SeekOrigin.Begin);
                 if (iVer == 2)
