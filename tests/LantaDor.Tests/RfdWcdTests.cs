@@ -269,6 +269,14 @@ namespace LantaDor.Tests
             r.Close();
         }
 
+        [Fact]
+        public void Rfd_NegativeDischargeCapacity_DchgQ0AgainstFirstCycle()
+        {
+            // Discharge capacities stored negative: cycle 1 discharges 0.2, cycle 2 discharges 0.1.
+            var (_, c) = Stream(Open(WriteRfd(new[] { Rec(1, 1, 1, 1, 3.7f, 0.2f, 0), Rec(2, 1, 2, -1, 3.5f, 0.2f, -0.2f), Rec(3, 2, 3, -1, 3.4f, 0, -0.1f) })));
+            Assert.Equal(new[] { 100.0, 50 }, c.Select(y => Math.Round(y.DchgQ_Q0, 6)));
+        }
+
         #region WCD helpers
         static GridGenRowData Gen(int i) => new GridGenRowData
         {

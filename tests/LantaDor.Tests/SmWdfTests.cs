@@ -120,7 +120,7 @@ namespace LantaDor.Tests
             return path;
         }
 
-        string Sm(int ver, string ext = ".sdo")
+        string Sm(int ver, string ext = ".sdo", IEnumerable<byte[]> recs = null)
         {
             var sched = SmSchedule();
             int size = Marshal.SizeOf<WEM_File_ResHeader>() + sched.Sum(b => b.Length) + 16;
@@ -129,7 +129,7 @@ namespace LantaDor.Tests
                 ver = ver, HeadSize = size, VerUSB = 12, VerFPGA = 34, VerDSP = 56, cSerial = S("SN123", 32),
                 StartTime = Start, LastTime = Last, sSeqFile = S("seq", 260), Memo = S("memo", 256), Tester = S("tester", 64)
             };
-            return Write(Path.Combine(_dir, "v" + ver + ext), B(h), sched, 16, Recs(ver == 2 ? 1 : ver));
+            return Write(Path.Combine(_dir, "v" + ver + ext), B(h), sched, 16, recs ?? Recs(ver == 2 ? 1 : ver));
         }
 
         string Wdf(int layout, int tasks = 1, int records = 4, params float[] volts)
@@ -235,6 +235,24 @@ namespace LantaDor.Tests
             Assert.Equal(3.8, Math.Round(bases[2].Volt, 4));
             Assert.Equal(new[] { 3.0, 4.0, 5.0 }, bases[2].Aux);
             r.Close();
+        }
+
+        [Theory]
+        [InlineData(0)]
+        [InlineData(1)]
+        public void ReadSm_StepsStartingAtTaskTimeZero_CountedOnce(int ver)
+        {
+            // Task times 0, 360, 0, 360 s: two steps, each logged first at 0 s.
+            int at = 4 + (int)Marshal.OffsetOf(ver == 0 ? typeof(stDefTestNormalData0) : typeof(stDefTestNormalData1), "TaskTime");
+            var recs = Recs(ver, 3.6f, 3.7f, 3.8f, 3.9f).Select((b, i) => { BitConverter.GetBytes(i % 2 * 360f).CopyTo(b, at); return b; }).ToList();
+            string path = Sm(ver, ".sdo", recs);
+            var r = Open(path);
+            while (r.ReadDatas() == 0) { }
+            r.Analysis();
+            Assert.Equal(new[] { 0, 0, 1, 1 }, r.UrgdList.Select(x => x.TotalStep));
+            r.Close();
+            if (ver == 1)
+                Assert.Equal(new[] { 0, 0, 1, 1 }, ReadAll(Open(path)).g.Select(x => x.TotalStep));
         }
 
         [Theory]

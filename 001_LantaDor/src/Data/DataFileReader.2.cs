@@ -685,7 +685,7 @@ namespace LantaDor.Data
         /// </summary>
         private DataHeaderValues ReadMptFileHeader()
         {
-            StreamReader sr = File.OpenText(_filename);
+            using StreamReader sr = File.OpenText(_filename);
 
             // 아래 부분 신규 VMP3 EIS 헤더에 대한 업데이트 부분
             bool bVarsFetched = false;

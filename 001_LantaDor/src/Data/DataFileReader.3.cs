@@ -842,6 +842,9 @@ namespace LantaDor.Data
                 case eFileType.MPR:
                     result = ReadMprDatas(out ourgd, out ourcd, out oused);
                     break;
+                case eFileType.MPT:
+                    result = ReadMptDatas(out ourgd, out ourcd, out oused);
+                    break;
                 case eFileType.CSV:
                     result = ReadTextDatas(out ourgd, out ourcd, out oused);
                     break;

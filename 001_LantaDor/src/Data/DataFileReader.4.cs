@@ -29,7 +29,7 @@ namespace LantaDor.Data
                 // of 10 and -8, _Q0 is 2. A second cycle of 10 and -9 gives AccQ 3 and AccQ_Q0 1.
                 _Q0 = _PrevAccQ;
                 _ChQ0 = _prevChgQ;
-                _DchQ0 = _prevDchgQ;
+                _DchQ0 = Math.Abs(_prevDchgQ);
 
                 _FirstCycle = false;
             }
@@ -690,8 +690,8 @@ namespace LantaDor.Data
 
                 // A new TotalStep is counted when task time goes backwards, not only when the task
                 // number changes, so a task repeated by a loop counts as a new step each pass. The
-                // first record also counts, because _PrevStepTime has zero ticks then.
-                if (_PrevStepTime.Ticks == 0 || _PrevStepTime > usd.TaskTime)
+                // first record also counts, because no step has been counted then.
+                if (_PrevTotalStep < 0 || _PrevStepTime > usd.TaskTime)
                 {
                     _FirstStepV = usd.voltage;
                     _PrevTotalStep++;

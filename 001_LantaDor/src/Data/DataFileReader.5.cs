@@ -83,11 +83,11 @@ namespace LantaDor.Data
 				}
 			
 				//Step이 변경될때
-                if (this._PrevStepTime.Ticks == 0 || this._PrevStepTime > sm.TaskTime)
+                if (this._PrevTotalStep < 0 || this._PrevStepTime > sm.TaskTime)
 				{
 					// This format has no global step index. A new step is recognised when TaskTime
-					// runs backwards or on the very first sample (zero ticks), and _PrevTotalStep
-					// is counted up here to give one.
+					// runs backwards or on the very first sample (no step counted yet), and
+					// _PrevTotalStep is counted up here to give one.
 					this._FirstStepV = sm.voltage; //AccV를 Ocp 전압상태로 만들기
                     this._PrevTotalStep++;
                     this._ChangeStep = true;
@@ -836,14 +836,14 @@ namespace LantaDor.Data
                 if (this._StepNo != raw.StepIndex)
 				{
 					this._StepNo = raw.StepIndex;
-					// _PrevVolt takes this record's voltage before the check below. When the
-					// previous current was zero, _Ocp receives the new step's first voltage.
+					// When the previous current was zero, _Ocp takes the last resting voltage
+					// before _PrevVolt moves on to this record's voltage.
+					if(this._PrevCurr == 0) this._Ocp = this._PrevVolt;
 					this._PrevVolt = raw.Voltage;
 					this._prevStepQP = 0;
 					this._prevStepQM = 0;
 
 					this._FirstStepData = true;
-					if(this._PrevCurr == 0) this._Ocp = this._PrevVolt;
 				}
 			
 				//Step이 변경될때

@@ -48,10 +48,10 @@ namespace LantaDor.Data
                     _prevStepQM = 0;
                 }
 
-                // A step boundary is taken on the very first record (Ticks == 0) or whenever task
-                // time runs backwards. This also catches a step that repeats with the same task
-                // number, which the nTaskNo test above would miss.
-                if (_PrevStepTime.Ticks == 0 || _PrevStepTime > usmd.TaskTime)
+                // A step boundary is taken on the very first record (no step counted yet) or
+                // whenever task time runs backwards. This also catches a step that repeats with the
+                // same task number, which the nTaskNo test above would miss.
+                if (_PrevTotalStep < 0 || _PrevStepTime > usmd.TaskTime)
                 {
                     _FirstStepV = usmd.voltage;
                     _PrevTotalStep++;
