@@ -371,7 +371,7 @@ namespace ExtData {
         /// <param name="filename">ファイル名</param>
         /// <returns></returns>
         private bool ReadMptData(String filename) {
-            System.IO.StreamReader sr = System.IO.File.OpenText(filename);
+            using System.IO.StreamReader sr = System.IO.File.OpenText(filename);
 
             bool IsHeaderFinish = false;
             int rowindex = 1;
@@ -921,7 +921,7 @@ namespace ExtData {
         /// <returns></returns>
         private double[,] ReadMptData2(String filename) {
             double[,] retResults = null;
-            System.IO.StreamReader sr = System.IO.File.OpenText(filename);
+            using System.IO.StreamReader sr = System.IO.File.OpenText(filename);
 
             bool IsHeaderFinish = false;
             int rowindex = 1;

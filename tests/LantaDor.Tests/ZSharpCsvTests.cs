@@ -120,7 +120,9 @@ namespace LantaDor.Tests
             Func<int, string> row = i => string.Join('\t', F[i], R[i], I[i], "0.013", "-15.6", "3.7", "7", "8", "9", (i + 10).ToString());
             var lines = new List<string> { block, last, "", "Frequency\tZre\tZim\t|Z|\tPhase\tVdc\tc7\tc8\tc9\tTime" };
             lines.AddRange(Enumerable.Range(0, 3).Select(row));
-            AssertRows(ReadEis(Write("z100.z#", lines.ToArray())));
+            var rows = ReadEis(Write("z100.z#", lines.ToArray()));
+            AssertRows(rows);
+            Assert.All(rows, e => Assert.Equal(7, e.Temperature));
         }
 
         [Fact]

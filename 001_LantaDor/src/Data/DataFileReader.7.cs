@@ -984,7 +984,7 @@ namespace LantaDor.Data
                         if (!double.TryParse(ss[8].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out zph1)) zph1 = 0;
                         if (!double.TryParse(ss[8].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out zph1)) zph1 = 0;
                         if (!double.TryParse(ss[9].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out freq)) freq = 0;
-                        oused = new SMData.UnitSMEisData(++_zsharpDataIndex, freq, Impedance, ph, zreal, zimg1, zimg2, zmod, zmod1, zph2);
+                        oused = new SMData.UnitSMEisData(++_zsharpDataIndex, freq, Impedance, ph, zreal, zimg1, zimg2, zmod, zmod1, zmod2);
                         nRunValue = 0;
                     }
                 }

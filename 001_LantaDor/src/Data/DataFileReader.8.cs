@@ -305,12 +305,13 @@ namespace LantaDor.Data
                         // The line after "[Data]" is the column-name line, and the line after that
                         // must be the first data row.
                         _s = this._streamReader.ReadLine();
+                        if (_s == null) break;
                         this._ZSharpHeader.Add(_s);
                         if (_s.Split(_cDelimiter).Length < 3 && _s.Split(',').Length >= 3)
                         {
                             _cDelimiter = ',';
                         }
-                        _s = this._streamReader.ReadLine();
+                        _s = this._streamReader.ReadLine() ?? string.Empty;
                         ZSharpData _zsd = new ZSharpData(_s);
                         // If the row after the column names is not data, scanning continues for
                         // another "[Data]" and the reader stays in header mode.
