@@ -240,19 +240,25 @@ namespace LantaDor.Tests
         [Theory]
         [InlineData(0)]
         [InlineData(1)]
+        [InlineData(-1)] // WDF
         public void ReadSm_StepsStartingAtTaskTimeZero_CountedOnce(int ver)
         {
             // Task times 0, 360, 0, 360 s: two steps, each logged first at 0 s.
-            int at = 4 + (int)Marshal.OffsetOf(ver == 0 ? typeof(stDefTestNormalData0) : typeof(stDefTestNormalData1), "TaskTime");
+            int at = 4 + (int)Marshal.OffsetOf(ver == 0 ? typeof(stDefTestNormalData0) : ver == 1 ? typeof(stDefTestNormalData1) : typeof(stDefTestNormalData), "TaskTime");
             var recs = Recs(ver, 3.6f, 3.7f, 3.8f, 3.9f).Select((b, i) => { BitConverter.GetBytes(i % 2 * 360f).CopyTo(b, at); return b; }).ToList();
-            string path = Sm(ver, ".sdo", recs);
+            string path = ver < 0 ? Wdf(1, 1, 4, 3.6f, 3.7f, 3.8f, 3.9f) : Sm(ver, ".sdo", recs);
+            if (ver < 0)
+            {
+                byte[] file = File.ReadAllBytes(path);
+                for (int i = 0; i < 4; i++) recs[i].CopyTo(file, file.Length - (4 - i) * recs[i].Length);
+                File.WriteAllBytes(path, file);
+            }
             var r = Open(path);
             while (r.ReadDatas() == 0) { }
             r.Analysis();
             Assert.Equal(new[] { 0, 0, 1, 1 }, r.UrgdList.Select(x => x.TotalStep));
             r.Close();
-            if (ver == 1)
-                Assert.Equal(new[] { 0, 0, 1, 1 }, ReadAll(Open(path)).g.Select(x => x.TotalStep));
+            Assert.Equal(new[] { 0, 0, 1, 1 }, ReadAll(Open(path)).g.Select(x => x.TotalStep));
         }
 
         [Theory]

@@ -491,7 +491,7 @@ namespace LantaDor.Data
                 }
 
                 //WDF 타입 0번의 경우와 타입 1번 ~ 3번의 Total Step Count가 틀려서 조건 명령문을 추가함.
-                if (_PrevStepTime.Ticks == 0 || _PrevStepTime > urd.TaskTime)
+                if (_PrevTotalStep < 0 || _PrevStepTime > urd.TaskTime)
                 {
                     _FirstStepV = urd.voltage;
                     _PrevTotalStep++;

@@ -672,10 +672,10 @@ namespace LantaDor.Data
                     _prevStepQP = 0;
                     _prevStepQM = 0;
                 }
-                // Total step is counted here. The first record (Ticks 0), or step time going
-                // backwards, means a new step started. Example: step times 00:10, 00:20, 00:05
+                // Total step is counted here. The first record (no step counted yet), or step time
+                // going backwards, means a new step started. Example: step times 00:10, 00:20, 00:05
                 // count a new step at the third.
-                if (_PrevStepTime.Ticks == 0 || _PrevStepTime > urd.TaskTime)
+                if (_PrevTotalStep < 0 || _PrevStepTime > urd.TaskTime)
                 {
                     _FirstStepV = urd.voltage;
                     _PrevTotalStep++;
@@ -916,13 +916,14 @@ namespace LantaDor.Data
                 if (readline == "[Data]")
                 {
                     readline = _streamReader.ReadLine();
+                    if (readline == null) break;
                     _ZSharpHeader.Add(readline);
                     if (readline.Split(cs).Length < 3)
                     {
                         if (readline.Split(',').Length >= 3)
                             cs = ',';
                     }
-                    readline = _streamReader.ReadLine();
+                    readline = _streamReader.ReadLine() ?? string.Empty;
                     ZSharpData zsd = new ZSharpData(readline);
                     if (zsd.IsData)
                     {
@@ -1052,6 +1053,7 @@ namespace LantaDor.Data
                         if (rl == "[Data]")
                         {
                             rl = _streamReader.ReadLine();
+                            if (rl == null) break;
                             string[] rls = rl.Split(cs);
                             if (rls.Length < 3)
                             {
@@ -1059,7 +1061,7 @@ namespace LantaDor.Data
                                 if (rls.Length >= 3)
                                     cs = ',';
                             }
-                            rl = _streamReader.ReadLine();
+                            rl = _streamReader.ReadLine() ?? string.Empty;
                             rls = rl.Split(cs);
                             bool isErr = false;
                             if (rls.Length == 3 || rls.Length == 4)

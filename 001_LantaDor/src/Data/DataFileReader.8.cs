@@ -912,7 +912,7 @@ namespace LantaDor.Data
                 // A step is counted when the step time goes back or on the first record. A
                 // repeated step with the same number still raises _PrevTotalStep and resets the dV
                 // reference voltage.
-                if (this._PrevStepTime.Ticks == 0 || this._PrevStepTime > _smd.TaskTime)
+                if (this._PrevTotalStep < 0 || this._PrevStepTime > _smd.TaskTime)
                 {
                     this._FirstStepV = _smd.voltage;
                     this._PrevTotalStep++;
