@@ -232,6 +232,20 @@ namespace LantaDor.Tests
             Assert.Equal(5, back.StbyVMax);
         }
 
+        // A schedule that holds a type these files never hold is refused like any unreadable file.
+        [Fact]
+        public void Open_ForeignTypeInTheSchedule_GivesNull()
+        {
+            var sds = NewSet(eSeqType.CCCC);
+            sds.SeqDataList[0].TechData = new ForeignTech();
+            string path = Path.Combine(_dir, "foreign.cct"), ws = Path.Combine(_dir, "foreign.ws");
+            Assert.True(SeqDataSet.Save(path, sds));
+            using (var fs = File.Create(ws)) new BinaryFormatter().Serialize(fs, new SeqDataSet1 { SeqDataList = sds.SeqDataList });
+
+            Assert.Null(SeqDataSet.Open(path));
+            Assert.Null(SeqDataSet1.Open(ws));
+        }
+
         [Fact]
         public void SchFileLib_MapsThe24Extensions()
         {
@@ -376,4 +390,8 @@ namespace LantaDor.Tests
             Assert.Equal("Amp=0.01, volt=3", cyc.DisCharging.ToString());
         }
     }
+
+    /// <summary>A serializable type of another assembly, which no schedule or data file holds.</summary>
+    [Serializable]
+    public class ForeignTech { }
 }

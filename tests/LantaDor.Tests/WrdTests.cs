@@ -300,6 +300,24 @@ namespace LantaDor.Tests
             Assert.False(w.WriteData(Row(0)));
         }
 
+        // A header that holds a type these files never hold is refused by every opener, like any unreadable header.
+        [Fact]
+        public void ForeignTypeInTheHeader_IsRefused()
+        {
+            string path = Path.Combine(_dir, "foreign.wrd");
+            var w = new DataFileWriter(0, DataFileReader.eFileType.WRD);
+            Assert.True(w.Create(path));
+            w.DataHeaderValues = Header();
+            w.DataHeaderValues.seqDataSet.SeqDataList[0].TechData = new ForeignTech();
+            Assert.True(w.WriteHeader());
+            w.Close();
+
+            Assert.False(new DataFileReader().Open(path));
+            Assert.Null(DataFileReader.GetDataFileHeader(path));
+            Assert.False(new DataFileWriter(0).OpenWithHeader(path));
+            Assert.False(new RealTimeWrdFile().Open(path));
+        }
+
         // Old-layout and converted headers: PauseTime is "not set", and a schedule change has history entries to fill.
         [Fact]
         public void OldHeader_PauseUnset_ModifyHeaderRecordsHistory()

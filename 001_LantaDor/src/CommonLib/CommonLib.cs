@@ -93,7 +93,7 @@ namespace CommonLib
 
         public static T ToObject<T>(this byte[] buffer)
         {
-            return ToObject<T>(buffer, null);
+            return ToObject<T>(buffer, new LantaDor.Data.PreMergeToMergedDeserializationBinder());
         }
 
         public static T ToObject<T>(this byte[] buffer, SerializationBinder binder)

@@ -710,6 +710,7 @@ namespace LantaDor.Data
             try
             {
                 BinaryFormatter bf = new BinaryFormatter();
+                bf.Binder = new PreMergeToMergedDeserializationBinder();
                 header = (DataHeader)bf.Deserialize(fs);
             }
             catch (Exception)

@@ -100,6 +100,7 @@ namespace LantaDor.Sequence.Schedule
 
                 FileStream fs = File.Open(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                 BinaryFormatter binaryFormatter = new BinaryFormatter();
+                binaryFormatter.Binder = new PreMergeToMergedDeserializationBinder();
                 seqdataset = (SeqDataSet)binaryFormatter.Deserialize(fs);
 
                 if (seqdataset.Version == null)

@@ -75,6 +75,7 @@ namespace LantaDor.Sequence.Schedule
 
                 FileStream fs = File.Open(filename, FileMode.Open, FileAccess.Read, FileShare.Read);
                 BinaryFormatter b = new BinaryFormatter();
+                b.Binder = new LantaDor.Data.PreMergeToMergedDeserializationBinder();
                 seqDataSet_open = (SeqDataSet1)b.Deserialize(fs);
 
                 if (seqDataSet_open.Version == null) //버전 정보 불러오기 실패
