@@ -343,6 +343,26 @@ namespace LantaDor.Tests
             }
         }
 
+        // SeqDataSet1 checks a C-rate step against the channel's enabled current range (+-5 mA), not the report's +-1 A.
+        [Fact]
+        public void CheckSeqData1_CRateStep_UsesTheChannelRange()
+        {
+            const int channel = 9012;
+            SIStatic.SlotConfigDict[channel] = new WbcsSlotCfg { IRangeArray = new[] { new WbcsRngCfg { Enable = true, ControlMax = 0.005, ControlMin = -0.005 } } };
+            try
+            {
+                var step = new SchStep("1STEP");
+                step.Control.Type = eCtrlType.C_Rate;
+                step.Control.Value = 0.01;
+                Assert.False(SeqDataSet1.CheckSeqData(channel, Checked(new SchData { SchStepList = new List<SchStep> { step } }, true), 1, out string err));
+                Assert.Equal($"[1STEP] {Msg("Error")}! : {Msg("MsgOutofRange")}", err);
+            }
+            finally
+            {
+                SIStatic.SlotConfigDict.Remove(channel);
+            }
+        }
+
         [Fact]
         public void CheckSeqData_RejectsAnEmptyStepList()
         {

@@ -169,7 +169,7 @@ namespace LantaDor.Sequence.Schedule
                             {
                                 if (wbcsSlot_option != null) //current range 설정값 참조
                                 {
-                                    WbcsRngCfg wbcsRng = wbcsSlot_option.IRangeArray.Where(x => x.Enable).ToArray().First();
+                                    WbcsRngCfg wbcsRng = wbcsSlot_option.IRangeArray.Where(x => x.Enable).ToArray().FirstOrDefault();
                                     if (wbcsRng != null) 
                                     {
                                         double currmax = wbcsRng.ControlMax;
@@ -387,7 +387,7 @@ namespace LantaDor.Sequence.Schedule
                             {
                                 if (wbcsSlot_option != null)
                                 {
-                                    WbcsRngCfg wbcsRng = wbcsSlot_option.IRangeArray.Where(x => x.Enable).ToArray().First();
+                                    WbcsRngCfg wbcsRng = wbcsSlot_option.IRangeArray.Where(x => x.Enable).ToArray().FirstOrDefault();
 
                                     if (wbcsRng != null)
                                     {
@@ -455,12 +455,12 @@ namespace LantaDor.Sequence.Schedule
                             {
                                 if (wbcsSlot_option != null)
                                 {
-                                    WbcsRngCfg wbcsRng = wbcsSlot_option.IRangeArray.Where(x => x.Enable).ToArray().First();
+                                    WbcsRngCfg wbcsRng = wbcsSlot_option.IRangeArray.Where(x => x.Enable).ToArray().FirstOrDefault();
                                     if (wbcsRng != null)
                                     {
                                         double c_rate = seqData.SchData.SchStepList[i].Control.Value * seqData.Report.CellCapacity;
-                                        double currmax = seqData.Report.CurrentMax;
-                                        double currmin = seqData.Report.CurrentMin;
+                                        double currmax = wbcsRng.ControlMax;
+                                        double currmin = wbcsRng.ControlMin;
 
                                         if (c_rate > currmax || c_rate < currmin)
                                         {
@@ -567,7 +567,7 @@ namespace LantaDor.Sequence.Schedule
                             {                               
                                 if (wbcsSlot_option != null)
                                 {                                    
-                                    WbcsRngCfg wbcsRng = wbcsSlot_option.IRangeArray.Where(x => x.Enable).ToArray().First();
+                                    WbcsRngCfg wbcsRng = wbcsSlot_option.IRangeArray.Where(x => x.Enable).ToArray().FirstOrDefault();
                                     if (wbcsRng != null)
                                     {
                                         double condi = seqData.SchData.SchStepList[i].Control.Value;
@@ -624,7 +624,7 @@ namespace LantaDor.Sequence.Schedule
                             {
                                 if (wbcsSlot_option != null)
                                 {
-                                    WbcsRngCfg wbcsRng = wbcsSlot_option.IRangeArray.Where(x => x.Enable).ToArray().First();
+                                    WbcsRngCfg wbcsRng = wbcsSlot_option.IRangeArray.Where(x => x.Enable).ToArray().FirstOrDefault();
                                     if (wbcsRng != null)
                                     {
                                         double currmax = wbcsRng.ControlMax;
@@ -682,7 +682,7 @@ namespace LantaDor.Sequence.Schedule
                                 {
                                     if (wbcsSlot_option != null)
                                     {
-                                        WbcsRngCfg wbcsRng = wbcsSlot_option.IRangeArray.Where(x => x.Enable).ToArray().First();
+                                        WbcsRngCfg wbcsRng = wbcsSlot_option.IRangeArray.Where(x => x.Enable).ToArray().FirstOrDefault();
                                         if (wbcsRng != null)
                                         {
                                             double currmax = wbcsRng.ControlMax;
@@ -744,7 +744,7 @@ namespace LantaDor.Sequence.Schedule
                             {
                                 if (wbcsSlot_option != null)
                                 {
-                                    WbcsRngCfg wbcsRng = wbcsSlot_option.IRangeArray.Where(x => x.Enable).ToArray().First();
+                                    WbcsRngCfg wbcsRng = wbcsSlot_option.IRangeArray.Where(x => x.Enable).ToArray().FirstOrDefault();
                                     if (wbcsRng != null)
                                     {
                                         double condi = seqData.SchData.SchStepList[i].Control.Value * seqData.Report.ElectrodeArea;
@@ -779,7 +779,7 @@ namespace LantaDor.Sequence.Schedule
                             {                             
                                 if (wbcsSlot_option != null)
                                 {
-                                    WbcsRngCfg wbcsRng = wbcsSlot_option.IRangeArray.Where(x => x.Enable).ToArray().First();
+                                    WbcsRngCfg wbcsRng = wbcsSlot_option.IRangeArray.Where(x => x.Enable).ToArray().FirstOrDefault();
                                     if (wbcsRng != null)
                                     {
                                         double condi = seqData.SchData.SchStepList[i].Control.Value * seqData.Report.CellWeight;
@@ -816,7 +816,7 @@ namespace LantaDor.Sequence.Schedule
                             {
                                 if (wbcsSlot_option != null)
                                 {
-                                    WbcsRngCfg wbcsRng = wbcsSlot_option.IRangeArray.Where(x => x.Enable).ToArray().First();
+                                    WbcsRngCfg wbcsRng = wbcsSlot_option.IRangeArray.Where(x => x.Enable).ToArray().FirstOrDefault();
                                     if (wbcsRng != null)
                                     {
                                         double irValue = seqData.SchData.SchStepList[i].Control.Value;
