@@ -90,6 +90,7 @@ namespace LantaDor.Sequence.Schedule
         public static SeqDataSet Open(string filename)
         {
             SeqDataSet seqdataset = null;
+            FileStream fs = null;
 
             try
             {
@@ -98,7 +99,7 @@ namespace LantaDor.Sequence.Schedule
                     return null;
                 }
 
-                FileStream fs = File.Open(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+                fs = File.Open(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                 BinaryFormatter binaryFormatter = new BinaryFormatter();
                 binaryFormatter.Binder = new PreMergeToMergedDeserializationBinder();
                 seqdataset = (SeqDataSet)binaryFormatter.Deserialize(fs);
@@ -111,24 +112,28 @@ namespace LantaDor.Sequence.Schedule
                 /// 버전이 변하면 
                 if (seqdataset.Version != _version)
                 {
-                    seqdataset.SeqDataList[0].Report.CurrEnable = true;
-                    seqdataset.SeqDataList[0].Report.VoltEnable = true;
-                    seqdataset.SeqDataList[0].Report.TempEnable = true;
-                    seqdataset.SeqDataList[0].Report.AuxVEnable = true;
+                    foreach (SeqData seqdata in seqdataset.SeqDataList)
+                    {
+                        seqdata.Report.CurrEnable = true;
+                        seqdata.Report.VoltEnable = true;
+                        seqdata.Report.TempEnable = true;
+                        seqdata.Report.AuxVEnable = true;
 
-                    seqdataset.SeqDataList[0].Report.CurrAlpha = 0.05;
-                    seqdataset.SeqDataList[0].Report.VoltAlpha = 0.05;
-                    seqdataset.SeqDataList[0].Report.TempAlpha = 0.05;
-                    seqdataset.SeqDataList[0].Report.AuxVAlpha = 0.05;
+                        seqdata.Report.CurrAlpha = 0.05;
+                        seqdata.Report.VoltAlpha = 0.05;
+                        seqdata.Report.TempAlpha = 0.05;
+                        seqdata.Report.AuxVAlpha = 0.05;
 
-                    seqdataset.SeqDataList[0].Report.StbyVMax = 5;
-                    seqdataset.SeqDataList[0].Report.StbyVMin = 0.01;
+                        seqdata.Report.StbyVMax = 5;
+                        seqdata.Report.StbyVMin = 0.01;
+                    }
                 }
 
                 fs.Close();
             }
             catch (Exception)
             {
+                if (fs != null) fs.Close();
                 return null;
             }
 

@@ -66,6 +66,7 @@ namespace LantaDor.Sequence.Schedule
         {
             SeqDataSet1 seqDataSet_open = null;
             SeqDataSet seqDataSet = null;
+            FileStream fs = null;
             try
             {
                 if (File.Exists(filename) == false)
@@ -73,7 +74,7 @@ namespace LantaDor.Sequence.Schedule
                     return null;
                 }
 
-                FileStream fs = File.Open(filename, FileMode.Open, FileAccess.Read, FileShare.Read);
+                fs = File.Open(filename, FileMode.Open, FileAccess.Read, FileShare.Read);
                 BinaryFormatter b = new BinaryFormatter();
                 b.Binder = new LantaDor.Data.PreMergeToMergedDeserializationBinder();
                 seqDataSet_open = (SeqDataSet1)b.Deserialize(fs);
@@ -85,16 +86,19 @@ namespace LantaDor.Sequence.Schedule
             
                 if (seqDataSet_open.Version != _version)    //로드된 버전과 현재 버전이 서로 다른 경우 차이를 반영한다.
                 {
-                    seqDataSet_open.SeqDataList[0].Report.CurrEnable = true;
-                    seqDataSet_open.SeqDataList[0].Report.VoltEnable = true;
-                    seqDataSet_open.SeqDataList[0].Report.TempEnable = true;
-                    seqDataSet_open.SeqDataList[0].Report.AuxVEnable = true;
-                    seqDataSet_open.SeqDataList[0].Report.CurrAlpha = 0.05;
-                    seqDataSet_open.SeqDataList[0].Report.VoltAlpha = 0.05;
-                    seqDataSet_open.SeqDataList[0].Report.TempAlpha = 0.05;
-                    seqDataSet_open.SeqDataList[0].Report.AuxVAlpha = 0.05;
-                    seqDataSet_open.SeqDataList[0].Report.StbyVMax = 5;
-                    seqDataSet_open.SeqDataList[0].Report.StbyVMin = 0.01;
+                    foreach (SeqData seqData in seqDataSet_open.SeqDataList)
+                    {
+                        seqData.Report.CurrEnable = true;
+                        seqData.Report.VoltEnable = true;
+                        seqData.Report.TempEnable = true;
+                        seqData.Report.AuxVEnable = true;
+                        seqData.Report.CurrAlpha = 0.05;
+                        seqData.Report.VoltAlpha = 0.05;
+                        seqData.Report.TempAlpha = 0.05;
+                        seqData.Report.AuxVAlpha = 0.05;
+                        seqData.Report.StbyVMax = 5;
+                        seqData.Report.StbyVMin = 0.01;
+                    }
                 }
 
                 fs.Close();
@@ -105,6 +109,11 @@ namespace LantaDor.Sequence.Schedule
             }
             catch (Exception)
             {
+                if (fs != null)
+                {
+                    fs.Close();
+                }
+
                 return null;
             }
             return seqDataSet;
