@@ -379,6 +379,20 @@ namespace LantaDor.Tests
             Assert.Equal($"[3STEP] {Msg("Error")}! : {Msg("MsgSameMidFinal")}", err);
         }
 
+        // A scan's start point (Value2) keeps the reference of the potential it holds, so 0.1 V fixed to 0.1 V against Eoc
+        // is no "same mid and final" (CPR: 0.1 V fixed, against Eoc, fixed).
+        [Fact]
+        public void CheckSeqData_ScanStartKeepsItsReference()
+        {
+            const eRefOption fix = eRefOption.Other, oc = eRefOption.Eoc;
+            foreach (var sch in new[] {
+                TechPOL.ConvertToSchData(new TechPOL { InitPotential = 0.1, InitOption = fix, FinalPotential = 0.1, FinalOption = oc }),
+                TechPDN.ConvertToSchData(new TechPDN { InitPotential = 0.1, InitOption = fix, FinalPotential = 0.1, FinalOption = oc }),
+                TechTFL.ConvertToSchData(new TechTFL { InitPotential = 0.1, InitOption = fix, FinalPotential = 0.1, FinalOption = oc }),
+                TechCPR.ConvertToSchData(new TechCPR { InitPotential = 0.1, InitOption = fix, MidPotential = 0.1, MidOption = oc, FinalPotential = 0.1, FinalOption = fix }) })
+                Assert.True(SeqDataSet.CheckSeqData(1, Checked(sch), 1, out string err), err);
+        }
+
         // ---- Job 5: labels and jumps ----
 
         [Fact]

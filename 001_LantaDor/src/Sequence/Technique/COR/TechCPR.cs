@@ -154,7 +154,7 @@ namespace LantaDor.Sequence.Technique.COR {
             // sample conditions for this step are disabled below.
             schStep.Control.Value4 = techCPR.SamplePeriod;
             schStep.Control.Option = techCPR.InitOption;
-            schStep.Control.Option2 = techCPR.MidOption;
+            schStep.Control.Option2 = techCPR.InitOption;
             schStep.Control.Option3 = (Byte)techCPR.MidOption;
             // Only the magnitude of ForwardScanRate reaches the step.
             schStep.Control.ScanValue = Math.Abs(techCPR.ForwardScanRate);   // <Unit : (mV/Sec)>
@@ -199,7 +199,7 @@ namespace LantaDor.Sequence.Technique.COR {
             schStep.Control.Value3 = techCPR.FinalPotential;
             schStep.Control.Value4 = techCPR.SamplePeriod;
             schStep.Control.Option = techCPR.MidOption;
-            schStep.Control.Option2 = techCPR.FinalOption;
+            schStep.Control.Option2 = techCPR.MidOption;
             schStep.Control.Option3 = (Byte)techCPR.FinalOption;
             // Only the magnitude of ReverseScanRate reaches the step.
             schStep.Control.ScanValue = Math.Abs(techCPR.ReverseScanRate);   // <Unit : (mV/Sec)>

@@ -127,7 +127,7 @@ namespace LantaDor.Sequence.Technique.COR {
             // conditions are disabled below.
             schStep.Control.Value4 = techPDN.SamplePeriod;
             schStep.Control.Option = techPDN.InitOption;
-            schStep.Control.Option2 = techPDN.FinalOption;
+            schStep.Control.Option2 = techPDN.InitOption;
             schStep.Control.Option3 = (Byte)techPDN.FinalOption;
             // Only the magnitude of ScanRate is sent.
             schStep.Control.ScanValue = Math.Abs(techPDN.ScanRate);   // <Unit : (mV/Sec)>

@@ -128,7 +128,7 @@ namespace LantaDor.Sequence.Technique.COR {
             // conditions are disabled below.
             schStep.Control.Value4 = techPOL.SamplePeriod;
             schStep.Control.Option = techPOL.InitOption;
-            schStep.Control.Option2 = techPOL.FinalOption;
+            schStep.Control.Option2 = techPOL.InitOption;
             // The byte cast requires the FinalOption value to fit in 0 to 255.
             schStep.Control.Option3 = (Byte)techPOL.FinalOption;
             // Only the magnitude of ScanRate is sent.

@@ -92,7 +92,7 @@ namespace LantaDor.Sequence.Technique.COR
             oneScheduleStep.Control.Value3 = (double)techTfl.FinalPotential;
             oneScheduleStep.Control.Value4 = (double)techTfl.SamplePeriod;
             oneScheduleStep.Control.Option = techTfl.InitOption;
-            oneScheduleStep.Control.Option2 = techTfl.FinalOption;
+            oneScheduleStep.Control.Option2 = techTfl.InitOption;
             // The final reference option is also stored as a byte, so its enum values must fit in
             // 0 to 255.
             oneScheduleStep.Control.Option3 = (byte)techTfl.FinalOption;
