@@ -232,6 +232,20 @@ namespace LantaDor.Tests
             Assert.Equal(5, back.StbyVMax);
         }
 
+        // A schedule that holds a type these files never hold is refused like any unreadable file.
+        [Fact]
+        public void Open_ForeignTypeInTheSchedule_GivesNull()
+        {
+            var sds = NewSet(eSeqType.CCCC);
+            sds.SeqDataList[0].TechData = new ForeignTech();
+            string path = Path.Combine(_dir, "foreign.cct"), ws = Path.Combine(_dir, "foreign.ws");
+            Assert.True(SeqDataSet.Save(path, sds));
+            using (var fs = File.Create(ws)) new BinaryFormatter().Serialize(fs, new SeqDataSet1 { SeqDataList = sds.SeqDataList });
+
+            Assert.Null(SeqDataSet.Open(path));
+            Assert.Null(SeqDataSet1.Open(ws));
+        }
+
         [Fact]
         public void SchFileLib_MapsThe24Extensions()
         {
@@ -329,6 +343,26 @@ namespace LantaDor.Tests
             }
         }
 
+        // SeqDataSet1 checks a C-rate step against the channel's enabled current range (+-5 mA), not the report's +-1 A.
+        [Fact]
+        public void CheckSeqData1_CRateStep_UsesTheChannelRange()
+        {
+            const int channel = 9012;
+            SIStatic.SlotConfigDict[channel] = new WbcsSlotCfg { IRangeArray = new[] { new WbcsRngCfg { Enable = true, ControlMax = 0.005, ControlMin = -0.005 } } };
+            try
+            {
+                var step = new SchStep("1STEP");
+                step.Control.Type = eCtrlType.C_Rate;
+                step.Control.Value = 0.01;
+                Assert.False(SeqDataSet1.CheckSeqData(channel, Checked(new SchData { SchStepList = new List<SchStep> { step } }, true), 1, out string err));
+                Assert.Equal($"[1STEP] {Msg("Error")}! : {Msg("MsgOutofRange")}", err);
+            }
+            finally
+            {
+                SIStatic.SlotConfigDict.Remove(channel);
+            }
+        }
+
         [Fact]
         public void CheckSeqData_RejectsAnEmptyStepList()
         {
@@ -343,6 +377,20 @@ namespace LantaDor.Tests
             var cv = new TechCV { InitPotential = 1, InitOption = eRefOption.Other, MidPotential = 1, MidOption = eRefOption.Other, FinalPotential = 1, FinalOption = eRefOption.Other };
             Assert.False(SeqDataSet.CheckSeqData(1, Checked(TechCV.ConvertToSchData(cv)), 1, out string err));
             Assert.Equal($"[3STEP] {Msg("Error")}! : {Msg("MsgSameMidFinal")}", err);
+        }
+
+        // A scan's start point (Value2) keeps the reference of the potential it holds, so 0.1 V fixed to 0.1 V against Eoc
+        // is no "same mid and final" (CPR: 0.1 V fixed, against Eoc, fixed).
+        [Fact]
+        public void CheckSeqData_ScanStartKeepsItsReference()
+        {
+            const eRefOption fix = eRefOption.Other, oc = eRefOption.Eoc;
+            foreach (var sch in new[] {
+                TechPOL.ConvertToSchData(new TechPOL { InitPotential = 0.1, InitOption = fix, FinalPotential = 0.1, FinalOption = oc }),
+                TechPDN.ConvertToSchData(new TechPDN { InitPotential = 0.1, InitOption = fix, FinalPotential = 0.1, FinalOption = oc }),
+                TechTFL.ConvertToSchData(new TechTFL { InitPotential = 0.1, InitOption = fix, FinalPotential = 0.1, FinalOption = oc }),
+                TechCPR.ConvertToSchData(new TechCPR { InitPotential = 0.1, InitOption = fix, MidPotential = 0.1, MidOption = oc, FinalPotential = 0.1, FinalOption = fix }) })
+                Assert.True(SeqDataSet.CheckSeqData(1, Checked(sch), 1, out string err), err);
         }
 
         // ---- Job 5: labels and jumps ----
@@ -376,4 +424,8 @@ namespace LantaDor.Tests
             Assert.Equal("Amp=0.01, volt=3", cyc.DisCharging.ToString());
         }
     }
+
+    /// <summary>A serializable type of another assembly, which no schedule or data file holds.</summary>
+    [Serializable]
+    public class ForeignTech { }
 }

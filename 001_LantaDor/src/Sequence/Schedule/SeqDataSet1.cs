@@ -66,6 +66,7 @@ namespace LantaDor.Sequence.Schedule
         {
             SeqDataSet1 seqDataSet_open = null;
             SeqDataSet seqDataSet = null;
+            FileStream fs = null;
             try
             {
                 if (File.Exists(filename) == false)
@@ -73,8 +74,9 @@ namespace LantaDor.Sequence.Schedule
                     return null;
                 }
 
-                FileStream fs = File.Open(filename, FileMode.Open, FileAccess.Read, FileShare.Read);
+                fs = File.Open(filename, FileMode.Open, FileAccess.Read, FileShare.Read);
                 BinaryFormatter b = new BinaryFormatter();
+                b.Binder = new LantaDor.Data.PreMergeToMergedDeserializationBinder();
                 seqDataSet_open = (SeqDataSet1)b.Deserialize(fs);
 
                 if (seqDataSet_open.Version == null) //버전 정보 불러오기 실패
@@ -84,16 +86,19 @@ namespace LantaDor.Sequence.Schedule
             
                 if (seqDataSet_open.Version != _version)    //로드된 버전과 현재 버전이 서로 다른 경우 차이를 반영한다.
                 {
-                    seqDataSet_open.SeqDataList[0].Report.CurrEnable = true;
-                    seqDataSet_open.SeqDataList[0].Report.VoltEnable = true;
-                    seqDataSet_open.SeqDataList[0].Report.TempEnable = true;
-                    seqDataSet_open.SeqDataList[0].Report.AuxVEnable = true;
-                    seqDataSet_open.SeqDataList[0].Report.CurrAlpha = 0.05;
-                    seqDataSet_open.SeqDataList[0].Report.VoltAlpha = 0.05;
-                    seqDataSet_open.SeqDataList[0].Report.TempAlpha = 0.05;
-                    seqDataSet_open.SeqDataList[0].Report.AuxVAlpha = 0.05;
-                    seqDataSet_open.SeqDataList[0].Report.StbyVMax = 5;
-                    seqDataSet_open.SeqDataList[0].Report.StbyVMin = 0.01;
+                    foreach (SeqData seqData in seqDataSet_open.SeqDataList)
+                    {
+                        seqData.Report.CurrEnable = true;
+                        seqData.Report.VoltEnable = true;
+                        seqData.Report.TempEnable = true;
+                        seqData.Report.AuxVEnable = true;
+                        seqData.Report.CurrAlpha = 0.05;
+                        seqData.Report.VoltAlpha = 0.05;
+                        seqData.Report.TempAlpha = 0.05;
+                        seqData.Report.AuxVAlpha = 0.05;
+                        seqData.Report.StbyVMax = 5;
+                        seqData.Report.StbyVMin = 0.01;
+                    }
                 }
 
                 fs.Close();
@@ -104,6 +109,11 @@ namespace LantaDor.Sequence.Schedule
             }
             catch (Exception)
             {
+                if (fs != null)
+                {
+                    fs.Close();
+                }
+
                 return null;
             }
             return seqDataSet;
@@ -168,7 +178,7 @@ namespace LantaDor.Sequence.Schedule
                             {
                                 if (wbcsSlot_option != null) //current range 설정값 참조
                                 {
-                                    WbcsRngCfg wbcsRng = wbcsSlot_option.IRangeArray.Where(x => x.Enable).ToArray().First();
+                                    WbcsRngCfg wbcsRng = wbcsSlot_option.IRangeArray.Where(x => x.Enable).ToArray().FirstOrDefault();
                                     if (wbcsRng != null) 
                                     {
                                         double currmax = wbcsRng.ControlMax;
@@ -386,7 +396,7 @@ namespace LantaDor.Sequence.Schedule
                             {
                                 if (wbcsSlot_option != null)
                                 {
-                                    WbcsRngCfg wbcsRng = wbcsSlot_option.IRangeArray.Where(x => x.Enable).ToArray().First();
+                                    WbcsRngCfg wbcsRng = wbcsSlot_option.IRangeArray.Where(x => x.Enable).ToArray().FirstOrDefault();
 
                                     if (wbcsRng != null)
                                     {
@@ -454,12 +464,12 @@ namespace LantaDor.Sequence.Schedule
                             {
                                 if (wbcsSlot_option != null)
                                 {
-                                    WbcsRngCfg wbcsRng = wbcsSlot_option.IRangeArray.Where(x => x.Enable).ToArray().First();
+                                    WbcsRngCfg wbcsRng = wbcsSlot_option.IRangeArray.Where(x => x.Enable).ToArray().FirstOrDefault();
                                     if (wbcsRng != null)
                                     {
                                         double c_rate = seqData.SchData.SchStepList[i].Control.Value * seqData.Report.CellCapacity;
-                                        double currmax = seqData.Report.CurrentMax;
-                                        double currmin = seqData.Report.CurrentMin;
+                                        double currmax = wbcsRng.ControlMax;
+                                        double currmin = wbcsRng.ControlMin;
 
                                         if (c_rate > currmax || c_rate < currmin)
                                         {
@@ -566,7 +576,7 @@ namespace LantaDor.Sequence.Schedule
                             {                               
                                 if (wbcsSlot_option != null)
                                 {                                    
-                                    WbcsRngCfg wbcsRng = wbcsSlot_option.IRangeArray.Where(x => x.Enable).ToArray().First();
+                                    WbcsRngCfg wbcsRng = wbcsSlot_option.IRangeArray.Where(x => x.Enable).ToArray().FirstOrDefault();
                                     if (wbcsRng != null)
                                     {
                                         double condi = seqData.SchData.SchStepList[i].Control.Value;
@@ -623,7 +633,7 @@ namespace LantaDor.Sequence.Schedule
                             {
                                 if (wbcsSlot_option != null)
                                 {
-                                    WbcsRngCfg wbcsRng = wbcsSlot_option.IRangeArray.Where(x => x.Enable).ToArray().First();
+                                    WbcsRngCfg wbcsRng = wbcsSlot_option.IRangeArray.Where(x => x.Enable).ToArray().FirstOrDefault();
                                     if (wbcsRng != null)
                                     {
                                         double currmax = wbcsRng.ControlMax;
@@ -681,7 +691,7 @@ namespace LantaDor.Sequence.Schedule
                                 {
                                     if (wbcsSlot_option != null)
                                     {
-                                        WbcsRngCfg wbcsRng = wbcsSlot_option.IRangeArray.Where(x => x.Enable).ToArray().First();
+                                        WbcsRngCfg wbcsRng = wbcsSlot_option.IRangeArray.Where(x => x.Enable).ToArray().FirstOrDefault();
                                         if (wbcsRng != null)
                                         {
                                             double currmax = wbcsRng.ControlMax;
@@ -743,7 +753,7 @@ namespace LantaDor.Sequence.Schedule
                             {
                                 if (wbcsSlot_option != null)
                                 {
-                                    WbcsRngCfg wbcsRng = wbcsSlot_option.IRangeArray.Where(x => x.Enable).ToArray().First();
+                                    WbcsRngCfg wbcsRng = wbcsSlot_option.IRangeArray.Where(x => x.Enable).ToArray().FirstOrDefault();
                                     if (wbcsRng != null)
                                     {
                                         double condi = seqData.SchData.SchStepList[i].Control.Value * seqData.Report.ElectrodeArea;
@@ -778,7 +788,7 @@ namespace LantaDor.Sequence.Schedule
                             {                             
                                 if (wbcsSlot_option != null)
                                 {
-                                    WbcsRngCfg wbcsRng = wbcsSlot_option.IRangeArray.Where(x => x.Enable).ToArray().First();
+                                    WbcsRngCfg wbcsRng = wbcsSlot_option.IRangeArray.Where(x => x.Enable).ToArray().FirstOrDefault();
                                     if (wbcsRng != null)
                                     {
                                         double condi = seqData.SchData.SchStepList[i].Control.Value * seqData.Report.CellWeight;
@@ -815,7 +825,7 @@ namespace LantaDor.Sequence.Schedule
                             {
                                 if (wbcsSlot_option != null)
                                 {
-                                    WbcsRngCfg wbcsRng = wbcsSlot_option.IRangeArray.Where(x => x.Enable).ToArray().First();
+                                    WbcsRngCfg wbcsRng = wbcsSlot_option.IRangeArray.Where(x => x.Enable).ToArray().FirstOrDefault();
                                     if (wbcsRng != null)
                                     {
                                         double irValue = seqData.SchData.SchStepList[i].Control.Value;
