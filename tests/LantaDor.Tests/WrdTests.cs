@@ -258,6 +258,20 @@ namespace LantaDor.Tests
             Assert.False(new DataFileReader().OpenMemoryStream(".wrd", new MemoryStream(new byte[16])));
         }
 
+        // ReadObject on a 1.6 file reads its records, then signals the end rather than a zero record.
+        [Fact]
+        public void ReadObject16_ReadsRowsThenEnds()
+        {
+            var r = new DataFileReader();
+            Assert.True(r.Open(Write("1.6.0.0", Rows(2))));
+            Assert.Equal(0, r.ReadObject(out UnitRawData urd));
+            Assert.Equal(3.6, urd.Voltage, 9);
+            Assert.Equal(0, r.ReadObject(out urd));
+            Assert.Equal(-1, r.ReadObject(out urd));
+            Assert.Null(urd);
+            r.Close();
+        }
+
         // Job 6: tail a file while a writer appends to it, from before its header is written.
         [Fact]
         public void RealTime_TailsGrowingFile()

@@ -471,11 +471,16 @@ namespace LantaDor.Data
         {           
             if(_dataHeaderBase.Version == "1.6.0.0")
             {
-                stCoSampleData scd = (stCoSampleData)Read();
+                // 1.6 레코드는 직렬화 객체가 아니므로 Read() 는 null (위치는 그대로) 이고, 아래에서 구조체로 읽는다
+                stCoSampleData scd = Read() is stCoSampleData o ? o : default(stCoSampleData);
 
                 int nSize = Marshal.SizeOf(typeof(stCoSampleData));
                 byte[] typeDate = new byte[nSize];
-                _mainStream.Read(typeDate, 0, nSize);
+                if (_mainStream.Read(typeDate, 0, nSize) != nSize)
+                {
+                    urd = null;
+                    return -1;
+                }
                 scd = (stCoSampleData)CoSerialize.ByteArrToStruct<stCoSampleData>(typeDate);
 
                 urd = new UnitRawData();
