@@ -190,6 +190,8 @@ namespace LantaDor.Data
             {
                 _fs.Close();
             }
+            // 닫은 뒤 같은 파일의 CheckOpen 이 다시 열도록
+            _sFilename = "";
         }
     }
 }
