@@ -396,6 +396,8 @@ namespace LantaDor.Data
                         break;
 
                     default:
+                        // 모르는 확장자는 새 reader 와 같이 WRD 로 (앞서 연 파일의 형식이 남지 않도록)
+                        _FileType = eFileType.WRD;
                         break;
                 }
 
@@ -513,6 +515,8 @@ namespace LantaDor.Data
                         break;
 
                     default:
+                        // 모르는 확장자는 새 reader 와 같이 WRD 로 (앞서 연 파일의 형식이 남지 않도록)
+                        _FileType = eFileType.WRD;
                         break;
                 }
 
