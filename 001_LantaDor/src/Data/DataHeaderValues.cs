@@ -59,8 +59,8 @@ namespace LantaDor.Data
             BaseTick = 0;
 
             FileName = "";
-            // MaxValue is the "not set" marker that GetEndTimeString and GetPauseTimeString test
-            // for.
+            // MaxValue is the "not set" marker that GetStartTimeString, GetEndTimeString and
+            // GetPauseTimeString test for.
             StartTime = DateTime.MaxValue;
             Format = DataFile.eFormat.RawData;
 
@@ -122,7 +122,7 @@ namespace LantaDor.Data
         /// </summary>
         public string GetStartTimeString()
         {
-            return this.StartTime.ToString("yyyy/MM/dd HH:mm:ss");
+            return this.StartTime < DateTime.MaxValue ? this.StartTime.ToString("yyyy/MM/dd HH:mm:ss") : string.Empty;
         }
 
         public string GetEndTimeString()

@@ -112,7 +112,7 @@ namespace LantaDor.Data
 
         public string GetStartTimeString()
         {
-            return this.StartTime.ToString("yyyy/MM/dd HH:mm:ss");
+            return this.StartTime < DateTime.MaxValue ? this.StartTime.ToString("yyyy/MM/dd HH:mm:ss") : string.Empty;
         }
 
         public string GetEndTimeString()
