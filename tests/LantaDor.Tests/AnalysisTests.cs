@@ -24,7 +24,7 @@ namespace LantaDor.Tests
         // Two cycles: a charge step at +1 A, then a discharge step at -1 A, one row per 900 s,
         // 0.25 Ah a row. Schedule step 1 is an IR step (Value2 0.5, Segment 1) when ir is set,
         // and its rows are then IRCHARGE rows.
-        string WriteWrd(double[] dchgV = null, bool ir = false)
+        string WriteWrd(double[] dchgV = null, bool ir = false, double dchgSign = 1)
         {
             dchgV = dchgV ?? DchgV;
             string path = Path.Combine(_dir, "t.wrd");
@@ -40,7 +40,10 @@ namespace LantaDor.Tests
             w.DataHeaderBase = new DataHeaderBase { Version = "1.5.0.0" };
             Assert.True(w.WriteHeader());
             foreach (var u in Rows(dchgV, ir))
+            {
+                u.DischargeQ *= dchgSign;
                 Assert.True(w.WriteData(u));
+            }
             w.DataFinalize(eCoDevRunStatus.Finished);
             w.Close();
             return path;
@@ -136,6 +139,18 @@ namespace LantaDor.Tests
             AssertCycles(streamed);
             foreach (var p in typeof(UnitReportCycleData).GetProperties())
                 Assert.Equal((double)Convert.ToDouble(p.GetValue(streamed[1])), Convert.ToDouble(p.GetValue(r.UrcdList[1])), 9);
+        }
+
+        // Discharge capacities stored negative: each cycle's discharge against the first cycle's is still 100 %.
+        [Fact]
+        public void NegativeDischargeQ_DchgQ0AgainstFirstCycle()
+        {
+            var r = new DataFileReader();
+            Assert.True(r.Open(WriteWrd(dchgSign: -1)));
+            while (r.ReadDatas() != -1) { }
+            r.Analysis();
+            r.Close();
+            Assert.Equal(new[] { 100.0, 100 }, r.UrcdList.Select(c => Math.Round(c.DchgQ_Q0, 9)));
         }
 
         [Fact]

@@ -87,7 +87,7 @@ namespace LantaDor.Data
             {
                 _Q0 = _PrevAccQ;
                 _ChQ0 = _prevChgQ;
-                _DchQ0 = _prevDchgQ;
+                _DchQ0 = Math.Abs(_prevDchgQ);
 
                 _FirstCycle = false;
             }
