@@ -235,15 +235,15 @@ namespace ExtData {
                         byte eval = (byte)((seven >> 6) & 1);
                         sCol.Data.Add(eval);
                     } else if (sCol.ValueType == typeof(float)) {
-                        sCol.Data.Add((float)BitConverter.ToSingle(rectCount, modulelength));
+                        sCol.Data.Add(BitConverter.ToSingle(rectCount, modulelength));
                     } else if (sCol.ValueType == typeof(double)) {
-                        sCol.Data.Add((double)BitConverter.ToDouble(rectCount, modulelength));
+                        sCol.Data.Add(BitConverter.ToDouble(rectCount, modulelength));
                     } else if (sCol.ValueType == typeof(byte)) {
-                        sCol.Data.Add((byte)rectCount[modulelength]);
+                        sCol.Data.Add(rectCount[modulelength]);
                     } else if (sCol.ValueType == typeof(ushort)) {
-                        sCol.Data.Add((ushort)BitConverter.ToUInt16(rectCount, modulelength));
+                        sCol.Data.Add(BitConverter.ToUInt16(rectCount, modulelength));
                     } else if (sCol.ValueType == typeof(uint)) {
-                        sCol.Data.Add((uint)BitConverter.ToUInt32(rectCount, modulelength));
+                        sCol.Data.Add(BitConverter.ToUInt32(rectCount, modulelength));
                     }
 
                     // Every column, flag columns included, advances the offset by its own
@@ -584,7 +584,7 @@ namespace ExtData {
             // swibData. The scan stops at the first entry that breaks the count; a file ending
             // inside the table throws.
             while (whole[position] == modeData) {
-                swibData.Add((int)whole[position + swibyte]);
+                swibData.Add(whole[position + swibyte]);
                 position += dataLength;
                 modeData++;
             }
@@ -876,7 +876,7 @@ namespace ExtData {
                     var datas = new double[dataList.Count, 9];
                     for (var i = 0; i < dataList.Count; i++) {
                         // Column 0 prefers Ns (ID 131), then cycle_number, and is otherwise 0.
-                        if (data.column_ids.Contains<ushort>((ushort)131)) {
+                        if (data.column_ids.Contains<ushort>(131)) {
                             datas[i, 0] = dataList[i].Ns;
                         }
                         else if (data.column_ids.Contains<ushort>((ushort)eColumnID.cycle_number)) {

@@ -45,7 +45,7 @@ namespace ExtData
                 column_ids = new ushort[n_columns];
                 for (int i = 0; i < n_columns; i++)
                 {
-                    column_ids[i] = (ushort)temp[index++];
+                    column_ids[i] = temp[index++];
                 }
             }
             else
