@@ -348,18 +348,13 @@ namespace ExtData {
                 }
             }
 
-            int HDsize_ = (int)moduleleng;
-            int es_v4_VctrLength = (int)modulelength2;
-            int es_v4_NbDataByte = (int)rcount;
-            int es_v4_RecordCount = (int)recordcount;
-
             // After a successful read, SizeofHD is the module data length and ByteSizeofHeader is
             // the number of bytes before the records. LengthOfaData is the bytes per record, and
             // SizeofData is the record count (kept records only, when "Mode" exists).
-            SizeofHD = HDsize_;
-            ByteSizeofHeader = es_v4_VctrLength;
-            LengthOfaData = es_v4_NbDataByte;
-            SizeofData = es_v4_RecordCount;
+            SizeofHD = moduleleng;
+            ByteSizeofHeader = (int)modulelength2;
+            LengthOfaData = rcount;
+            SizeofData = recordcount;
 
             return true;
         }
@@ -789,8 +784,7 @@ namespace ExtData {
                 retResults = new double[ls_results[0].Data.Count, ls_results.Count];
                 for (int i = 0; i < ls_results.Count; i++) {
                     for (int j = 0; j < ls_results[i].Data.Count; j++) {
-                        var val = (double)(ls_results[i].Data[j]);
-                        retResults[j, i] = val;
+                        retResults[j, i] = (double)ls_results[i].Data[j];
                     }
                 }
 
@@ -819,8 +813,7 @@ namespace ExtData {
                 retResults = new double[ls_results[0].Data.Count, ls_results.Count];
                 for (int i = 0; i < ls_results.Count; i++) {
                     for (int j = 0; j < ls_results[i].Data.Count; j++) {
-                        var val = (double)(ls_results[i].Data[j]);
-                        retResults[j, i] = val;
+                        retResults[j, i] = (double)ls_results[i].Data[j];
                     }
                 }
             }
@@ -1086,8 +1079,7 @@ namespace ExtData {
                 retResults = new double[ls_results[0].Data.Count, ls_results.Count];
                 for (int i = 0; i < ls_results.Count; i++) {
                     for (int j = 0; j < ls_results[i].Data.Count; j++) {
-                        var val = (double)(ls_results[i].Data[j]);
-                        retResults[j, i] = val;
+                        retResults[j, i] = (double)ls_results[i].Data[j];
                     }
                 }
 
@@ -1115,8 +1107,7 @@ namespace ExtData {
                 retResults = new double[ls_results[0].Data.Count, ls_results.Count];
                 for (int i = 0; i < ls_results.Count; i++) {
                     for (int j = 0; j < ls_results[i].Data.Count; j++) {
-                        var val = (double)(ls_results[i].Data[j]);
-                        retResults[j, i] = val;
+                        retResults[j, i] = (double)ls_results[i].Data[j];
                     }
                 }
             }
