@@ -287,14 +287,14 @@ namespace ExtData {
                 Columns colAbsZ = new Columns((ushort)eColumnID.AbsZ);          // 0x24
                 Columns colPhase = new Columns((ushort)eColumnID.PhaseZ);       // 0x23
                 Columns colTime = new Columns((ushort)eColumnID.time);          // 0x04
-                Columns colEwe = new Columns((ushort)77);                       // 0x4D
-                Columns colI = new Columns((ushort)76);                         // 0x4C
-                Columns colAbsEwe = new Columns((ushort)169);                   // 0xA9
-                Columns colAbsI = new Columns((ushort)172);                     // 0xAC
+                Columns colEwe = new Columns(77);                               // 0x4D
+                Columns colI = new Columns((ushort)eColumnID.ArI2);             // 0x4C
+                Columns colAbsEwe = new Columns(169);                           // 0xA9
+                Columns colAbsI = new Columns(172);                             // 0xAC
                 Columns colCycle = new Columns((ushort)eColumnID.cycle_number); // 0x18
                 Columns colIrange = new Columns((ushort)eColumnID.I_Range);     // 0x27
-                Columns colArEwe = new Columns((ushort)33);                     // 0x21
-                Columns colArI = new Columns((ushort)34);                       // 0x22
+                Columns colArEwe = new Columns((ushort)eColumnID.AbsEwe);       // 0x21
+                Columns colArI = new Columns((ushort)eColumnID.AbsI);           // 0x22
                 foreach (var id in list) {
                     // These unboxing casts need |Z| and phase stored as float and "z cycle" as
                     // uint; any other boxed type throws InvalidCastException.
@@ -487,14 +487,14 @@ namespace ExtData {
                 Columns colAbsZ = new Columns((ushort)eColumnID.AbsZ);             // 0x24
                 Columns colPhase = new Columns((ushort)eColumnID.PhaseZ);          // 0x23
                 Columns colTime = new Columns((ushort)eColumnID.time);             // 0x04
-                Columns colEwe = new Columns((ushort)77);                          // 0x4D
-                Columns colI = new Columns((ushort)76);                            // 0x4C
-                Columns colAbsEwe = new Columns((ushort)169);                      // 0xA9
-                Columns colAbsI = new Columns((ushort)172);                        // 0xAC
+                Columns colEwe = new Columns(77);                                  // 0x4D
+                Columns colI = new Columns((ushort)eColumnID.ArI2);                // 0x4C
+                Columns colAbsEwe = new Columns(169);                              // 0xA9
+                Columns colAbsI = new Columns(172);                                // 0xAC
                 Columns colCycle = new Columns((ushort)eColumnID.cycle_number);    // 0x18
                 Columns colIrange = new Columns((ushort)eColumnID.I_Range);        // 0x27
-                Columns colArEwe = new Columns((ushort)33);                        // 0x21
-                Columns colArI = new Columns((ushort)34);                          // 0x22
+                Columns colArEwe = new Columns((ushort)eColumnID.AbsEwe);          // 0x21
+                Columns colArI = new Columns((ushort)eColumnID.AbsI);              // 0x22
                 foreach (int id in list) {
                     var absZ = (float)dicCols["|Z|(ohm)"].Data[id];
                     var phaseZ = (float)dicCols["Phase(deg)"].Data[id];
@@ -717,7 +717,7 @@ namespace ExtData {
                 }
 
                 List<Columns> ls_results = new List<Columns>();
-                Columns colNs = new Columns((ushort)131);                         // 0x83
+                Columns colNs = new Columns(131);                                 // 0x83
                 datalength = 0;
                 foreach (object o in dicCols["Ns"].Data) {
                     if (list.Contains(datalength)) {
@@ -741,14 +741,14 @@ namespace ExtData {
                 Columns colAbsZ = new Columns((ushort)eColumnID.AbsZ);            // 0x24
                 Columns colPhase = new Columns((ushort)eColumnID.PhaseZ);         // 0x23
                 Columns colTime = new Columns((ushort)eColumnID.time);            // 0x04
-                Columns colEwe = new Columns((ushort)77);                         // 0x4D
-                Columns colI = new Columns((ushort)76);                           // 0x4C
-                Columns colAbsEwe = new Columns((ushort)169);                     // 0xA9
-                Columns colAbsI = new Columns((ushort)172);                       // 0xAC
+                Columns colEwe = new Columns(77);                                 // 0x4D
+                Columns colI = new Columns((ushort)eColumnID.ArI2);               // 0x4C
+                Columns colAbsEwe = new Columns(169);                             // 0xA9
+                Columns colAbsI = new Columns(172);                               // 0xAC
                 Columns colCycle = new Columns((ushort)eColumnID.cycle_number);   // 0x18
                 Columns colIrange = new Columns((ushort)eColumnID.I_Range);       // 0x27
-                Columns colArEwe = new Columns((ushort)33);                       // 0x21
-                Columns colArI = new Columns((ushort)34);                         // 0x22
+                Columns colArEwe = new Columns((ushort)eColumnID.AbsEwe);         // 0x21
+                Columns colArI = new Columns((ushort)eColumnID.AbsI);             // 0x22
 
                 foreach (int id in list) {
                     var absZ = (double)dicCols["|Z|(ohm)"].Data[id];
@@ -792,7 +792,7 @@ namespace ExtData {
             else { // VMP以外
                 var ls_results = new List<Columns>();
 
-                Columns colNs = new Columns((ushort)131);                        // 0x83
+                Columns colNs = new Columns(131);                                // 0x83
                 // Ns is filled with zeros, one per frequency value, so the row count follows
                 // "Frequency(Hz)". A shorter column leaves trailing zeros in its output column,
                 // and a longer one throws. Add throws if the file already has an "Ns" column.
@@ -1008,7 +1008,7 @@ namespace ExtData {
                 datarowindex = list.Count;
                 List<Columns> ls_results = new List<Columns>();
 
-                Columns colNs = new Columns((ushort)131);                          // 0x83
+                Columns colNs = new Columns(131);                                  // 0x83
                 index = 0;
                 foreach (object o in dicCols["Ns"].Data) {
                     if (list.Contains(index)) {
@@ -1032,14 +1032,14 @@ namespace ExtData {
                 Columns colAbsZ = new Columns((ushort)eColumnID.AbsZ);             // 0x24
                 Columns colPhase = new Columns((ushort)eColumnID.PhaseZ);          // 0x23
                 Columns colTime = new Columns((ushort)eColumnID.time);             // 0x04
-                Columns colEwe = new Columns((ushort)77);                          // 0x4D
-                Columns colI = new Columns((ushort)76);                            // 0x4C
-                Columns colAbsEwe = new Columns((ushort)169);                      // 0xA9
-                Columns colAbsI = new Columns((ushort)172);                        // 0xAC
+                Columns colEwe = new Columns(77);                                  // 0x4D
+                Columns colI = new Columns((ushort)eColumnID.ArI2);                // 0x4C
+                Columns colAbsEwe = new Columns(169);                              // 0xA9
+                Columns colAbsI = new Columns(172);                                // 0xAC
                 Columns colCycle = new Columns((ushort)eColumnID.cycle_number);    // 0x18
                 Columns colIrange = new Columns((ushort)eColumnID.I_Range);        // 0x27
-                Columns colArEwe = new Columns((ushort)33);                        // 0x21
-                Columns colArI = new Columns((ushort)34);                          // 0x22
+                Columns colArEwe = new Columns((ushort)eColumnID.AbsEwe);          // 0x21
+                Columns colArI = new Columns((ushort)eColumnID.AbsI);              // 0x22
                 foreach (int id in list) {
                     var absZ = (double)dicCols["|Z|(ohm)"].Data[id];
                     var phaseZ = (double)dicCols["Phase(deg)"].Data[id];
@@ -1087,7 +1087,7 @@ namespace ExtData {
             else { // VMP以外
                 var ls_results = new List<Columns>();
 
-                Columns colNs = new Columns((ushort)131);                       // 0x83
+                Columns colNs = new Columns(131);                               // 0x83
                 // Same rule as the binary reader: row count follows "Frequency(Hz)", and Add
                 // throws if an "Ns" column already exists.
                 for (int i = 0; i < dicCols["Frequency(Hz)"].Data.Count; i++) {
