@@ -205,34 +205,34 @@ namespace ExtData {
 
             modulelength = 0;
             for (int i = 0; i < recordcount; i++) {
-                Byte seven = 0;
+                Byte flags = 0;
                 foreach (var sCol in dicCols.Values) {
                     // 頭から値をコピー
                     if (sCol.ID == (ushort)eColumnID.mode) {
                         //disclaim first byte in struct.
-                        seven = rectCount[modulelength];
+                        flags = rectCount[modulelength];
                         // The mode, ox_red, error, control_changes, Ns_changes and counter_inc
                         // columns share one flag byte that only the mode column reads; the other
-                        // five take their bit from seven. Example: seven = 0x2E gives mode 2,
+                        // five take their bit from flags. Example: flags = 0x2E gives mode 2,
                         // ox_red 1, error 1, control_changes 0, Ns_changes 1 and counter_inc 0. If
                         // a flag column comes before mode in dictionary order, it sees the 0 that
-                        // seven was reset to at the start of the record.
-                        byte eval = (byte)(seven & (1 | 2));
+                        // flags was reset to at the start of the record.
+                        byte eval = (byte)(flags & (1 | 2));
                         sCol.Data.Add(eval);
                     } else if (sCol.ID == (ushort)eColumnID.ox_red) {
-                        byte eval = (byte)((seven >> 2) & 1);
+                        byte eval = (byte)((flags >> 2) & 1);
                         sCol.Data.Add(eval);
                     } else if (sCol.ID == (ushort)eColumnID.error) {
-                        byte eval = (byte)((seven >> 3) & 1);
+                        byte eval = (byte)((flags >> 3) & 1);
                         sCol.Data.Add(eval);
                     } else if (sCol.ID == (ushort)eColumnID.control_changes) {
-                        byte eval = (byte)((seven >> 4) & 1);
+                        byte eval = (byte)((flags >> 4) & 1);
                         sCol.Data.Add(eval);
                     } else if (sCol.ID == (ushort)eColumnID.Ns_changes) {
-                        byte eval = (byte)((seven >> 5) & 1);
+                        byte eval = (byte)((flags >> 5) & 1);
                         sCol.Data.Add(eval);
                     } else if (sCol.ID == (ushort)eColumnID.counter_inc) {
-                        byte eval = (byte)((seven >> 6) & 1);
+                        byte eval = (byte)((flags >> 6) & 1);
                         sCol.Data.Add(eval);
                     } else if (sCol.ValueType == typeof(float)) {
                         sCol.Data.Add(BitConverter.ToSingle(rectCount, modulelength));
@@ -655,33 +655,33 @@ namespace ExtData {
 
             modulelength = 0;
             for (int i = 0; i < recordcount; i++) {
-                Byte seven = 0;
+                Byte flags = 0;
                 foreach (var sCol in dicCols.Values) {
                     // 頭から値をコピー
                     if (sCol.ID == (ushort)eColumnID.mode) {
                         //disclaim first byte in struct.
-                        seven = rectCount[modulelength];
-                        byte eval = (byte)(seven & (1 | 2));
+                        flags = rectCount[modulelength];
+                        byte eval = (byte)(flags & (1 | 2));
                         sCol.AddDblData(eval);
                     }
                     else if (sCol.ID == (ushort)eColumnID.ox_red) {
-                        byte eval = (byte)((seven >> 2) & 1);
+                        byte eval = (byte)((flags >> 2) & 1);
                         sCol.AddDblData(eval);
                     }
                     else if (sCol.ID == (ushort)eColumnID.error) {
-                        byte eval = (byte)((seven >> 3) & 1);
+                        byte eval = (byte)((flags >> 3) & 1);
                         sCol.AddDblData(eval);
                     }
                     else if (sCol.ID == (ushort)eColumnID.control_changes) {
-                        byte eval = (byte)((seven >> 4) & 1);
+                        byte eval = (byte)((flags >> 4) & 1);
                         sCol.AddDblData(eval);
                     }
                     else if (sCol.ID == (ushort)eColumnID.Ns_changes) {
-                        byte eval = (byte)((seven >> 5) & 1);
+                        byte eval = (byte)((flags >> 5) & 1);
                         sCol.AddDblData(eval);
                     }
                     else if (sCol.ID == (ushort)eColumnID.counter_inc) {
-                        byte eval = (byte)((seven >> 6) & 1);
+                        byte eval = (byte)((flags >> 6) & 1);
                         sCol.AddDblData(eval);
                     }
                     else if (sCol.ValueType == typeof(float)) {
