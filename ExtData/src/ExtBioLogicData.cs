@@ -199,9 +199,9 @@ namespace ExtData {
             if (recordcount < 0 || modulelength2 < 0) {
                 return false;
             }
-            // rectCount holds exactly recordcount × rcount bytes, the record area alone.
-            byte[] rectCount = new byte[columndata.Length - modulelength2];
-            Array.Copy(columndata, modulelength2, rectCount, 0, rectCount.Length);
+            // records holds exactly recordcount × rcount bytes, the record area alone.
+            byte[] records = new byte[columndata.Length - modulelength2];
+            Array.Copy(columndata, modulelength2, records, 0, records.Length);
 
             modulelength = 0;
             for (int i = 0; i < recordcount; i++) {
@@ -210,7 +210,7 @@ namespace ExtData {
                     // 頭から値をコピー
                     if (sCol.ID == (ushort)eColumnID.mode) {
                         //disclaim first byte in struct.
-                        flags = rectCount[modulelength];
+                        flags = records[modulelength];
                         // The mode, ox_red, error, control_changes, Ns_changes and counter_inc
                         // columns share one flag byte that only the mode column reads; the other
                         // five take their bit from flags. Example: flags = 0x2E gives mode 2,
@@ -235,15 +235,15 @@ namespace ExtData {
                         byte eval = (byte)((flags >> 6) & 1);
                         sCol.Data.Add(eval);
                     } else if (sCol.ValueType == typeof(float)) {
-                        sCol.Data.Add(BitConverter.ToSingle(rectCount, modulelength));
+                        sCol.Data.Add(BitConverter.ToSingle(records, modulelength));
                     } else if (sCol.ValueType == typeof(double)) {
-                        sCol.Data.Add(BitConverter.ToDouble(rectCount, modulelength));
+                        sCol.Data.Add(BitConverter.ToDouble(records, modulelength));
                     } else if (sCol.ValueType == typeof(byte)) {
-                        sCol.Data.Add(rectCount[modulelength]);
+                        sCol.Data.Add(records[modulelength]);
                     } else if (sCol.ValueType == typeof(ushort)) {
-                        sCol.Data.Add(BitConverter.ToUInt16(rectCount, modulelength));
+                        sCol.Data.Add(BitConverter.ToUInt16(records, modulelength));
                     } else if (sCol.ValueType == typeof(uint)) {
-                        sCol.Data.Add(BitConverter.ToUInt32(rectCount, modulelength));
+                        sCol.Data.Add(BitConverter.ToUInt32(records, modulelength));
                     }
 
                     // Every column, flag columns included, advances the offset by its own
@@ -650,8 +650,8 @@ namespace ExtData {
                 return null;
             }
             int modulelength2 = moduleleng - (int)recordBytes;
-            byte[] rectCount = new byte[columndata.Length - modulelength2];
-            Array.Copy(columndata, modulelength2, rectCount, 0, rectCount.Length);
+            byte[] records = new byte[columndata.Length - modulelength2];
+            Array.Copy(columndata, modulelength2, records, 0, records.Length);
 
             modulelength = 0;
             for (int i = 0; i < recordcount; i++) {
@@ -660,7 +660,7 @@ namespace ExtData {
                     // 頭から値をコピー
                     if (sCol.ID == (ushort)eColumnID.mode) {
                         //disclaim first byte in struct.
-                        flags = rectCount[modulelength];
+                        flags = records[modulelength];
                         byte eval = (byte)(flags & (1 | 2));
                         sCol.AddDblData(eval);
                     }
@@ -685,19 +685,19 @@ namespace ExtData {
                         sCol.AddDblData(eval);
                     }
                     else if (sCol.ValueType == typeof(float)) {
-                        sCol.AddDblData(BitConverter.ToSingle(rectCount, modulelength));
+                        sCol.AddDblData(BitConverter.ToSingle(records, modulelength));
                     }
                     else if (sCol.ValueType == typeof(double)) {
-                        sCol.AddDblData(BitConverter.ToDouble(rectCount, modulelength));
+                        sCol.AddDblData(BitConverter.ToDouble(records, modulelength));
                     }
                     else if (sCol.ValueType == typeof(byte)) {
-                        sCol.AddDblData(rectCount[modulelength]);
+                        sCol.AddDblData(records[modulelength]);
                     }
                     else if (sCol.ValueType == typeof(ushort)) {
-                        sCol.AddDblData(BitConverter.ToUInt16(rectCount, modulelength));
+                        sCol.AddDblData(BitConverter.ToUInt16(records, modulelength));
                     }
                     else if (sCol.ValueType == typeof(uint)) {
-                        sCol.AddDblData(BitConverter.ToUInt32(rectCount, modulelength));
+                        sCol.AddDblData(BitConverter.ToUInt32(records, modulelength));
                     }
 
                     modulelength += (sCol.ValueSize);
