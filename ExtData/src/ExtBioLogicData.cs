@@ -254,7 +254,7 @@ namespace ExtData {
                 }
             }
 
-            var datalength = 0;
+            var index = 0;
             // Without a "Mode" column every parsed column is returned as it is. With one, only
             // records whose mode value is 2 are kept. In that case "Frequency(Hz)", "|Z|(ohm)",
             // "Phase(deg)", "Time(s)", "Ewe/V", "I/mA", "z cycle" and "IRange" must all exist, or
@@ -263,9 +263,9 @@ namespace ExtData {
                 List<int> list = new List<int>();
                 foreach (object o in dicCols["Mode"].Data) {
                     if ((byte)o == 2) {
-                        list.Add(datalength);
+                        list.Add(index);
                     }
-                    datalength++;
+                    index++;
                 }
 
                 // From here on recordcount is the number of kept records, and that is what
@@ -273,12 +273,12 @@ namespace ExtData {
                 recordcount = list.Count;
                 List<Columns> ls_results = new List<Columns>();
                 Columns colFeq = new Columns((ushort)eColumnID.freq); // 0x20
-                datalength = 0;
+                index = 0;
                 foreach (object o in dicCols["Frequency(Hz)"].Data) {
-                    if (list.Contains(datalength)) {
+                    if (list.Contains(index)) {
                         colFeq.Data.Add(o);
                     }
-                    datalength++;
+                    index++;
                 }
                 ls_results.Add(colFeq);
 
@@ -342,9 +342,9 @@ namespace ExtData {
             else {
                 ColDatas = new Columns[dicCols.Values.Count];
                 foreach (var sCol in dicCols.Values) {
-                    // datalength is still 0 here because the "Mode" branch, which advances it, was
+                    // index is still 0 here because the "Mode" branch, which advances it, was
                     // not taken.
-                    ColDatas[datalength++] = sCol;
+                    ColDatas[index++] = sCol;
                 }
             }
 
@@ -704,35 +704,35 @@ namespace ExtData {
                 }
             }
 
-            var datalength = 0;
+            var index = 0;
             if (deviceType == 1 || deviceType == 2) {
                 List<int> list = new List<int>();
                 foreach (object o in dicCols["Ns"].Data) {
                     // A row is kept when its Ns, truncated to int, indexes a swibData entry equal
                     // to 8; an Ns past the end of swibData is dropped.
                     if ((int)(double)o < swibData.Count && swibData[(int)(Double)o] == 8) {
-                        list.Add(datalength);
+                        list.Add(index);
                     }
-                    datalength++;
+                    index++;
                 }
 
                 List<Columns> ls_results = new List<Columns>();
                 Columns colNs = new Columns(131);                                 // 0x83
-                datalength = 0;
+                index = 0;
                 foreach (object o in dicCols["Ns"].Data) {
-                    if (list.Contains(datalength)) {
+                    if (list.Contains(index)) {
                         colNs.Data.Add(o);
                     }
-                    datalength++;
+                    index++;
                 }
                 ls_results.Add(colNs);
                 Columns colFeq = new Columns((ushort)eColumnID.freq);             // 0x20
-                datalength = 0;
+                index = 0;
                 foreach (object o in dicCols["Frequency(Hz)"].Data) {
-                    if (list.Contains(datalength)) {
+                    if (list.Contains(index)) {
                         colFeq.Data.Add(o);
                     }
-                    datalength++;
+                    index++;
                 }
                 ls_results.Add(colFeq);
 
