@@ -94,15 +94,15 @@ namespace ExtData
             string strExperimentType = "Experiment Type";
             string strCyclicVoltammetry = "Cyclic Voltammetry";
             string strLinearSweepVoltammetry = "Linear Sweep Voltammetry";
-            string strSamplInterval = "Scan rate";
-            string strScanRate = "Sample Interval";
+            string strScanRate = "Scan rate";
+            string strSampleInterval = "Sample Interval";
             // BAS data needs "Experiment Type", one of the two voltammetry names, and both "Scan
             // rate" and "Sample Interval" anywhere in the text.
             if (text.Contains(strExperimentType))
             {
                 if (text.Contains(strCyclicVoltammetry) || text.Contains(strLinearSweepVoltammetry))
                 {
-                    if (text.Contains(strSamplInterval) && text.Contains(strScanRate))
+                    if (text.Contains(strScanRate) && text.Contains(strSampleInterval))
                     {
                         fBasData = true;
                     }
