@@ -270,7 +270,7 @@ namespace ExtData
             {
                 // Time starts at one step, not zero: with a step of 0.01 the rows get 0.01, 0.02,
                 // 0.03 and so on.
-                double ncount = _timeBase;
+                double time = _timeBase;
                 foreach (string l in lines)
                 {
                     colpointno = 0;
@@ -296,8 +296,8 @@ namespace ExtData
                             {
                                 // Column 0 is the computed time; file values fill columns 1
                                 // onward.
-                                _datas[datapointno, colpointno++] = ncount;
-                                ncount += _timeBase;
+                                _datas[datapointno, colpointno++] = time;
+                                time += _timeBase;
 
                                 foreach (string w in buf)
                                 {
