@@ -115,196 +115,196 @@ namespace LantaDor.Data
 
             switch (prjinfo.nTechType)
             {
-                case (int)0:
+                case 0:
                     retType = eSeqType.NORMAL;
                     break;
-                case (int)1:
+                case 1:
                     retType = eSeqType.POT;
                     break;
-                case (int)2:
+                case 2:
                     retType = eSeqType.GAL;
                     break;
-                case (int)3:
+                case 3:
                     retType = eSeqType.OCP;
                     break;
-                case (int)4:
+                case 4:
                     retType = eSeqType.PS;
                     break;
-                case (int)5:
+                case 5:
                     retType = eSeqType.GS;
                     break;
-                case (int)6:
+                case 6:
                     retType = eSeqType.CV;
                     break;
-                case (int)7:
+                case 7:
                     retType = eSeqType.PEIS;
                     break;
-                case (int)8:
+                case 8:
                     retType = eSeqType.GEIS;
                     break;
-                case (int)9:
+                case 9:
                     retType = eSeqType.OEIS;
                     break;
-                case (int)10:
+                case 10:
                     retType = eSeqType.PGEIS;
                     break;
-                case (int)11:
+                case 11:
                     retType = eSeqType.PPEIS;
                     break;
-                case (int)12:
+                case 12:
                     retType = eSeqType.PHFR;
                     break;
-                case (int)13:
+                case 13:
                     retType = eSeqType.GHFR;
                     break;
-                case (int)14:
+                case 14:
                     retType = eSeqType.PDHFR;
                     break;
-                case (int)15:
+                case 15:
                     retType = eSeqType.MPEIS;
                     break;
-                case (int)16:
+                case 16:
                     retType = eSeqType.MGEIS;
                     break;
-                case (int)17:
+                case 17:
                     retType = eSeqType.CCCV;
                     break;
-                case (int)18:
+                case 18:
                     retType = eSeqType.CCCC;
                     break;
-                case (int)19:
+                case 19:
                     retType = eSeqType.DT;
                     break;
-                case (int)20:
+                case 20:
                     retType = eSeqType.EVS;
                     break;
-                case (int)21:
+                case 21:
                     retType = eSeqType.TFL;
                     break;
-                case (int)22:
+                case 22:
                     retType = eSeqType.POL;
                     break;
-                case (int)23:
+                case 23:
                     retType = eSeqType.PDN;
                     break;
-                case (int)24:
+                case 24:
                     retType = eSeqType.GDN;
                     break;
-                case (int)25:
+                case 25:
                     retType = eSeqType.CPR;
                     break;
-                case (int)26:
+                case 26:
                     retType = eSeqType.ECO;
                     break;
-                case (int)27:
+                case 27:
                     retType = eSeqType.GC;
                     break;
-                case (int)28:
+                case 28:
                     retType = eSeqType.RPECT;
                     break;
-                case (int)29:
+                case 29:
                     retType = eSeqType.RP;
                     break;
-                case (int)30:
+                case 30:
                     retType = eSeqType.CPP;
                     break;
-                case (int)31:
+                case 31:
                     retType = eSeqType.CPT;
                     break;
-                case (int)32:
+                case 32:
                     retType = eSeqType.ECA;
                     break;
-                case (int)33:
+                case 33:
                     retType = eSeqType.ECP;
                     break;
-                case (int)34:
+                case 34:
                     retType = eSeqType.ECC;
                     break;
-                case (int)35:
+                case 35:
                     retType = eSeqType.NPV;
                     break;
-                case (int)36:
+                case 36:
                     retType = eSeqType.DPV;
                     break;
-                case (int)37:
+                case 37:
                     retType = eSeqType.DPA;
                     break;
-                case (int)38:
+                case 38:
                     retType = eSeqType.RNPV;
                     break;
-                case (int)39:
+                case 39:
                     retType = eSeqType.DNPV;
                     break;
-                case (int)40:
+                case 40:
                     retType = eSeqType.SV;
                     break;
-                case (int)41:
+                case 41:
                     retType = eSeqType.LSV;
                     break;
-                case (int)42:
+                case 42:
                     retType = eSeqType.SDCV;
                     break;
-                case (int)43:
+                case 43:
                     retType = eSeqType.GDGEIS;
                     break;
-                case (int)44:
+                case 44:
                     retType = eSeqType.GDHFR;
                     break;
-                case (int)45:
+                case 45:
                     retType = eSeqType.VSCV;
                     break;
-                case (int)46:
+                case 46:
                     retType = eSeqType.PECN;
                     break;
-                case (int)47:
+                case 47:
                     retType = eSeqType.GECN;
                     break;
-                case (int)48:
+                case 48:
                     retType = eSeqType.ZECN;
                     break;
-                case (int)49:
+                case 49:
                     retType = eSeqType.PIV;
                     break;
-                case (int)50:
+                case 50:
                     retType = eSeqType.GIV;
                     break;
-                case (int)51:
+                case 51:
                     retType = eSeqType.SCV;
                     break;
-                case (int)52:
+                case 52:
                     retType = eSeqType.PRM;
                     break;
-                case (int)53:
+                case 53:
                     retType = eSeqType.FCV;
                     break;
-                case (int)54:
+                case 54:
                     retType = eSeqType.FLSV;
                     break;
-                case (int)55:
+                case 55:
                     retType = eSeqType.FPS;
                     break;
-                case (int)56:
+                case 56:
                     retType = eSeqType.GRM;
                     break;
-                case (int)57:
+                case 57:
                     retType = eSeqType.IPEIS;
                     break;
-                case (int)58:
+                case 58:
                     retType = eSeqType.IGEIS;
                     break;
-                case (int)59:
+                case 59:
                     retType = eSeqType.GITT;
                     break;
-                case (int)60:
+                case 60:
                     retType = eSeqType.PITT;
                     break;
-                case (int)61:
+                case 61:
                     retType = eSeqType.DSP;
                     break;
-                case (int)62:
+                case 62:
                     retType = eSeqType.DSG;
                     break;
-                case (int)63:
+                case 63:
                     retType = eSeqType.AV;
                     break;
                 default:	// 0:NORMAL
@@ -319,196 +319,196 @@ namespace LantaDor.Data
 
             switch (prjinfo.nTechType)
             {
-                case (int)0:
+                case 0:
                     retType = eSeqType.NORMAL;
                     break;
-                case (int)1:
+                case 1:
                     retType = eSeqType.POT;
                     break;
-                case (int)2:
+                case 2:
                     retType = eSeqType.GAL;
                     break;
-                case (int)3:
+                case 3:
                     retType = eSeqType.OCP;
                     break;
-                case (int)4:
+                case 4:
                     retType = eSeqType.PS;
                     break;
-                case (int)5:
+                case 5:
                     retType = eSeqType.GS;
                     break;
-                case (int)6:
+                case 6:
                     retType = eSeqType.CV;
                     break;
-                case (int)7:
+                case 7:
                     retType = eSeqType.PEIS;
                     break;
-                case (int)8:
+                case 8:
                     retType = eSeqType.GEIS;
                     break;
-                case (int)9:
+                case 9:
                     retType = eSeqType.OEIS;
                     break;
-                case (int)10:
+                case 10:
                     retType = eSeqType.PGEIS;
                     break;
-                case (int)11:
+                case 11:
                     retType = eSeqType.PPEIS;
                     break;
-                case (int)12:
+                case 12:
                     retType = eSeqType.PHFR;
                     break;
-                case (int)13:
+                case 13:
                     retType = eSeqType.GHFR;
                     break;
-                case (int)14:
+                case 14:
                     retType = eSeqType.PDHFR;
                     break;
-                case (int)15:
+                case 15:
                     retType = eSeqType.MPEIS;
                     break;
-                case (int)16:
+                case 16:
                     retType = eSeqType.MGEIS;
                     break;
-                case (int)17:
+                case 17:
                     retType = eSeqType.CCCV;
                     break;
-                case (int)18:
+                case 18:
                     retType = eSeqType.CCCC;
                     break;
-                case (int)19:
+                case 19:
                     retType = eSeqType.DT;
                     break;
-                case (int)20:
+                case 20:
                     retType = eSeqType.EVS;
                     break;
-                case (int)21:
+                case 21:
                     retType = eSeqType.TFL;
                     break;
-                case (int)22:
+                case 22:
                     retType = eSeqType.POL;
                     break;
-                case (int)23:
+                case 23:
                     retType = eSeqType.PDN;
                     break;
-                case (int)24:
+                case 24:
                     retType = eSeqType.GDN;
                     break;
-                case (int)25:
+                case 25:
                     retType = eSeqType.CPR;
                     break;
-                case (int)26:
+                case 26:
                     retType = eSeqType.ECO;
                     break;
-                case (int)27:
+                case 27:
                     retType = eSeqType.GC;
                     break;
-                case (int)28:
+                case 28:
                     retType = eSeqType.RPECT;
                     break;
-                case (int)29:
+                case 29:
                     retType = eSeqType.RP;
                     break;
-                case (int)30:
+                case 30:
                     retType = eSeqType.CPP;
                     break;
-                case (int)31:
+                case 31:
                     retType = eSeqType.CPT;
                     break;
-                case (int)32:
+                case 32:
                     retType = eSeqType.ECA;
                     break;
-                case (int)33:
+                case 33:
                     retType = eSeqType.ECP;
                     break;
-                case (int)34:
+                case 34:
                     retType = eSeqType.ECC;
                     break;
-                case (int)35:
+                case 35:
                     retType = eSeqType.NPV;
                     break;
-                case (int)36:
+                case 36:
                     retType = eSeqType.DPV;
                     break;
-                case (int)37:
+                case 37:
                     retType = eSeqType.DPA;
                     break;
-                case (int)38:
+                case 38:
                     retType = eSeqType.RNPV;
                     break;
-                case (int)39:
+                case 39:
                     retType = eSeqType.DNPV;
                     break;
-                case (int)40:
+                case 40:
                     retType = eSeqType.SV;
                     break;
-                case (int)41:
+                case 41:
                     retType = eSeqType.LSV;
                     break;
-                case (int)42:
+                case 42:
                     retType = eSeqType.SDCV;
                     break;
-                case (int)43:
+                case 43:
                     retType = eSeqType.GDGEIS;
                     break;
-                case (int)44:
+                case 44:
                     retType = eSeqType.GDHFR;
                     break;
-                case (int)45:
+                case 45:
                     retType = eSeqType.VSCV;
                     break;
-                case (int)46:
+                case 46:
                     retType = eSeqType.PECN;
                     break;
-                case (int)47:
+                case 47:
                     retType = eSeqType.GECN;
                     break;
-                case (int)48:
+                case 48:
                     retType = eSeqType.ZECN;
                     break;
-                case (int)49:
+                case 49:
                     retType = eSeqType.PIV;
                     break;
-                case (int)50:
+                case 50:
                     retType = eSeqType.GIV;
                     break;
-                case (int)51:
+                case 51:
                     retType = eSeqType.SCV;
                     break;
-                case (int)52:
+                case 52:
                     retType = eSeqType.PRM;
                     break;
-                case (int)53:
+                case 53:
                     retType = eSeqType.FCV;
                     break;
-                case (int)54:
+                case 54:
                     retType = eSeqType.FLSV;
                     break;
-                case (int)55:
+                case 55:
                     retType = eSeqType.FPS;
                     break;
-                case (int)56:
+                case 56:
                     retType = eSeqType.GRM;
                     break;
-                case (int)57:
+                case 57:
                     retType = eSeqType.IPEIS;
                     break;
-                case (int)58:
+                case 58:
                     retType = eSeqType.IGEIS;
                     break;
-                case (int)59:
+                case 59:
                     retType = eSeqType.GITT;
                     break;
-                case (int)60:
+                case 60:
                     retType = eSeqType.PITT;
                     break;
-                case (int)61:
+                case 61:
                     retType = eSeqType.DSP;
                     break;
-                case (int)62:
+                case 62:
                     retType = eSeqType.DSG;
                     break;
-                case (int)63:
+                case 63:
                     retType = eSeqType.AV;
                     break;
                 default:	// 0:NORMAL
@@ -656,7 +656,7 @@ namespace LantaDor.Data
 
         public int ReadDatas(bool timeCorrection = true)
         {
-            int result = (int)-1;
+            int result = -1;
 
             switch (_FileType)
             {
@@ -679,7 +679,7 @@ namespace LantaDor.Data
             ourgd = null;
             ourcd = null;
             SMData.UnitSMEisData oused = null;
-            int result = (int)-1;
+            int result = -1;
             switch (_FileType)
             {
                 case eFileType.RFD:
@@ -713,7 +713,7 @@ namespace LantaDor.Data
             UnitReportGeneralData ourgd = null;
             UnitReportCycleData ourcd = null;
             SMData.UnitSMEisData oused = null;
-            int result = (int)-1;
+            int result = -1;
             switch (_FileType)
             {
                 case eFileType.RFD:
@@ -769,7 +769,7 @@ namespace LantaDor.Data
             ourgd = null;
             ourcd = null;
             oused = null;
-            int result = (int)-1;
+            int result = -1;
             switch (_FileType)
             {
                 case eFileType.RFD:
@@ -816,7 +816,7 @@ namespace LantaDor.Data
             ourcd = null;
             oused = null;
             ozsd = null;
-            int result = (int)-1;
+            int result = -1;
             switch (_FileType)
             {
                 case eFileType.RFD:
@@ -856,7 +856,7 @@ namespace LantaDor.Data
         }
         public int ReadDatas()
         {
-            int result = (int)-1;
+            int result = -1;
             switch (_FileType)
             {
                 case eFileType.WRD:
@@ -884,7 +884,7 @@ namespace LantaDor.Data
         }
         public int ReadDatas1()
         {
-            int result = (int)-1;
+            int result = -1;
             switch (_FileType)
             {
                 case eFileType.WRD:
