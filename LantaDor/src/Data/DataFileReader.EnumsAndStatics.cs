@@ -61,7 +61,7 @@ namespace LantaDor.Data
                 }
 
                 // 리포트에서 RFD 그룹(hdf 포맷) 와 WRD(wrd 포맷)과 호환을 위해 추가
-                startdt = new DateTime((int)rfdHeader.syear, (int)rfdHeader.smonth, (int)rfdHeader.sday, (int)rfdHeader.shh, (int)rfdHeader.smm, (int)rfdHeader.ssec);
+                startdt = new DateTime(rfdHeader.syear, rfdHeader.smonth, rfdHeader.sday, rfdHeader.shh, rfdHeader.smm, (int)rfdHeader.ssec);
 
                 if (rfdHeader.emonth < 1 || rfdHeader.emonth > 12)
                 {
@@ -73,7 +73,7 @@ namespace LantaDor.Data
                     rfdHeader.eday = 1; // 레거시 데이터에 대한 exception 처리
                 }
 
-                enddt = new DateTime((int)rfdHeader.eyear, (int)rfdHeader.emonth, (int)rfdHeader.eday, (int)rfdHeader.ehh, (int)rfdHeader.emm, (int)rfdHeader.esec);
+                enddt = new DateTime(rfdHeader.eyear, rfdHeader.emonth, rfdHeader.eday, rfdHeader.ehh, rfdHeader.emm, (int)rfdHeader.esec);
             }
             catch (Exception)
             {

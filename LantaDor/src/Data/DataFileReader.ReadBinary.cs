@@ -219,7 +219,7 @@ namespace LantaDor.Data
                         byte[] byteArr = new byte[nSize];
                         _mainStream.Read(byteArr, 0, nSize);
                         stUnitFileDataOld sufd;
-                        sufd = (stUnitFileDataOld)CoSerialize.ByteArrToStruct<stUnitFileDataOld>(CoCompress.DeflateDeCompress(byteArr));
+                        sufd = CoSerialize.ByteArrToStruct<stUnitFileDataOld>(CoCompress.DeflateDeCompress(byteArr));
                         urd.SetData(sufd);
                         break;
                     }
@@ -229,7 +229,7 @@ namespace LantaDor.Data
                         byte[] byteArr = new byte[nSize];
                         _mainStream.Read(byteArr, 0, nSize);
                         stUnitFileData sufd;
-                        sufd = (stUnitFileData)CoSerialize.ByteArrToStruct<stUnitFileData>(CoCompress.DeflateDeCompress(byteArr));
+                        sufd = CoSerialize.ByteArrToStruct<stUnitFileData>(CoCompress.DeflateDeCompress(byteArr));
                         urd.SetData(sufd);
                         break;
                     }
@@ -242,7 +242,7 @@ namespace LantaDor.Data
                             urd = null;
                             return -1;
                         }
-                        stCoSampleData scd = (stCoSampleData)CoSerialize.ByteArrToStruct<stCoSampleData>(typeDate);
+                        stCoSampleData scd = CoSerialize.ByteArrToStruct<stCoSampleData>(typeDate);
                         urd.Channel = scd.Channel;
                         urd.TestTime = new TimeSpan(scd.TickCount);
                         urd.StepTime = new TimeSpan(scd.StepTickCount);
@@ -255,7 +255,7 @@ namespace LantaDor.Data
                         urd.RunningStatus = scd.RunningStatus;
                         urd.CellStatus = scd.CellStatus;
                         urd.IRange = scd.IRangeIndex;
-                        urd.IRangeString = this.DataHeaderValues.IRangeString[(int)scd.IRangeIndex];
+                        urd.IRangeString = this.DataHeaderValues.IRangeString[scd.IRangeIndex];
                         urd.Voltage = scd.Voltage;
                         urd.Current = scd.Current;
                         urd.ChargeQ = scd.ChargeQ;
@@ -396,7 +396,7 @@ namespace LantaDor.Data
                         return -1;
                     }
                     stUnitFileDataOld sufd;
-                    sufd = (stUnitFileDataOld)CoSerialize.ByteArrToStruct<stUnitFileDataOld>(CoCompress.DeflateDeCompress(byteArr));
+                    sufd = CoSerialize.ByteArrToStruct<stUnitFileDataOld>(CoCompress.DeflateDeCompress(byteArr));
                     urd.SetData(sufd);
                 }
                 else if (_dataHeaderBase.Version == "1.5.0.0")
@@ -409,7 +409,7 @@ namespace LantaDor.Data
                         return -1;
                     }
                     stUnitFileData sufd;
-                    sufd = (stUnitFileData)CoSerialize.ByteArrToStruct<stUnitFileData>(CoCompress.DeflateDeCompress(byteArr));
+                    sufd = CoSerialize.ByteArrToStruct<stUnitFileData>(CoCompress.DeflateDeCompress(byteArr));
                     urd.SetData(sufd);
                 }
                 // Import 도 1.6 과 같이 읽는다 (분기가 없으면 스트림이 그대로라 읽기 루프가 끝나지 않음)
@@ -422,7 +422,7 @@ namespace LantaDor.Data
                         urd = null;
                         return -1;
                     }
-                    stCoSampleData scd = (stCoSampleData)CoSerialize.ByteArrToStruct<stCoSampleData>(typeDate);
+                    stCoSampleData scd = CoSerialize.ByteArrToStruct<stCoSampleData>(typeDate);
                     urd.Channel = scd.Channel;
                     urd.TestTime = new TimeSpan(scd.TickCount);
                     urd.StepTime = new TimeSpan(scd.StepTickCount);
@@ -435,7 +435,7 @@ namespace LantaDor.Data
                     urd.RunningStatus = scd.RunningStatus;
                     urd.CellStatus = scd.CellStatus;
                     urd.IRange = scd.IRangeIndex;
-                    urd.IRangeString = this.DataHeaderValues.IRangeString[(int)scd.IRangeIndex];
+                    urd.IRangeString = this.DataHeaderValues.IRangeString[scd.IRangeIndex];
                     urd.Voltage = scd.Voltage;
                     urd.Current = scd.Current;
                     urd.ChargeQ = scd.ChargeQ;
@@ -481,7 +481,7 @@ namespace LantaDor.Data
                     urd = null;
                     return -1;
                 }
-                scd = (stCoSampleData)CoSerialize.ByteArrToStruct<stCoSampleData>(typeDate);
+                scd = CoSerialize.ByteArrToStruct<stCoSampleData>(typeDate);
 
                 urd = new UnitRawData();
                 urd.Channel = scd.Channel;
@@ -496,7 +496,7 @@ namespace LantaDor.Data
                 urd.RunningStatus = scd.RunningStatus;
                 urd.CellStatus = scd.CellStatus;
                 urd.IRange = scd.IRangeIndex;
-                urd.IRangeString = this.DataHeaderValues.IRangeString[(int)scd.IRangeIndex];
+                urd.IRangeString = this.DataHeaderValues.IRangeString[scd.IRangeIndex];
                 urd.Voltage = scd.Voltage;
                 urd.Current = scd.Current;
                 urd.ChargeQ = scd.ChargeQ;
@@ -569,7 +569,7 @@ namespace LantaDor.Data
             {
                 System.IO.BinaryReader br = new System.IO.BinaryReader(_mainStream);
                 int nSize = Marshal.SizeOf(typeof(SMData.WEM_File_Data));
-                SMData.WEM_File_Data wfd = (SMData.WEM_File_Data)CoSerialize.ByteArrToStruct<SMData.WEM_File_Data>(br.ReadBytes(nSize));
+                SMData.WEM_File_Data wfd = CoSerialize.ByteArrToStruct<SMData.WEM_File_Data>(br.ReadBytes(nSize));
                 SMData.stDefTestData wdf = wfd.mData;
 
                 if (wdf.mType == 0)
@@ -619,12 +619,12 @@ namespace LantaDor.Data
                 {
                     case "0":
                         int nSize0 = Marshal.SizeOf(typeof(SMData.stDefTestData0));
-                        SMData.stDefTestData0 sdtd0 = (SMData.stDefTestData0)CoSerialize.ByteArrToStruct<SMData.stDefTestData0>(br.ReadBytes(nSize0));
+                        SMData.stDefTestData0 sdtd0 = CoSerialize.ByteArrToStruct<SMData.stDefTestData0>(br.ReadBytes(nSize0));
                         ubd = new UnitBaseData(sdtd0);
                         break;
                     case "1": case "2":
                         int nSize1 = Marshal.SizeOf(typeof(SMData.stDefTestData1));
-                        SMData.stDefTestData1 sdtd1 = (SMData.stDefTestData1)CoSerialize.ByteArrToStruct<SMData.stDefTestData1>(br.ReadBytes(nSize1));
+                        SMData.stDefTestData1 sdtd1 = CoSerialize.ByteArrToStruct<SMData.stDefTestData1>(br.ReadBytes(nSize1));
                         ubd = new UnitBaseData(sdtd1);
                         break;
                 }
@@ -729,7 +729,7 @@ namespace LantaDor.Data
                 {
                     case "0":
                         nSize = Marshal.SizeOf(typeof(SMData.stDefTestData0));
-                        SMData.stDefTestData0 sdtd0 = (SMData.stDefTestData0)CoSerialize.ByteArrToStruct<SMData.stDefTestData0>(br.ReadBytes(nSize));
+                        SMData.stDefTestData0 sdtd0 = CoSerialize.ByteArrToStruct<SMData.stDefTestData0>(br.ReadBytes(nSize));
                         if (sdtd0.mType == 0)
                         {
                             usd = new SMData.UnitSMData(sdtd0.mData.mNormal);
@@ -740,7 +740,7 @@ namespace LantaDor.Data
                         return 1;
                     case "1": case "2":
                         nSize = Marshal.SizeOf(typeof(SMData.stDefTestData1));
-                        SMData.stDefTestData1 sdtd1 = (SMData.stDefTestData1)CoSerialize.ByteArrToStruct<SMData.stDefTestData1>(br.ReadBytes(nSize));
+                        SMData.stDefTestData1 sdtd1 = CoSerialize.ByteArrToStruct<SMData.stDefTestData1>(br.ReadBytes(nSize));
                         if (sdtd1.mType == 0)
                         {
                             usd = new SMData.UnitSMData(sdtd1.mData.mNormal);
@@ -787,7 +787,7 @@ namespace LantaDor.Data
             {
                 System.IO.BinaryReader br = new System.IO.BinaryReader(_mainStream);
                 int nSize = Marshal.SizeOf(typeof(SMData.stDefTestData2));
-                SMData.stDefTestData2 sdtd2 = (SMData.stDefTestData2)CoSerialize.ByteArrToStruct<SMData.stDefTestData2>(br.ReadBytes(nSize));
+                SMData.stDefTestData2 sdtd2 = CoSerialize.ByteArrToStruct<SMData.stDefTestData2>(br.ReadBytes(nSize));
                 if (sdtd2.mType == 0)
                 {
                     usd = new SMData.UnitSMData2(sdtd2.mData.mNormal);

@@ -715,9 +715,9 @@ namespace LantaDor.Data
                 // Seconds are converted to ticks and truncated below 100 ns. For example, 1.5 s
                 // becomes 15,000,000 ticks.
                 ourgd.TestTime = TimeSpan.FromTicks((long)(_bza.TestTime * TimeSpan.TicksPerSecond));
-                ourgd.CycleNo = (int)_bza.nCycle;
+                ourgd.CycleNo = _bza.nCycle;
                 ourgd.CycleTime = TimeSpan.FromTicks((long)(_bza.CycleTime * TimeSpan.TicksPerSecond));
-                ourgd.StepNo = (int)_bza.nTaskNo;
+                ourgd.StepNo = _bza.nTaskNo;
                 ourgd.TotalStep = this._TotalStep;
                 ourgd.StepTime = TimeSpan.FromTicks((long)(_bza.TaskTime * TimeSpan.TicksPerSecond));
                 ourgd.Current = _bza.Idc;

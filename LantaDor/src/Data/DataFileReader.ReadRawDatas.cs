@@ -170,7 +170,7 @@ namespace LantaDor.Data
                 ourgd.Auxiliary = usmd.Aux[0];
                 ourgd.Auxs = usmd.Aux;
                 ourgd.Temperature = usmd.temperature;
-                ourgd.Ocp = (double)usmd.fOCP;
+                ourgd.Ocp = usmd.fOCP;
                 ourgd.Range = usmd.Setting;
                 ourgd.Rest = usmd.ampere == 0;
                 ourgd.Power = p;
@@ -665,8 +665,8 @@ namespace LantaDor.Data
                     return new DataFileTail()
                     {
                         DataCount = _DataCount,
-                        EndTime = new DateTime((int)_RfdHeader.eyear, (int)_RfdHeader.emonth, (int)_RfdHeader.eday,
-                                        (int)_RfdHeader.ehh, (int)_RfdHeader.emm, (int)_RfdHeader.esec)
+                        EndTime = new DateTime(_RfdHeader.eyear, _RfdHeader.emonth, _RfdHeader.eday,
+                                        _RfdHeader.ehh, _RfdHeader.emm, (int)_RfdHeader.esec)
                     };
                 }
 
@@ -719,8 +719,8 @@ namespace LantaDor.Data
                     urd.CellStatus = DataFile.eCellStatus.DCHG;
                 urd.IRange = -1;
                 urd.IRangeString = "";
-                urd.Voltage = (double)rd.voltage;
-                urd.Current = (double)rd.current;
+                urd.Voltage = rd.voltage;
+                urd.Current = rd.current;
                 urd.Auxiliary = rd.voltage2;
                 // Auxs must hold at least three entries.
                 urd.Auxs[0] = rd.voltage2;

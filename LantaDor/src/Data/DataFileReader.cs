@@ -571,8 +571,8 @@ namespace LantaDor.Data
             DataHeader dataHeader = new DataHeader();
             try
             {
-                dataHeader.EndTime = new DateTime((int)_RfdHeader.eyear, (int)_RfdHeader.emonth,
-                    (int)_RfdHeader.eday, (int)_RfdHeader.ehh, (int)_RfdHeader.emm, (int)_RfdHeader.esec).Ticks;
+                dataHeader.EndTime = new DateTime(_RfdHeader.eyear, _RfdHeader.emonth,
+                    _RfdHeader.eday, _RfdHeader.ehh, _RfdHeader.emm, (int)_RfdHeader.esec).Ticks;
                 dataHeader.PauseTime = -1;
                 dataHeader.LastRunStatus = eCoDevRunStatus.Finished;
             }
