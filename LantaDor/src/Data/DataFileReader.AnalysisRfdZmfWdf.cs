@@ -284,7 +284,7 @@ namespace LantaDor.Data
 
             //마지막 사이클 셋팅
             UnitReportGeneralData last_ourgd;
-            AnalysisZmf(null, out last_ourgd, out var lastcdata, out UnitSMEisData lastast_used);
+            AnalysisZmf(null, out last_ourgd, out var lastcdata, out UnitSMEisData last_used);
             if (lastcdata != null) ourcdList.Add(lastcdata);
         }
         /// <summary>
@@ -432,7 +432,7 @@ namespace LantaDor.Data
 
             //마지막 사이클 셋팅
             UnitReportGeneralData last_ourgd;
-            AnalysisWdf(null, out last_ourgd, out var lastcdata, out UnitSMEisData lastast_used);
+            AnalysisWdf(null, out last_ourgd, out var lastcdata, out UnitSMEisData last_used);
             if (lastcdata != null) ourcdList.Add(lastcdata);
         }
 
@@ -555,7 +555,7 @@ namespace LantaDor.Data
                 // values are those bases plus this cycle's running totals.
                 double acc_q = _PrevAccQ + (ccq_chg - ccq_dchg);
                 double abs_q = CalcAbsQ(urd.ampere, ccq_chg, ccq_dchg);
-                double acceleration_abs_q = _PrevAccAbsQ + (ccq_chg + ccq_dchg);
+                double acc_abs_q = _PrevAccAbsQ + (ccq_chg + ccq_dchg);
                 double acc_egy = _PrevAccEgy + (ccw_chg - ccw_dchg);
                 double pwr_chg = urd.ampere > 0 ? dPwr : 0;
                 double pwr_dchg = urd.ampere < 0 ? dPwr : 0;
@@ -621,7 +621,7 @@ namespace LantaDor.Data
                 ourgd.AccQ = acc_q;
                 ourgd.AbsQ = abs_q;
                 ourgd.StepAbsQ = urd.ampere == 0f ? 0f : urd.ampere > 0f ? _prevStepQP : _prevStepQM;
-                ourgd.AccAbsQ = acceleration_abs_q;
+                ourgd.AccAbsQ = acc_abs_q;
                 ourgd.AccWh = acc_egy;
                 ourgd.ChgPwr = pwr_chg;
                 ourgd.DchgPwr = pwr_dchg;
@@ -673,7 +673,7 @@ namespace LantaDor.Data
 
             //마지막 사이클 셋팅
             UnitReportGeneralData last_ourgd;
-            AnalysisSM0(null, out last_ourgd, out var lastcdata, out UnitSMEisData lastast_used, true);
+            AnalysisSM0(null, out last_ourgd, out var lastcdata, out UnitSMEisData last_used, true);
             if (lastcdata != null) ourcdList.Add(lastcdata);
         }
 
@@ -702,7 +702,7 @@ namespace LantaDor.Data
 
             //마지막 사이클 셋팅
             UnitReportGeneralData last_ourgd;
-            AnalysisSM1(null, out last_ourgd, out var lastcdata, out UnitSMEisData lastast_used, true);
+            AnalysisSM1(null, out last_ourgd, out var lastcdata, out UnitSMEisData last_used, true);
             if (lastcdata != null) ourcdList.Add(lastcdata);
         }
 
@@ -824,7 +824,7 @@ namespace LantaDor.Data
                 double ccw_dchg = urd.Current < 0 ? _PrevDchgEgy + Math.Abs(ccw) : _PrevDchgEgy;
                 double acc_q = _PrevAccQ + (ccq_chg - ccq_dchg);
                 double abs_q = CalcAbsQ(urd.Current, ccq_chg, ccq_dchg);
-                double acceleration_abs_q = _PrevAccAbsQ + (ccq_chg + ccq_dchg);
+                double acc_abs_q = _PrevAccAbsQ + (ccq_chg + ccq_dchg);
                 double acc_egy = _PrevAccEgy + (ccw_chg - ccw_dchg);
                 double pwr_chg = urd.Current > 0 ? dPwr : 0;
                 double pwr_dchg = urd.Current < 0 ? dPwr : 0;
@@ -881,7 +881,7 @@ namespace LantaDor.Data
                 ourgd.AccQ = acc_q;
                 ourgd.AbsQ = abs_q;
                 ourgd.StepAbsQ = urd.Current == 0f ? 0f : urd.Current > 0f ? _prevStepQP : _prevStepQM; ;
-                ourgd.AccAbsQ = acceleration_abs_q;
+                ourgd.AccAbsQ = acc_abs_q;
                 ourgd.AccWh = acc_egy;
                 ourgd.ChgPwr = pwr_chg;
                 ourgd.DchgPwr = pwr_dchg;
