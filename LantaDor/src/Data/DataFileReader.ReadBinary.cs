@@ -236,13 +236,13 @@ namespace LantaDor.Data
                     else
                     {
                         int nSize = Marshal.SizeOf(typeof(stCoSampleData));
-                        byte[] typeDate = new byte[nSize];
-                        if (_mainStream.Read(typeDate, 0, nSize) != nSize)
+                        byte[] dataBytes = new byte[nSize];
+                        if (_mainStream.Read(dataBytes, 0, nSize) != nSize)
                         {
                             urd = null;
                             return -1;
                         }
-                        stCoSampleData scd = CoSerialize.ByteArrToStruct<stCoSampleData>(typeDate);
+                        stCoSampleData scd = CoSerialize.ByteArrToStruct<stCoSampleData>(dataBytes);
                         urd.Channel = scd.Channel;
                         urd.TestTime = new TimeSpan(scd.TickCount);
                         urd.StepTime = new TimeSpan(scd.StepTickCount);
@@ -416,13 +416,13 @@ namespace LantaDor.Data
                 else if (_dataHeaderBase.Version == "1.6.0.0" || _dataHeaderBase.Version == "Import")
                 {
                     int nSize = Marshal.SizeOf(typeof(stCoSampleData));                  
-                    byte[] typeDate = new byte[nSize];
-                    if (_mainStream.Read(typeDate, 0, nSize) != nSize)
+                    byte[] dataBytes = new byte[nSize];
+                    if (_mainStream.Read(dataBytes, 0, nSize) != nSize)
                     {
                         urd = null;
                         return -1;
                     }
-                    stCoSampleData scd = CoSerialize.ByteArrToStruct<stCoSampleData>(typeDate);
+                    stCoSampleData scd = CoSerialize.ByteArrToStruct<stCoSampleData>(dataBytes);
                     urd.Channel = scd.Channel;
                     urd.TestTime = new TimeSpan(scd.TickCount);
                     urd.StepTime = new TimeSpan(scd.StepTickCount);
@@ -475,13 +475,13 @@ namespace LantaDor.Data
                 stCoSampleData scd = Read() is stCoSampleData o ? o : default(stCoSampleData);
 
                 int nSize = Marshal.SizeOf(typeof(stCoSampleData));
-                byte[] typeDate = new byte[nSize];
-                if (_mainStream.Read(typeDate, 0, nSize) != nSize)
+                byte[] dataBytes = new byte[nSize];
+                if (_mainStream.Read(dataBytes, 0, nSize) != nSize)
                 {
                     urd = null;
                     return -1;
                 }
-                scd = CoSerialize.ByteArrToStruct<stCoSampleData>(typeDate);
+                scd = CoSerialize.ByteArrToStruct<stCoSampleData>(dataBytes);
 
                 urd = new UnitRawData();
                 urd.Channel = scd.Channel;
@@ -532,8 +532,8 @@ namespace LantaDor.Data
             {
                 System.IO.BinaryReader br = new System.IO.BinaryReader(_mainStream);
                 int nSize = Marshal.SizeOf(typeof(SMData.WEM_File_Data));
-                byte[] typeDate = br.ReadBytes(nSize);
-                odata = CoSerialize.ByteArrToStruct<SMData.WEM_File_Data>(typeDate);
+                byte[] dataBytes = br.ReadBytes(nSize);
+                odata = CoSerialize.ByteArrToStruct<SMData.WEM_File_Data>(dataBytes);
             }
             catch (System.IO.EndOfStreamException)
             {
@@ -659,11 +659,11 @@ namespace LantaDor.Data
             {
                 System.IO.BinaryReader br = new System.IO.BinaryReader(_mainStream);
                 int nSize = 0;
-                byte[] typeDate = null;
+                byte[] dataBytes = null;
 
                 nSize = Marshal.SizeOf(typeof(SMData.stDefTestData0));
-                typeDate = br.ReadBytes(nSize);
-                data = CoSerialize.ByteArrToStruct<SMData.stDefTestData0>(typeDate);
+                dataBytes = br.ReadBytes(nSize);
+                data = CoSerialize.ByteArrToStruct<SMData.stDefTestData0>(dataBytes);
             }
             catch (System.IO.EndOfStreamException)
             {
@@ -691,11 +691,11 @@ namespace LantaDor.Data
             {
                 System.IO.BinaryReader br = new System.IO.BinaryReader(_mainStream);
                 int nSize = 0;
-                byte[] typeDate = null;
+                byte[] dataBytes = null;
 
                 nSize = Marshal.SizeOf(typeof(SMData.stDefTestData1));
-                typeDate = br.ReadBytes(nSize);
-                data = CoSerialize.ByteArrToStruct<SMData.stDefTestData1>(typeDate);
+                dataBytes = br.ReadBytes(nSize);
+                data = CoSerialize.ByteArrToStruct<SMData.stDefTestData1>(dataBytes);
             }
             catch (System.IO.EndOfStreamException)
             {
