@@ -27,7 +27,7 @@ namespace LantaDor.Data
         /// <returns></returns>
         private int  ReadMprDatas(out UnitReportGeneralData ourgd, out UnitReportCycleData ourcd, out SMData.UnitSMEisData oused)
         {
-            int _rn = -1;
+            int result = -1;
             ourgd = null;
             ourcd = null;
             oused = null;
@@ -140,10 +140,10 @@ namespace LantaDor.Data
                 // returns -1 once the remaining length reaches 0.
                 _mprDataLength--;
                 _mprDataIndex++;
-                _rn = 0;
+                result = 0;
             }
 
-            return _rn;
+            return result;
         }
 
         /// <summary>
@@ -159,7 +159,7 @@ namespace LantaDor.Data
         /// <returns></returns>
         private int ReadMptDatas(out UnitReportGeneralData ourgd, out UnitReportCycleData ourcd, out SMData.UnitSMEisData oused)
         {
-            int _rn = -1;
+            int result = -1;
             ourgd = null;
             ourcd = null;
             oused = null;
@@ -183,10 +183,10 @@ namespace LantaDor.Data
                       );
                     this._mprDataIndex++;
 
-                    _rn = 0;
+                    result = 0;
                 }
                 else
-                    _rn = -1;
+                    result = -1;
             }
             else if (this._mprDevice == 1)  // MPG2
             {
@@ -215,18 +215,18 @@ namespace LantaDor.Data
                           0  // Temp 없음
                           );
                     }
-                    _rn = 0;
+                    result = 0;
                 }
                 else
                 {
-                    _rn = -1;  // file end
+                    result = -1;  // file end
                 }
                 // The MPG2 index advances even at end of data. Calls after the end keep returning
                 // -1 with a growing index.
                 this._mprDataIndex++;
             }
 
-            return _rn;
+            return result;
         }
 
         /// <summary>
@@ -256,7 +256,7 @@ namespace LantaDor.Data
         /// <returns></returns>
         private int ReadZSharpDatas(out UnitReportGeneralData ourgd, out UnitReportCycleData ourcd, out SMData.UnitSMEisData oused, out ZSharpData ozsd)
         {
-            int _rn = -1;
+            int result = -1;
             ourgd = null;
             ourcd = null;
             oused = null;
@@ -286,7 +286,7 @@ namespace LantaDor.Data
                             // point 1.
                             oused = new SMData.UnitSMEisData(++this._zsharpDataIndex, _zsd.Freq, _zsd.Zre, _zsd.Zimg);
                         }
-                        _rn = 0;
+                        result = 0;
                     }
                 }
             }
@@ -326,7 +326,7 @@ namespace LantaDor.Data
                             {
                                 oused = new SMData.UnitSMEisData(++this._zsharpDataIndex, _zsd.Freq, _zsd.Zre, _zsd.Zimg);
                             }
-                            _rn = 0;
+                            result = 0;
                             // The reader switches to one-line-per-call mode only after a real data
                             // row has been returned.
                             this._FindZSharpData = true;
@@ -336,13 +336,13 @@ namespace LantaDor.Data
                 }
             }
 
-            return _rn;
+            return result;
         }
 
         //출력파일(Txt) Type별 처리
         private int ReadTextDatas(out UnitReportGeneralData ourgd, out UnitReportCycleData ourcd, out SMData.UnitSMEisData oused)
         {
-            int _rn = -1;
+            int result = -1;
             ourgd = null;
             ourcd = null;
             oused = null;
@@ -397,108 +397,108 @@ namespace LantaDor.Data
                                 // stream.
                                 if (!int.TryParse(st[0].Trim(), out ctr_type))
                                 {
-                                    return _rn;
+                                    return result;
                                 }
 
                                 if (!double.TryParse(st[1].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out cycle_time))
                                 {
-                                    return _rn;
+                                    return result;
                                 }
 
                                 if (!int.TryParse(st[2].Trim(), out oldStep))
                                 {
-                                    return _rn;
+                                    return result;
                                 }
 
                                 if (!double.TryParse(st[3].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out testtime))
                                 {
-                                    return _rn;
+                                    return result;
                                 }
 
                                 if (!int.TryParse(st[4].Trim(), out Ns))
                                 {
-                                    return _rn;
+                                    return result;
                                 }
 
                                 if (!double.TryParse(st[5].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out time))
                                 {
-                                    return _rn;
+                                    return result;
                                 }
 
                                 if (!int.TryParse(st[6].Trim(), out NcCycle))
                                 {
-                                    return _rn;
+                                    return result;
                                 }
 
                                 if (!double.TryParse(st[7].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out oldCycle))
                                 {
-                                    return _rn;
+                                    return result;
                                 }
 
                                 if (!double.TryParse(st[8].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out cur ))
                                 {
-                                    return _rn;
+                                    return result;
                                 }
 
                                 if (!double.TryParse(st[9].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out volt))
                                 {
-                                    return _rn;
+                                    return result;
                                 }
 
                                 if (!double.TryParse(st[10].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out aux ))
                                 {
-                                    return _rn;
+                                    return result;
                                 }
 
                                 if (!double.TryParse(st[11].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out PWinPower ))
                                 {
-                                    return _rn;
+                                    return result;
                                 }
 
                                 if (!double.TryParse(st[12].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out pwr ))
                                 {
-                                    return _rn;
+                                    return result;
                                 }
                                 // Column 14 is read into previousV before column 13 into Cap. The
                                 // field mapping follows the index, not the order of these checks.
                                 if (!double.TryParse(st[14].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out previousV ))
                                 {
-                                    return _rn;
+                                    return result;
                                 }
                                 if (!double.TryParse(st[13].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out Cap ))
                                 {
-                                    return _rn;
+                                    return result;
                                 }
                                 if (!double.TryParse(st[15].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out Pw))
                                 {
-                                    return _rn;
+                                    return result;
                                 }
                                 if (!double.TryParse(st[16].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out Energy ))
                                 {
-                                    return _rn;
+                                    return result;
                                 }
                                 if (!double.TryParse(st[17].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out EC_num))
                                 {
-                                    return _rn;
+                                    return result;
                                 }
                                 if (!double.TryParse(st[18].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out ecStepTime))
                                 {
-                                    return _rn;
+                                    return result;
                                 }
                                 if (!double.TryParse(st[19].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out StepTime))
                                 {
-                                    return _rn;
+                                    return result;
                                 }
                                 if (!double.TryParse(st[20].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out Ecell_V))
                                 {
-                                    return _rn;
+                                    return result;
                                 }
                                 Device = st[21].Trim();
 
                                 // oldStep, Ns and NcCycle are made zero-based here (a file value
                                 // of 1 becomes 0). The other values pass through unchanged.
                                 oused = new SMData.UnitSMEisData(ctr_type, cycle_time, oldStep - 1, testtime, Ns - 1, time, NcCycle - 1, oldCycle, cur, volt, aux, PWinPower, pwr, previousV, Cap, Energy, Pw, ecStepTime, StepTime, Ecell_V, EC_num, Device);
-                                _rn = 0;
+                                result = 0;
                             }
                             break;
                         case 2: // ZSP
@@ -508,54 +508,54 @@ namespace LantaDor.Data
                             {
                                 if (!int.TryParse(st[0].Trim(), out ctr_type))
                                 {
-                                    return _rn;
+                                    return result;
                                 }
 
                                 if (!double.TryParse(st[1].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out cycle_time))
                                 {
-                                    return _rn;
+                                    return result;
                                 }
 
                                 if (!double.TryParse(st[2].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out freq))
                                 {
-                                    return _rn;
+                                    return result;
                                 }
 
                                 if (!double.TryParse(st[3].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out Zre))
                                 {
-                                    return _rn;
+                                    return result;
                                 }
                                 if (!double.TryParse(st[4].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out Zimg ))
                                 {
-                                    return _rn;
+                                    return result;
                                 }
 
                                 if (!double.TryParse(st[5].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out Zmag ))
                                 {
-                                    return _rn;
+                                    return result;
                                 }
 
                                 if (!double.TryParse(st[6].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out Zphase ))
                                 {
-                                    return _rn;
+                                    return result;
                                 }
                                 if (!double.TryParse(st[7].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out cur))
                                 {
-                                    return _rn;
+                                    return result;
                                 }
                                 if (!double.TryParse(st[8].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out volt))
                                 {
-                                    return _rn;
+                                    return result;
                                 }
 
                                 // For ZSP rows, aux carries the temperature.
                                 if (!double.TryParse(st[9].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out aux )) // Temperature
                                 {
-                                    return _rn;
+                                    return result;
                                 }
 
                                 oused = new SMData.UnitSMEisData(ctr_type, cycle_time, freq, Zre, Zimg, Zmag, Zphase, cur, volt, aux);
-                                _rn = 0;
+                                result = 0;
 
 
                             }
@@ -565,7 +565,7 @@ namespace LantaDor.Data
                     
                     }
             }
-            return _rn;
+            return result;
         }
 
         /// <summary>
@@ -574,7 +574,7 @@ namespace LantaDor.Data
         /// <returns></returns>
         private int  ReadZmfDatas()
         {
-            int _rn = -1;
+            int result = -1;
             bool _bSts = false;
             stDefBzaTestData _bza = new stDefBzaTestData(0);
             if (this._ZmfFile.version == "1.0.0.0" ||
@@ -608,10 +608,10 @@ namespace LantaDor.Data
                 // The frame is kept raw for later processing. A failed read adds nothing and
                 // returns -1.
                 this._rdList.Add(new UnitRawDataBase(true, new ZmfData(_bza)));
-                _rn = 0;
+                result = 0;
             }
 
-            return _rn;
+            return result;
         }
 
         /// <summary>
@@ -623,7 +623,7 @@ namespace LantaDor.Data
         /// <returns></returns>
         private int  ReadZmfDatas(out UnitReportGeneralData ourgd, out UnitReportCycleData ourcd, out SMData.UnitSMEisData oused)
         {
-            int _rn = -1;
+            int result = -1;
             bool _bSts = false;
             ourgd = null;
             ourcd = null;
@@ -769,9 +769,9 @@ namespace LantaDor.Data
                     ourgd.ConvertUnitC();
                 }
 
-                _rn = 0;
+                result = 0;
             }
-            return _rn;
+            return result;
         }
 
         /// <summary>
@@ -780,7 +780,7 @@ namespace LantaDor.Data
         /// </summary>
         private int  ReadBzaDatasII(out UnitReportGeneralData ourgd, out UnitReportCycleData ourcd, out SMData.UnitSMEisData oused)
         {
-            int _rn = -1;
+            int result = -1;
             ourgd = null;
             ourcd = null;
             oused = null;
@@ -788,9 +788,9 @@ namespace LantaDor.Data
             if (this._ZmfFile.read(ref _bza) == true)
             {
                 oused = new SMData.UnitSMEisData(_bza);
-                _rn = 0;
+                result = 0;
             }
-            return _rn;
+            return result;
         }
 
         /// <summary>

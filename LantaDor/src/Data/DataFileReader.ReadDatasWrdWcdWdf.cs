@@ -843,40 +843,40 @@ namespace LantaDor.Data
         /// </summary>
         private int ReadSmDatas()
         {
-            int rvt = -1;
+            int result = -1;
             // Any version other than "0", "1" or "2" returns -1.
             switch (_dataHeaderBase.Version)
             {
                 case "0": // XP EMC
-                    rvt = ReadSmDatas0();
+                    result = ReadSmDatas0();
                     break;
                 case "1": // XP 제품과 9자리 단위까지 표현한 전용 CPU
                 case "2": // XP 25.어미브 예제
-                    rvt = ReadSmDatas1();
+                    result = ReadSmDatas1();
                     break;
             }
-            return rvt;
+            return result;
         }
         /// <summary>
         /// SM 데이터 읽기(버전 0)
         /// </summary>
         private int ReadSmDatas(out UnitReportGeneralData ourgd, out UnitReportCycleData ourcd, out SMData.UnitSMEisData oused, bool timeCorrection = true)
         {
-            int rvt = -1;
+            int result = -1;
             ourgd = null;
             ourcd = null;
             oused = null;
             switch (_dataHeaderBase.Version)
             {
                 case "0": // XP EMC
-                    rvt = ReadSmDatas0(out ourgd, out ourcd, out oused, timeCorrection);
+                    result = ReadSmDatas0(out ourgd, out ourcd, out oused, timeCorrection);
                     break;
                 case "1": // XP 제품과 9자리 단위까지 표현한 전용 CPU
                 case "2": // XP 25.어미브 예제
-                    rvt = ReadSmDatas1(out ourgd, out ourcd, out oused, timeCorrection);
+                    result = ReadSmDatas1(out ourgd, out ourcd, out oused, timeCorrection);
                     break;
             }
-            return rvt;
+            return result;
         }
 
         #endregion
