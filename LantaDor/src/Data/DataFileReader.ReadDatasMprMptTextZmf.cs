@@ -51,8 +51,8 @@ namespace LantaDor.Data
                     }
                     else if (dc.ID == 2)    // oldStep
                     {
-                        byte _db = (byte)((_cBit >> 2) & 1);     //i-x11111011, x-00000100
-                        dc.AddDblData(_db);
+                        byte oldStep = (byte)((_cBit >> 2) & 1);     //i-x11111011, x-00000100
+                        dc.AddDblData(oldStep);
                     }
                     else if (dc.ID == 3)    // Ns
                     {
