@@ -34,7 +34,7 @@ namespace LantaDor.Data.SMData
                 this.ampere = value;
 
 
-                var tm = (stDefTestData2)this.RawData;
+                var tm = this.RawData;
 
 
 
@@ -53,7 +53,7 @@ namespace LantaDor.Data.SMData
                 this.voltage = value;
 
 
-                var tm = (stDefTestData2)this.RawData;
+                var tm = this.RawData;
 
 
 
@@ -95,7 +95,7 @@ namespace LantaDor.Data.SMData
                 this.temperature = value;
 
 
-                var tm = (stDefTestData2)this.RawData;
+                var tm = this.RawData;
 
 
 
@@ -112,7 +112,7 @@ namespace LantaDor.Data.SMData
                 this.fOCP = value;
 
 
-                var tm = (stDefTestData2)this.RawData;
+                var tm = this.RawData;
 
 
 
