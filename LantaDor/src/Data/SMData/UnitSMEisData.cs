@@ -1263,11 +1263,10 @@ namespace LantaDor.Data.SMData
                 IchGain = (_I_GainRate_Value < 4) ? _I_GainRate_Value : (_I_GainRate_Value - 4);
 
                 // Indexes 1 and 2 form a two-digit negative exponent; "03" gives -3.
-                int _I_Vol_power = -1 * Convert.ToInt32(txt.Substring(1, 2));//Range unit;(10 power!)
+                int iRangeExponent = -1 * Convert.ToInt32(txt.Substring(1, 2));//Range unit;(10 power!)
                 // Index 4 is the mantissa digit. Example: "60331.12" gives 1 × 10^-3 = 0.001 A. A
                 // zero digit makes the range 0 whatever the exponent.
-                double _I_Vol_value = Convert.ToDouble(txt.Substring(4, 1)) * (double)(Math.Pow(10, _I_Vol_power));
-                IchRangeInValue = _I_Vol_value;
+                IchRangeInValue = Convert.ToDouble(txt.Substring(4, 1)) * Math.Pow(10, iRangeExponent);
 
                 // Index 6, the first decimal, selects the filter. Index 5 is the decimal separator
                 // and is never parsed, so its culture-dependent character does not matter.
