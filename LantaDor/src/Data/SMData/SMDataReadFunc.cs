@@ -202,7 +202,7 @@ namespace LantaDor.Data.SMData
 
 
                     stDefTestData0 dt = CoSerialize.ByteArrToStruct<stDefTestData0>(bytes);
-                    if (dt.mType == 0)
+                    if (dt.mType == (int)LantaDor.Model.CoConstDef.eCmdType.WAVE)
                     {
                     }
 
@@ -218,7 +218,7 @@ namespace LantaDor.Data.SMData
 
 
                     stDefTestData1 dt = CoSerialize.ByteArrToStruct<stDefTestData1>(bytes);
-                    if (dt.mType == 0)
+                    if (dt.mType == (int)LantaDor.Model.CoConstDef.eCmdType.WAVE)
                     {
                     }
                 }
@@ -230,7 +230,7 @@ namespace LantaDor.Data.SMData
 
 
                     stDefTestData2 dt = CoSerialize.ByteArrToStruct<stDefTestData2>(bytes);
-                    if (dt.mType == 0)
+                    if (dt.mType == (int)LantaDor.Model.CoConstDef.eCmdType.WAVE)
                     {
                         usd = new UnitSMData2(dt.mData.mNormal);
                         usd.RawData = dt;
