@@ -187,13 +187,13 @@ namespace LantaDor.Data.SMData
         /// </summary>
         public unsafe UnitSMData(stDefTestNormalData0 ndata)
         {
-            this.TestTime = TimeSpan.FromTicks((long)(ndata.TestTime * 10000000));
+            this.TestTime = TimeSpan.FromTicks((long)(ndata.TestTime * TimeSpan.TicksPerSecond));
             this.nBatStep = (ushort)ndata.nBatStep;
-            this.FileTime = TimeSpan.FromTicks((long)(ndata.FileTime * 10000000));
+            this.FileTime = TimeSpan.FromTicks((long)(ndata.FileTime * TimeSpan.TicksPerSecond));
             this.nCycle = (short)ndata.nCycle;
-            this.CycleTime = TimeSpan.FromTicks((long)(ndata.CycleTime * 10000000));
+            this.CycleTime = TimeSpan.FromTicks((long)(ndata.CycleTime * TimeSpan.TicksPerSecond));
             this.nTaskNo = (ushort)ndata.nTaskNo;
-            this.TaskTime = TimeSpan.FromTicks((long)(ndata.TaskTime * 10000000));
+            this.TaskTime = TimeSpan.FromTicks((long)(ndata.TaskTime * TimeSpan.TicksPerSecond));
             this.ampere = ndata.Ampere;
             this.voltage = ndata.Voltage;
             this.fOCP = ndata.fOCP;
@@ -211,13 +211,13 @@ namespace LantaDor.Data.SMData
         public unsafe UnitSMData(stDefTestNormalData1 ndata)
         {
             // Seconds to ticks: 2.0 s gives 20,000,000 ticks.
-            this.TestTime = TimeSpan.FromTicks((long)((double)ndata.TestTime * 10000000));
+            this.TestTime = TimeSpan.FromTicks((long)((double)ndata.TestTime * TimeSpan.TicksPerSecond));
             this.nBatStep = ndata.nBatStep;
-            this.FileTime = TimeSpan.FromTicks((long)((double)ndata.FileTime * 10000000));
+            this.FileTime = TimeSpan.FromTicks((long)((double)ndata.FileTime * TimeSpan.TicksPerSecond));
             this.nCycle = ndata.nCycle;
-            this.CycleTime = TimeSpan.FromTicks((long)((double)ndata.CycleTime * 10000000));
+            this.CycleTime = TimeSpan.FromTicks((long)((double)ndata.CycleTime * TimeSpan.TicksPerSecond));
             this.nTaskNo = ndata.nTaskNo;
-            this.TaskTime = TimeSpan.FromTicks((long)((double)ndata.TaskTime * 10000000));
+            this.TaskTime = TimeSpan.FromTicks((long)((double)ndata.TaskTime * TimeSpan.TicksPerSecond));
             this.ampere = ndata.Ampere;
             this.voltage = ndata.Voltage;
             this.fOCP = ndata.fOCP;

@@ -127,13 +127,13 @@ namespace LantaDor.Data.SMData
         public unsafe UnitSMData2(stDefTestNormalData2 ndata2)
         {
             // Seconds to ticks at 100 ns each: 0.25 s gives 2,500,000 ticks.
-            this.TestTime = TimeSpan.FromTicks((long)(ndata2.TestTime * 10000000));
+            this.TestTime = TimeSpan.FromTicks((long)(ndata2.TestTime * TimeSpan.TicksPerSecond));
             this.nBatStep = ndata2.nBatStep;
-            this.FileTime = TimeSpan.FromTicks((long)(ndata2.FileTime * 10000000));
+            this.FileTime = TimeSpan.FromTicks((long)(ndata2.FileTime * TimeSpan.TicksPerSecond));
             this.nCycle = ndata2.nCycle;
-            this.CycleTime = TimeSpan.FromTicks((long)(ndata2.CycleTime * 10000000));
+            this.CycleTime = TimeSpan.FromTicks((long)(ndata2.CycleTime * TimeSpan.TicksPerSecond));
             this.nTaskNo = ndata2.nTaskNo;
-            this.TaskTime = TimeSpan.FromTicks((long)(ndata2.TaskTime * 10000000));
+            this.TaskTime = TimeSpan.FromTicks((long)(ndata2.TaskTime * TimeSpan.TicksPerSecond));
 
             this.ampere = ndata2.Ampere;
             // Voltage and Temperature go through their setters and so also reach RawData, which

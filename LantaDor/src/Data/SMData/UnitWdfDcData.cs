@@ -95,15 +95,15 @@ namespace LantaDor.Data.SMData
         {
             // Stored times count seconds, and one second is 10,000,000 ticks, so 1.5 becomes
             // 15,000,000 ticks. The cast drops anything finer than one tick.
-            this.TestTime = TimeSpan.FromTicks((long)(ndata.TestTime * 10000000));
+            this.TestTime = TimeSpan.FromTicks((long)(ndata.TestTime * TimeSpan.TicksPerSecond));
             // Step and task are read as unsigned 16-bit and the cycle as signed 16-bit before
             // widening to int.
             this.nBatStep = (ushort)ndata.nBatStep;
-            this.FileTime = TimeSpan.FromTicks((long)(ndata.FileTime * 10000000));
+            this.FileTime = TimeSpan.FromTicks((long)(ndata.FileTime * TimeSpan.TicksPerSecond));
             this.nCycle = (short)ndata.nCycle;
-            this.CycleTime = TimeSpan.FromTicks((long)(ndata.CycleTime * 10000000));
+            this.CycleTime = TimeSpan.FromTicks((long)(ndata.CycleTime * TimeSpan.TicksPerSecond));
             this.nTaskNo = (ushort)ndata.nTaskNo;
-            this.TaskTime = TimeSpan.FromTicks((long)(ndata.TaskTime * 10000000));
+            this.TaskTime = TimeSpan.FromTicks((long)(ndata.TaskTime * TimeSpan.TicksPerSecond));
 
             this.ampere = ndata.Ampere;
             this.voltage = ndata.Voltage;
@@ -123,13 +123,13 @@ namespace LantaDor.Data.SMData
 
         public unsafe UnitWdfDcData(stDefTestNormalData ndata)
         {
-            this.TestTime = TimeSpan.FromTicks((long)(ndata.TestTime * 10000000));
+            this.TestTime = TimeSpan.FromTicks((long)(ndata.TestTime * TimeSpan.TicksPerSecond));
             this.nBatStep = ndata.nBatStep;
-            this.FileTime = TimeSpan.FromTicks((long)(ndata.FileTime * 10000000));
+            this.FileTime = TimeSpan.FromTicks((long)(ndata.FileTime * TimeSpan.TicksPerSecond));
             this.nCycle = ndata.nCycle;
-            this.CycleTime = TimeSpan.FromTicks((long)(ndata.CycleTime * 10000000));
+            this.CycleTime = TimeSpan.FromTicks((long)(ndata.CycleTime * TimeSpan.TicksPerSecond));
             this.nTaskNo = ndata.nTaskNo;
-            this.TaskTime = TimeSpan.FromTicks((long)(ndata.TaskTime * 10000000));
+            this.TaskTime = TimeSpan.FromTicks((long)(ndata.TaskTime * TimeSpan.TicksPerSecond));
 
             this.ampere = ndata.Ampere;
             this.voltage = ndata.Voltage;
