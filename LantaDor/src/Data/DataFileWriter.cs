@@ -734,7 +734,7 @@ namespace LantaDor.Data
                 BinaryWriter bw = new BinaryWriter(_fileStream);
 
                 // 1.4 는 stUnitFileDataOld, 1.5 는 stUnitFileData (ReadBinary 의 버전별 구조체)
-                object unitFileData = _dataHeaderBase.Version == "1.4.0.0" ? (object)new stUnitFileDataOld(127, urd) : new stUnitFileData(127, urd);
+                object unitFileData = _dataHeaderBase.Version == "1.4.0.0" ? new stUnitFileDataOld(127, urd) : new stUnitFileData(127, urd);
                 byte[] rawData = CoCompress.DeflateCompress(CoSerialize.StructureToByteArray(unitFileData));
                 bw.Write(rawData.Length);
                 _fileStream.Write(rawData, 0, rawData.Length);

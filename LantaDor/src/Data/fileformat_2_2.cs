@@ -76,7 +76,7 @@ namespace LantaDor.Data
             TestTimeTick = urd.TestTime.Ticks;
             StepTimeTick = urd.StepTime.Ticks;
             CycleTimeTick = urd.CycleTime.Ticks;
-            StepIndex = (Int32)urd.StepIndex;
+            StepIndex = urd.StepIndex;
             TotalStep = (UInt32)urd.TotalStep;
             CycleIndex = (UInt32)urd.CycleIndex;
             RunStatus = (byte)urd.RunStatus;
