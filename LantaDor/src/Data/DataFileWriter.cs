@@ -161,7 +161,7 @@ namespace LantaDor.Data
         public bool ModifyDataHeader(SeqDataSet seqDataSet)
         {
             bool res = false;
-            for (int i = 0; i < 5; i++)
+            for (int i = 0; i < DataFile.MAX_SEQ_HISTORY; i++)
             {
                 if (_dataHeaderValues.SeqDHistoryList[i].TimeTick == 0)
                 {
@@ -266,7 +266,7 @@ namespace LantaDor.Data
                     if (_dataHeaderBase == null)
                     {
                         _dataHeaderBase = new DataHeaderBase();
-                        _dataHeaderBase.Version = "1.6.0.0";
+                        _dataHeaderBase.Version = DataFile.VERSION;
                         _dataHeaderBase.HeaderSize = 0;
                     }
                     if (_dataHeaderBase.Version == "1.5.0.0" || _dataHeaderBase.Version == "1.6.0.0")
@@ -277,7 +277,7 @@ namespace LantaDor.Data
                         byte[] zipedHeader = _dataHeaderBase.ToByteArray();
                         if (_dataHeaderBase.HeaderSize == 0)
                         {
-                            _dataHeaderBase.HeaderSize = zipedHeader.Length + 2000;
+                            _dataHeaderBase.HeaderSize = zipedHeader.Length + DataFile.MAX_HEADER_MARJIN;
                             zipedHeader = _dataHeaderBase.ToByteArray();
                         }
                         else if (_dataHeaderBase.HeaderSize < zipedHeader.Length)

@@ -78,7 +78,7 @@ namespace LantaDor.Data
             this.SeqDHistoryList = new List<SeqHistory>();
 
             // A new header starts with five empty history entries.
-            for (int i = 0; i < 5; i++ )
+            for (int i = 0; i < DataFile.MAX_SEQ_HISTORY; i++ )
             {
                 this.SeqDHistoryList.Add( new SeqHistory() );
             }
