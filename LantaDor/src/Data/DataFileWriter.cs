@@ -271,8 +271,7 @@ namespace LantaDor.Data
                     }
                     if (_dataHeaderBase.Version == "1.5.0.0" || _dataHeaderBase.Version == "1.6.0.0")
                     {
-                        byte[] zipedValues = _dataHeaderValues.ToByteArray();
-                        _dataHeaderBase.HeaderData = CoCompress.DeflateCompress(zipedValues);
+                        _dataHeaderBase.HeaderData = CoCompress.DeflateCompress(_dataHeaderValues.ToByteArray());
 
                         byte[] zipedHeader = _dataHeaderBase.ToByteArray();
                         if (_dataHeaderBase.HeaderSize == 0)
@@ -323,8 +322,8 @@ namespace LantaDor.Data
                 header.Ver = 2;
                 header.syear -= 1900;
                 header.eyear -= 1900;
-                byte[] headerbufsm = CoSerialize.StructureToByteArray(header);
-                _fileStream.Write(headerbufsm, 0, headerbufsm.Length);
+                byte[] headerBuf = CoSerialize.StructureToByteArray(header);
+                _fileStream.Write(headerBuf, 0, headerBuf.Length);
             }
             catch (Exception)
             {
@@ -373,22 +372,22 @@ namespace LantaDor.Data
             BinaryFormatter formatter = new BinaryFormatter();   // binary stream formatter.
             formatter.Binder = new PreMergeToMergedDeserializationBinder(); // Used to deserialize objects from the files which made when r2.
 
-            object tmp1 = formatter.Deserialize(_fileStream);
-            if (tmp1 is DataFileHeader)
+            object firstHeader = formatter.Deserialize(_fileStream);
+            if (firstHeader is DataFileHeader)
             {
-                DataFileHeader DataFileHeader = (DataFileHeader)tmp1;
+                DataFileHeader fileHeader = (DataFileHeader)firstHeader;
 
-                object tmp2 = formatter.Deserialize(_fileStream);
-                if (tmp2 is DataHeader)
+                object secondHeader = formatter.Deserialize(_fileStream);
+                if (secondHeader is DataHeader)
                 {
-                    DataHeader DataHeader = (DataHeader)tmp2;
+                    DataHeader dataHeader = (DataHeader)secondHeader;
 
-                    _dataHeaderValues = new DataHeaderValues(DataFileHeader, DataHeader);
+                    _dataHeaderValues = new DataHeaderValues(fileHeader, dataHeader);
 
                     byte[] valbuf = CoCompress.DeflateCompress(_dataHeaderValues.ToByteArray());
 
                     _dataHeaderBase = new DataHeaderBase();
-                    _dataHeaderBase.Version = DataFileHeader.Version;
+                    _dataHeaderBase.Version = fileHeader.Version;
                     _dataHeaderBase.HeaderSize = (int)_fileStream.Position;
                     _dataHeaderBase.HeaderData = valbuf;
                 }
@@ -397,12 +396,12 @@ namespace LantaDor.Data
                     return false;
                 }
             }
-            else if (tmp1 is DataHeaderBase)
+            else if (firstHeader is DataHeaderBase)
             {
-                _dataHeaderBase = (DataHeaderBase)tmp1;
-                byte[] tmpb = CoCompress.DeflateDeCompress(_dataHeaderBase.HeaderData);
+                _dataHeaderBase = (DataHeaderBase)firstHeader;
+                byte[] valuesData = CoCompress.DeflateDeCompress(_dataHeaderBase.HeaderData);
 
-                _dataHeaderValues = tmpb.ToObject<DataHeaderValues>();
+                _dataHeaderValues = valuesData.ToObject<DataHeaderValues>();
             }
             else
             {
