@@ -489,7 +489,7 @@ namespace LantaDor.Data
                 {
                     data = ((ZmfData)data).RawData;
                 }
-                // 읽기(DataFileReader.9.cs ReadZmfRawData)의 반대: 없는 vdcrng, Aux 는 버린다
+                // 읽기(DataFileReader.ReadZmfRawData)의 반대: 없는 vdcrng, Aux 는 버린다
                 if (_ZmfOld && data is stDefBzaTestData d)
                 {
                     data = new stDefBzaTestData20 { mType = d.mType, TestTime = d.TestTime, nCycle = d.nCycle, CycleTime = d.CycleTime, nTaskNo = d.nTaskNo, TaskTime = d.TaskTime,
