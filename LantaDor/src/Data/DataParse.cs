@@ -25,8 +25,7 @@ namespace LantaDor.Data
                     dataList[data.CycleIndex].Add(data);
                 else
                 {
-                    List<UnitRawData> temlist = new List<UnitRawData>();
-                    dataList.Add(data.CycleIndex, temlist);
+                    dataList.Add(data.CycleIndex, new List<UnitRawData>());
                     dataList[data.CycleIndex].Add(data);
                 }
             }
@@ -43,8 +42,7 @@ namespace LantaDor.Data
             {
                 if (!dataList.ContainsKey(data.Cycle))
                 {
-                    GraphDataList temlist = new GraphDataList();
-                    dataList.Add(data.Cycle, temlist);
+                    dataList.Add(data.Cycle, new GraphDataList());
                 }
 
                 dataList[data.Cycle].Add(data);
@@ -68,8 +66,7 @@ namespace LantaDor.Data
                 double time = data.CycleTime.TotalHours - lastT;
                 lastT = data.CycleTime.TotalHours;
 
-                double q = time == 0 ? 0 : data.Current * time;
-                retQ += q;
+                retQ += time == 0 ? 0 : data.Current * time;
             }
             return retQ;
         }
@@ -98,8 +95,7 @@ namespace LantaDor.Data
 
                 if (data.Current > 0)
                 {
-                    double q = time == 0 ? 0 : I * time;//sum
-                    retQ += q;
+                    retQ += time == 0 ? 0 : I * time;//sum
 
                 }
 
@@ -130,9 +126,8 @@ namespace LantaDor.Data
 
                 if (data.Current < 0)
                 {
-                    double q = time == 0 ? 0 : I * time;
+                    retQ += time == 0 ? 0 : I * time;
 
-                    retQ += q;
 
                 }
 
@@ -159,8 +154,7 @@ namespace LantaDor.Data
 
                 if (data.Current > 0)
                 {
-                    double q = time == 0 ? 0 : data.Current * data.Voltage * time;
-                    retQ += q;
+                    retQ += time == 0 ? 0 : data.Current * data.Voltage * time;
 
                 }
 
@@ -183,8 +177,7 @@ namespace LantaDor.Data
 
                 if (data.Current < 0)
                 {
-                    double q = time == 0 ? 0 : data.Current * data.Voltage * time;
-                    retQ += q;
+                    retQ += time == 0 ? 0 : data.Current * data.Voltage * time;
                 }
 
             }
@@ -248,8 +241,7 @@ namespace LantaDor.Data
                 lastT = data.CycleTime.TotalHours;
 
 
-                double q = time == 0 ? 0 : data.Current * data.Voltage * time;
-                retQ += q;
+                retQ += time == 0 ? 0 : data.Current * data.Voltage * time;
 
 
 
