@@ -143,7 +143,7 @@ namespace LantaDor.Data
         /// </summary>
         public static double GetChargeWh(List<UnitRawData> list)
         {
-            double retQ = 0;
+            double retWh = 0;
             double lastT = 0;
 
             foreach (UnitRawData data in list)
@@ -154,19 +154,19 @@ namespace LantaDor.Data
 
                 if (data.Current > 0)
                 {
-                    retQ += time == 0 ? 0 : data.Current * data.Voltage * time;
+                    retWh += time == 0 ? 0 : data.Current * data.Voltage * time;
 
                 }
 
             }
-            return retQ;
+            return retWh;
         }
         /// <summary>
         /// Same sum over negative-current readings, so the result is zero or negative.
         /// </summary>
         public static double GetDisChargeWh(List<UnitRawData> list)
         {
-            double retQ = 0;
+            double retWh = 0;
             double lastT = 0;
 
             foreach (UnitRawData data in list)
@@ -177,11 +177,11 @@ namespace LantaDor.Data
 
                 if (data.Current < 0)
                 {
-                    retQ += time == 0 ? 0 : data.Current * data.Voltage * time;
+                    retWh += time == 0 ? 0 : data.Current * data.Voltage * time;
                 }
 
             }
-            return retQ;
+            return retWh;
         }
 
         /// <summary>
@@ -190,18 +190,18 @@ namespace LantaDor.Data
         /// </summary>
         public static double GetChargePwr(List<UnitRawData> list)
         {
-            double retQ = 0;
+            double retPwr = 0;
 
             foreach (UnitRawData data in list)
             {
                 if (data.Current > 0)
                 {
                     //电功率=电压×电流
-                    retQ = data.Current * data.Voltage;
+                    retPwr = data.Current * data.Voltage;
                 }
             }
 
-            return Math.Abs(retQ);
+            return Math.Abs(retPwr);
         }
 
         /// <summary>
@@ -209,18 +209,18 @@ namespace LantaDor.Data
         /// </summary>
         public static double GetDischargePwr(List<UnitRawData> list)
         {
-            double retQ = 0;
+            double retPwr = 0;
 
             foreach (UnitRawData data in list)
             {
                 if (data.Current < 0)
                 {
                     //电功率=电压×电流
-                    retQ = data.Current * data.Voltage;
+                    retPwr = data.Current * data.Voltage;
                 }
             }
 
-            return Math.Abs(retQ);
+            return Math.Abs(retPwr);
         }
 
         /// <summary>
@@ -228,7 +228,7 @@ namespace LantaDor.Data
         /// </summary>
         public static double GetWh(List<UnitRawData> list)
         {
-            double retQ = 0;
+            double retWh = 0;
 
             double lastT = 0;
 
@@ -241,14 +241,14 @@ namespace LantaDor.Data
                 lastT = data.CycleTime.TotalHours;
 
 
-                retQ += time == 0 ? 0 : data.Current * data.Voltage * time;
+                retWh += time == 0 ? 0 : data.Current * data.Voltage * time;
 
 
 
             }
 
 
-            return retQ;
+            return retWh;
         }
 
         /// <summary>
@@ -258,27 +258,27 @@ namespace LantaDor.Data
         {
             if (list.Count == 0)
                 return 0;
-            double retQ = list[0].Voltage;
+            double maxV = list[0].Voltage;
 
             foreach (UnitRawData data in list)
             {
-                retQ = Math.Max(retQ, data.Voltage);
+                maxV = Math.Max(maxV, data.Voltage);
             }
 
-            return retQ;
+            return maxV;
         }
 
         public static double GetMinV(List<UnitRawData> list)
         {
             if (list.Count == 0)
                 return 0;
-            double retQ = list[0].Voltage;
+            double minV = list[0].Voltage;
 
             foreach (UnitRawData data in list)
             {
-                retQ = Math.Min(retQ, data.Voltage);
+                minV = Math.Min(minV, data.Voltage);
             }
-            return retQ;
+            return minV;
         }
 
         /// <summary>
@@ -288,56 +288,56 @@ namespace LantaDor.Data
         {
             if (list.Count == 0)
                 return 0;
-            double retQ = 0;
+            double sumV = 0;
             int num = 0;
 
             foreach (UnitRawData data in list)
             {
                 if (data.Current > 0)
                 {
-                    retQ += data.Voltage;
+                    sumV += data.Voltage;
                     num++;
                 }
 
             }
-            return num == 0 ? 0 : retQ / num;
+            return num == 0 ? 0 : sumV / num;
         }
 
         public static double GetDisChargeVAvg(List<UnitRawData> list)
         {
             if (list.Count == 0)
                 return 0;
-            double retQ = 0;
+            double sumV = 0;
             int num = 0;
 
             foreach (UnitRawData data in list)
             {
                 if (data.Current < 0)
                 {
-                    retQ += data.Voltage;
+                    sumV += data.Voltage;
                     num++;
                 }
 
             }
-            return num == 0 ? 0 : retQ / num;
+            return num == 0 ? 0 : sumV / num;
         }
 
         public static double GetVAvg(List<UnitRawData> list)
         {
             if (list.Count == 0)
                 return 0;
-            double retQ = 0;
+            double sumV = 0;
             int num = 0;
 
             foreach (UnitRawData data in list)
             {
-                retQ += data.Voltage;
+                sumV += data.Voltage;
                 num++;
 
             }
             // num equals list.Count here and is at least 1 after the empty check, so the division
             // is never by zero.
-            return retQ / num;
+            return sumV / num;
         }
 
         /// <summary>
@@ -348,32 +348,32 @@ namespace LantaDor.Data
         {
             if (list.Count == 0)
                 return 0;
-            double retQ = 0;
+            double lastV = 0;
 
             foreach (UnitRawData data in list)
             {
                 if (data.Current > 0)
                 {
-                    retQ = data.Voltage;
+                    lastV = data.Voltage;
                 }
             }
-            return retQ;
+            return lastV;
         }
 
         public static double GetDisChargeLastV(List<UnitRawData> list)
         {
             if (list.Count == 0)
                 return 0;
-            double retQ = 0;
+            double lastV = 0;
 
             foreach (UnitRawData data in list)
             {
                 if (data.Current < 0)
                 {
-                    retQ = data.Voltage;
+                    lastV = data.Voltage;
                 }
             }
-            return retQ;
+            return lastV;
         }
 
 
