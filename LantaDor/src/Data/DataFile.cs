@@ -200,15 +200,15 @@ namespace LantaDor.Data
             List<UnitReportCycleData> urcdList = new List<UnitReportCycleData>();
 
             var dic = DataParse.GetDataByCycle(dataList.Select(s => (UnitRawData)s).ToList());
-            double q = 0.0f;
-            double q1 = 0.0f;
-            double q2 = 0.0f;
+            double firstQ = 0.0f;
+            double firstChgQ = 0.0f;
+            double firstDchgQ = 0.0f;
             if (dic.Count > 1)
             {
-                List<UnitRawData> dataList1 = dic.First().Value;
-                q = DataParse.GetQ(dataList1);
-                q1 = DataParse.GetChargeQ(dataList1);
-                q2 = DataParse.GetDisChargeQ(dataList1);
+                List<UnitRawData> firstCycleList = dic.First().Value;
+                firstQ = DataParse.GetQ(firstCycleList);
+                firstChgQ = DataParse.GetChargeQ(firstCycleList);
+                firstDchgQ = DataParse.GetDisChargeQ(firstCycleList);
             }
             IDictionaryEnumerator e = dic.GetEnumerator();
             double accQ = 0;
@@ -226,8 +226,8 @@ namespace LantaDor.Data
 
                 double coulEff = chgQ == 0.0f ? 0.0f : (Math.Abs(dischgQ)) / chgQ * 100;
                 double egyEff = chgEgy == 0.0f ? 0.0f : Math.Abs(dischgEgy) / chgEgy * 100;
-                double dQ0 = q2 == 0.0f ? 0.0f : Math.Abs(dischgQ / q2) * 100;
-                double cQ0 = q1 == 0.0f ? 0.0f : Math.Abs(chgQ / q1) * 100;
+                double dQ0 = firstDchgQ == 0.0f ? 0.0f : Math.Abs(dischgQ / firstDchgQ) * 100;
+                double cQ0 = firstChgQ == 0.0f ? 0.0f : Math.Abs(chgQ / firstChgQ) * 100;
                 double maxV = DataParse.GetMaxV(dataCycleList);
                 double minV = DataParse.GetMinV(dataCycleList);
                 double chgVAvg = DataParse.GetChargeVAvg(dataCycleList);
@@ -238,7 +238,7 @@ namespace LantaDor.Data
                 double chgQs = weight == 0.0f ? 0.0f : chgQ / weight;
                 double dChgQs = weight == 0.0f ? 0.0f : dischgQ / weight;
 
-                double accQ_Q0 = accQ - q;
+                double accQ_Q0 = accQ - firstQ;
 
                 double chgPwr = DataParse.GetChargePwr(dataCycleList);
                 double dchgPwr = DataParse.GetDischargePwr(dataCycleList);
@@ -605,7 +605,7 @@ namespace LantaDor.Data
             try
             {
                 urd = new UnitRawData();
-                BinaryReader sr = new BinaryReader(fs);
+                BinaryReader br = new BinaryReader(fs);
                 if (fs.Length == fs.Position)
                 {
                     return -2;
@@ -615,23 +615,23 @@ namespace LantaDor.Data
                     object obj = null;
                     if (binheader.ColumnList[i].DataType == typeof(int))
                     {
-                        obj = sr.ReadInt32();
+                        obj = br.ReadInt32();
                     }
                     else if (binheader.ColumnList[i].DataType == typeof(long))
                     {
-                        obj = sr.ReadInt64();
+                        obj = br.ReadInt64();
                     }
                     else if (binheader.ColumnList[i].DataType == typeof(byte))
                     {
-                        obj = sr.ReadByte();
+                        obj = br.ReadByte();
                     }
                     else if (binheader.ColumnList[i].DataType == typeof(string))
                     {
-                        obj = sr.ReadString();
+                        obj = br.ReadString();
                     }
                     else if (binheader.ColumnList[i].DataType == typeof(double))
                     {
-                        obj = sr.ReadDouble();
+                        obj = br.ReadDouble();
                     }
                     switch (binheader.ColumnList[i].Name)
                     {
