@@ -144,9 +144,9 @@ namespace LantaDor.Data
             if ((PrevLength != _fs.Length) | (forceupdate))
             {
                 PrevLength = _fs.Length;
-                long l = _fs.Length - nHeadsize;
+                long dataLength = _fs.Length - nHeadsize;
                 int size = Marshal.SizeOf(typeof(stCoSampleData));
-                int dcount = (int)(l / size);
+                int dcount = (int)(dataLength / size);
                 int count = 0;
 
                 byte[] byt = new byte[size];
@@ -177,10 +177,9 @@ namespace LantaDor.Data
             _fs.Seek(0, SeekOrigin.Begin);
             var formatter = new BinaryFormatter();
             formatter.Binder = new PreMergeToMergedDeserializationBinder();
-            DataHeaderBase rev;
-            rev = (DataHeaderBase)formatter.Deserialize(_fs);
-            CoSerialize.ToObject<DataHeaderValues>(CoCompress.DeflateDeCompress(rev.HeaderData));
-            _nHeadsize = rev.HeaderSize;
+            DataHeaderBase headerBase = (DataHeaderBase)formatter.Deserialize(_fs);
+            CoSerialize.ToObject<DataHeaderValues>(CoCompress.DeflateDeCompress(headerBase.HeaderData));
+            _nHeadsize = headerBase.HeaderSize;
             return true;
         }
 
