@@ -479,8 +479,7 @@ namespace LantaDor.Data
                 }
                 SumQByCycle = data.mData.mNormal.ACapacity;
                 AbsQByCycle = data.mData.mNormal.Energy;
-                var stVal = new SMData.CookedSettings(data.mData.mNormal.IR, null, null, null, null);
-                Setting = stVal.ToString();
+                Setting = new SMData.CookedSettings(data.mData.mNormal.IR, null, null, null, null).ToString();
             }
             else
                 DataType = eDataType.Eis;
@@ -508,8 +507,7 @@ namespace LantaDor.Data
                 }
                 SumQByCycle = data.mData.mNormal.ACapacity;
                 AbsQByCycle = data.mData.mNormal.Energy;
-                var stVal = new SMData.CookedSettings(data.mData.mNormal.IR, null, null, null, null);
-                Setting = stVal.ToString();
+                Setting = new SMData.CookedSettings(data.mData.mNormal.IR, null, null, null, null).ToString();
             }
             else
                 DataType = eDataType.Eis;
