@@ -161,7 +161,7 @@ namespace LantaDor.Data
         public bool ModifyDataHeader(SeqDataSet seqDataSet)
         {
             bool res = false;
-            for (int i = 0; i < 5; i++)
+            for (int i = 0; i < DataFile.MAX_SEQ_HISTORY; i++)
             {
                 if (_dataHeaderValues.SeqDHistoryList[i].TimeTick == 0)
                 {
@@ -266,18 +266,17 @@ namespace LantaDor.Data
                     if (_dataHeaderBase == null)
                     {
                         _dataHeaderBase = new DataHeaderBase();
-                        _dataHeaderBase.Version = "1.6.0.0";
+                        _dataHeaderBase.Version = DataFile.VERSION;
                         _dataHeaderBase.HeaderSize = 0;
                     }
                     if (_dataHeaderBase.Version == "1.5.0.0" || _dataHeaderBase.Version == "1.6.0.0")
                     {
-                        byte[] zipedValues = _dataHeaderValues.ToByteArray();
-                        _dataHeaderBase.HeaderData = CoCompress.DeflateCompress(zipedValues);
+                        _dataHeaderBase.HeaderData = CoCompress.DeflateCompress(_dataHeaderValues.ToByteArray());
 
                         byte[] zipedHeader = _dataHeaderBase.ToByteArray();
                         if (_dataHeaderBase.HeaderSize == 0)
                         {
-                            _dataHeaderBase.HeaderSize = zipedHeader.Length + 2000;
+                            _dataHeaderBase.HeaderSize = zipedHeader.Length + DataFile.MAX_HEADER_MARJIN;
                             zipedHeader = _dataHeaderBase.ToByteArray();
                         }
                         else if (_dataHeaderBase.HeaderSize < zipedHeader.Length)
@@ -323,8 +322,8 @@ namespace LantaDor.Data
                 header.Ver = 2;
                 header.syear -= 1900;
                 header.eyear -= 1900;
-                byte[] headerbufsm = CoSerialize.StructureToByteArray(header);
-                _fileStream.Write(headerbufsm, 0, headerbufsm.Length);
+                byte[] headerBuf = CoSerialize.StructureToByteArray(header);
+                _fileStream.Write(headerBuf, 0, headerBuf.Length);
             }
             catch (Exception)
             {
@@ -373,22 +372,22 @@ namespace LantaDor.Data
             BinaryFormatter formatter = new BinaryFormatter();   // binary stream formatter.
             formatter.Binder = new PreMergeToMergedDeserializationBinder(); // Used to deserialize objects from the files which made when r2.
 
-            object tmp1 = formatter.Deserialize(_fileStream);
-            if (tmp1 is DataFileHeader)
+            object firstHeader = formatter.Deserialize(_fileStream);
+            if (firstHeader is DataFileHeader)
             {
-                DataFileHeader DataFileHeader = (DataFileHeader)tmp1;
+                DataFileHeader fileHeader = (DataFileHeader)firstHeader;
 
-                object tmp2 = formatter.Deserialize(_fileStream);
-                if (tmp2 is DataHeader)
+                object secondHeader = formatter.Deserialize(_fileStream);
+                if (secondHeader is DataHeader)
                 {
-                    DataHeader DataHeader = (DataHeader)tmp2;
+                    DataHeader dataHeader = (DataHeader)secondHeader;
 
-                    _dataHeaderValues = new DataHeaderValues(DataFileHeader, DataHeader);
+                    _dataHeaderValues = new DataHeaderValues(fileHeader, dataHeader);
 
                     byte[] valbuf = CoCompress.DeflateCompress(_dataHeaderValues.ToByteArray());
 
                     _dataHeaderBase = new DataHeaderBase();
-                    _dataHeaderBase.Version = DataFileHeader.Version;
+                    _dataHeaderBase.Version = fileHeader.Version;
                     _dataHeaderBase.HeaderSize = (int)_fileStream.Position;
                     _dataHeaderBase.HeaderData = valbuf;
                 }
@@ -397,12 +396,12 @@ namespace LantaDor.Data
                     return false;
                 }
             }
-            else if (tmp1 is DataHeaderBase)
+            else if (firstHeader is DataHeaderBase)
             {
-                _dataHeaderBase = (DataHeaderBase)tmp1;
-                byte[] tmpb = CoCompress.DeflateDeCompress(_dataHeaderBase.HeaderData);
+                _dataHeaderBase = (DataHeaderBase)firstHeader;
+                byte[] valuesData = CoCompress.DeflateDeCompress(_dataHeaderBase.HeaderData);
 
-                _dataHeaderValues = tmpb.ToObject<DataHeaderValues>();
+                _dataHeaderValues = valuesData.ToObject<DataHeaderValues>();
             }
             else
             {
@@ -490,7 +489,7 @@ namespace LantaDor.Data
                 {
                     data = ((ZmfData)data).RawData;
                 }
-                // 읽기(DataFileReader.9.cs ReadZmfRawData)의 반대: 없는 vdcrng, Aux 는 버린다
+                // 읽기(DataFileReader.ReadZmfRawData)의 반대: 없는 vdcrng, Aux 는 버린다
                 if (_ZmfOld && data is stDefBzaTestData d)
                 {
                     data = new stDefBzaTestData20 { mType = d.mType, TestTime = d.TestTime, nCycle = d.nCycle, CycleTime = d.CycleTime, nTaskNo = d.nTaskNo, TaskTime = d.TaskTime,
@@ -734,7 +733,7 @@ namespace LantaDor.Data
                 BinaryWriter bw = new BinaryWriter(_fileStream);
 
                 // 1.4 는 stUnitFileDataOld, 1.5 는 stUnitFileData (ReadBinary 의 버전별 구조체)
-                object unitFileData = _dataHeaderBase.Version == "1.4.0.0" ? (object)new stUnitFileDataOld(127, urd) : new stUnitFileData(127, urd);
+                object unitFileData = _dataHeaderBase.Version == "1.4.0.0" ? new stUnitFileDataOld(127, urd) : new stUnitFileData(127, urd);
                 byte[] rawData = CoCompress.DeflateCompress(CoSerialize.StructureToByteArray(unitFileData));
                 bw.Write(rawData.Length);
                 _fileStream.Write(rawData, 0, rawData.Length);
