@@ -104,16 +104,16 @@ namespace LantaDor.Sequence.Technique.BAT {
                         "Next Step", vstep >= 0f, "End", techpitt.MidPotential, techpitt.MidOption, techpitt.SamplePeriod
                     ));
 
-                var cutoff1_lastStepTurnStep = GenRestStep(stepno++,
+                var rest = GenRestStep(stepno++,
                     vstep >= 0f, "End", techpitt.MidPotential, techpitt.MidOption,
                     techpitt.RestLimitType, "Next Step", techpitt.RestLimitTime, techpitt.RestLimitDeltaV, techpitt.RestLimitDeltaT, techpitt.SamplePeriod
                 );
-                schdata.SchStepList.Add(cutoff1_lastStepTurnStep);
+                schdata.SchStepList.Add(rest);
 
                 // The interval cutoff returns to the rest step by name, so rest and LastV
                 // alternate. Crossing MidPotential in either one ends the test.
                 schdata.SchStepList.Add(GenLastVStep(stepno++, vstep, techpitt.IRangeIndex, techpitt.Interval,
-                    cutoff1_lastStepTurnStep.Name, vstep >= 0f, "End", techpitt.MidPotential, techpitt.MidOption, techpitt.SamplePeriod
+                    rest.Name, vstep >= 0f, "End", techpitt.MidPotential, techpitt.MidOption, techpitt.SamplePeriod
                 ));
             }
             else if (techpitt.Segment == 2) {
@@ -310,11 +310,11 @@ namespace LantaDor.Sequence.Technique.BAT {
 
                 // The rest limit jumps back to vstep1 by name, so the voltage step and the rest
                 // alternate until MidPotential is crossed, which ends the test.
-                var cutoff1_lastStepTurnStep = GenRestStep(stepno++,
+                var rest = GenRestStep(stepno++,
                     vstep >= 0f, "End", techpitt.MidPotential, techpitt.MidOption,
                     techpitt.RestLimitType, vstep1.Name, techpitt.RestLimitTime, techpitt.RestLimitDeltaV, techpitt.RestLimitDeltaT, techpitt.SamplePeriod
                 );
-                schdata.SchStepList.Add(cutoff1_lastStepTurnStep);
+                schdata.SchStepList.Add(rest);
             }
             else if (techpitt.Segment == 2) {
                 var vstep1 = GenVoltageStepII(stepno++,
