@@ -532,9 +532,8 @@ namespace LantaDor.Sequence.Technique.BAT {
             CutOffConds _cutoffcond = new CutOffConds(false); // this is for event
             _cutoffcond.And2 = false;
             _cutoffcond.TurnStep = lmtTurnStep;
-            // The eRefOption member with value 0 gives an absolute Voltage limit, and every other
-            // value gives EocVolt.
-            _cutoffcond.CutOff1.Type = (byte)lmtopt == 0 ? eCutoffType.Voltage : eCutoffType.EocVolt;
+            // Eref gives an absolute Voltage limit, and every other option gives EocVolt.
+            _cutoffcond.CutOff1.Type = lmtopt == eRefOption.Eref ? eCutoffType.Voltage : eCutoffType.EocVolt;
             // lmtcharge is true for a step of zero or more, which is treated as rising, so the
             // limit fires when the voltage goes above lmtval. A negative step fires when the
             // voltage goes below.
@@ -573,7 +572,7 @@ namespace LantaDor.Sequence.Technique.BAT {
             CutOffConds _cutoffcond = new CutOffConds(false); // this is for event
             _cutoffcond.And2 = false;
             _cutoffcond.TurnStep = lmtTurnStep;
-            _cutoffcond.CutOff1.Type = (byte)lmtopt == 0 ? eCutoffType.Voltage : eCutoffType.EocVolt;
+            _cutoffcond.CutOff1.Type = lmtopt == eRefOption.Eref ? eCutoffType.Voltage : eCutoffType.EocVolt;
             _cutoffcond.CutOff1.Condition = lmtcharge ? eCondition.MoreThan : eCondition.LessThan;
             _cutoffcond.CutOff1.Value = lmtval;
             schstep.CutOffCondsList.Add(_cutoffcond);
@@ -612,7 +611,7 @@ namespace LantaDor.Sequence.Technique.BAT {
             var _cutoffcond = new CutOffConds(false); // this is for event
             _cutoffcond.And2 = false;
             _cutoffcond.TurnStep = lmtTurnStep;
-            _cutoffcond.CutOff1.Type = (byte)lmtopt == 0 ? eCutoffType.Voltage : eCutoffType.EocVolt;
+            _cutoffcond.CutOff1.Type = lmtopt == eRefOption.Eref ? eCutoffType.Voltage : eCutoffType.EocVolt;
             _cutoffcond.CutOff1.Condition = lmtcharge ? eCondition.MoreThan : eCondition.LessThan;
             _cutoffcond.CutOff1.Value = lmtval;
             schstep.CutOffCondsList.Add(_cutoffcond);
@@ -620,8 +619,7 @@ namespace LantaDor.Sequence.Technique.BAT {
             _cutoffcond = new CutOffConds(false);
             _cutoffcond.And2 = false;
             _cutoffcond.TurnStep = restLmtTurnStep; // divert to next step when event satisfy the condition
-            // Time is the first member of eRestLimitType, so byte 0 selects the time limit.
-            if ((byte)restLmtType == 0) {
+            if (restLmtType == eRestLimitType.Time) {
                 _cutoffcond.CutOff1.Type = eCutoffType.StepTime;
                 _cutoffcond.CutOff1.Condition = eCondition.MoreThan;
                 _cutoffcond.CutOff1.TimeValue = restLmtTime;
@@ -666,7 +664,7 @@ namespace LantaDor.Sequence.Technique.BAT {
             var _cutoffcond = new CutOffConds(false); // this is for event
             _cutoffcond.And2 = false;
             _cutoffcond.TurnStep = lmtTurnStep;
-            _cutoffcond.CutOff1.Type = (byte)lmtopt == 0 ? eCutoffType.Voltage : eCutoffType.EocVolt;
+            _cutoffcond.CutOff1.Type = lmtopt == eRefOption.Eref ? eCutoffType.Voltage : eCutoffType.EocVolt;
             _cutoffcond.CutOff1.Condition = lmtcharge ? eCondition.MoreThan : eCondition.LessThan;
             _cutoffcond.CutOff1.Value = lmtval;
             schstep.CutOffCondsList.Add(_cutoffcond);
