@@ -71,7 +71,7 @@ namespace LantaDor.Sequence.Technique.BAT
             // Cathode runs with +Amp; every other electrode, including the FullCel default, runs
             // with -Amp. For example, 0.1 becomes -0.1.
             oneScheduleStep.Control.Value = tech.Electrode == eElectrode.Cathode ? tech.Amp : -tech.Amp;
-            oneScheduleStep.Control.IRange = (int)tech.IRangeIndex;
+            oneScheduleStep.Control.IRange = tech.IRangeIndex;
             oneScheduleStep.Control.Loop.Type = eLoopType.Next;
             // If both cutoffs are disabled, the step gets no cutoff conditions.
             if (tech.CutoffTimeEnable)

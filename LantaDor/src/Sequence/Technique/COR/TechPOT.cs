@@ -92,7 +92,7 @@ namespace LantaDor.Sequence.Technique.COR
                     cutOff.TurnStep = "Next Step";
                     cutOff.CutOff1.Type = eCutoffType.dVdt;
                     cutOff.CutOff1.Condition = eCondition.LessThan;
-                    cutOff.CutOff1.Value = (double)techPOT.InitialDelay.Stability;
+                    cutOff.CutOff1.Value = techPOT.InitialDelay.Stability;
                     // dV/dt is evaluated over a fixed 1-second window.
                     cutOff.CutOff1.DeltaT = new TimeSpan(0, 0, 1);
                     oneScheduleStep.CutOffCondsList.Add(cutOff);
@@ -105,7 +105,7 @@ namespace LantaDor.Sequence.Technique.COR
             // Initial hold. It uses the same current range as the final hold.
             oneScheduleStep = new SchStep(string.Format("{0}STEP", steplen));
             oneScheduleStep.Control.Type = eCtrlType.Voltage;
-            oneScheduleStep.Control.Value = (double)techPOT.InitPotential;
+            oneScheduleStep.Control.Value = techPOT.InitPotential;
             oneScheduleStep.Control.Option = techPOT.InitOption;
             oneScheduleStep.Control.IRange = techPOT.IRangeIndex;
 
@@ -124,7 +124,7 @@ namespace LantaDor.Sequence.Technique.COR
             cutOff.TurnStep = "Next Step";
             cutOff.CutOff1.Type = eCutoffType.Current;
             cutOff.CutOff1.Condition = eCondition.MoreThan;
-            cutOff.CutOff1.Value = (double)techPOT.LimitCurrent;
+            cutOff.CutOff1.Value = techPOT.LimitCurrent;
             oneScheduleStep.CutOffCondsList.Add(cutOff);
 
             // Only the time-based sampling condition is on. Indexes 0 to 4 are written, so
@@ -143,7 +143,7 @@ namespace LantaDor.Sequence.Technique.COR
             // Main Step
             oneScheduleStep = new SchStep(string.Format("{0}STEP", steplen));
             oneScheduleStep.Control.Type = eCtrlType.Voltage;
-            oneScheduleStep.Control.Value = (double)techPOT.FinalPotential;
+            oneScheduleStep.Control.Value = techPOT.FinalPotential;
             oneScheduleStep.Control.Option = techPOT.FinalOption;
             oneScheduleStep.Control.IRange = techPOT.IRangeIndex;
 
@@ -162,7 +162,7 @@ namespace LantaDor.Sequence.Technique.COR
             cutOff.TurnStep = "End";
             cutOff.CutOff1.Type = eCutoffType.Current;
             cutOff.CutOff1.Condition = eCondition.MoreThan;
-            cutOff.CutOff1.Value = (double)techPOT.LimitCurrent;
+            cutOff.CutOff1.Value = techPOT.LimitCurrent;
             oneScheduleStep.CutOffCondsList.Add(cutOff);
 
             oneScheduleStep.SampCondList[0].Enable = true;

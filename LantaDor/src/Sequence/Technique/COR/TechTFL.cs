@@ -75,7 +75,7 @@ namespace LantaDor.Sequence.Technique.COR
                     cutOff.TurnStep = "Next Step";
                     cutOff.CutOff1.Type = eCutoffType.dVdt;
                     cutOff.CutOff1.Condition = eCondition.LessThan;
-                    cutOff.CutOff1.Value = (double)techTfl.InitialDelay.Stability;
+                    cutOff.CutOff1.Value = techTfl.InitialDelay.Stability;
                     cutOff.CutOff1.DeltaT = new TimeSpan(0, 0, 1);
                     oneScheduleStep.CutOffCondsList.Add(cutOff);
                 }
@@ -85,19 +85,19 @@ namespace LantaDor.Sequence.Technique.COR
 
             oneScheduleStep = new SchStep(string.Format("{0}STEP", steplen));
             oneScheduleStep.Control.Type = eCtrlType.CSTEPV;
-            oneScheduleStep.Control.Value = (double)techTfl.InitPotential;
+            oneScheduleStep.Control.Value = techTfl.InitPotential;
             // Value and Value2 both take the initial potential. Value3 takes the final potential
             // and Value4 the sample period.
-            oneScheduleStep.Control.Value2 = (double)techTfl.InitPotential;
-            oneScheduleStep.Control.Value3 = (double)techTfl.FinalPotential;
-            oneScheduleStep.Control.Value4 = (double)techTfl.SamplePeriod;
+            oneScheduleStep.Control.Value2 = techTfl.InitPotential;
+            oneScheduleStep.Control.Value3 = techTfl.FinalPotential;
+            oneScheduleStep.Control.Value4 = techTfl.SamplePeriod;
             oneScheduleStep.Control.Option = techTfl.InitOption;
             oneScheduleStep.Control.Option2 = techTfl.InitOption;
             // The final reference option is also stored as a byte, so its enum values must fit in
             // 0 to 255.
             oneScheduleStep.Control.Option3 = (byte)techTfl.FinalOption;
             // The sign of ScanRate is dropped; only its magnitude reaches the step.
-            oneScheduleStep.Control.ScanValue = Math.Abs((double)techTfl.ScanRate);
+            oneScheduleStep.Control.ScanValue = Math.Abs(techTfl.ScanRate);
             oneScheduleStep.Control.Segment = 1;
             oneScheduleStep.Control.IRange = techTfl.IRangeIndex;
 
