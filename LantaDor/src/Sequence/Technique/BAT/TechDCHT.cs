@@ -61,8 +61,8 @@ namespace LantaDor.Sequence.Technique.BAT
             SchStep oneScheduleStep;
             CutOffConds cutOff;
 
-            int steplen = 1;
-            oneScheduleStep = new SchStep(string.Format("{0}STEP", steplen));
+            int stepNo = 1;
+            oneScheduleStep = new SchStep(string.Format("{0}STEP", stepNo));
             // An AmpOption other than these four leaves Control.Type at the SchStep default.
             if (tech.AmpOption == eRefOption.Amps) oneScheduleStep.Control.Type = eCtrlType.Current;
             else if (tech.AmpOption == eRefOption.C_Rate) oneScheduleStep.Control.Type = eCtrlType.C_Rate;

@@ -64,11 +64,11 @@ namespace LantaDor.Sequence.Technique.COR
 
             SchStep oneScheduleStep;
             CutOffConds cutOff;
-            int steplen = 1;
+            int stepNo = 1;
             // Initial Delay
             if (techPOT.InitialDelay.Enable)
             {
-                oneScheduleStep = new SchStep(string.Format("{0}STEP", steplen));
+                oneScheduleStep = new SchStep(string.Format("{0}STEP", stepNo));
                 oneScheduleStep.Control.Type = eCtrlType.CNDR;
 
                 // Step time and stability go in as separate cutoff entries, each turning to the
@@ -98,12 +98,12 @@ namespace LantaDor.Sequence.Technique.COR
                     oneScheduleStep.CutOffCondsList.Add(cutOff);
                 }
                 ret.SchStepList.Add(oneScheduleStep);
-                steplen++;
+                stepNo++;
             }
 
 
             // Initial hold. It uses the same current range as the final hold.
-            oneScheduleStep = new SchStep(string.Format("{0}STEP", steplen));
+            oneScheduleStep = new SchStep(string.Format("{0}STEP", stepNo));
             oneScheduleStep.Control.Type = eCtrlType.Voltage;
             oneScheduleStep.Control.Value = techPOT.InitPotential;
             oneScheduleStep.Control.Option = techPOT.InitOption;
@@ -138,10 +138,10 @@ namespace LantaDor.Sequence.Technique.COR
             oneScheduleStep.SampCondList[3].Enable = false;
             oneScheduleStep.SampCondList[4].Enable = false;
             ret.SchStepList.Add(oneScheduleStep);
-            steplen++;
+            stepNo++;
 
             // Main Step
-            oneScheduleStep = new SchStep(string.Format("{0}STEP", steplen));
+            oneScheduleStep = new SchStep(string.Format("{0}STEP", stepNo));
             oneScheduleStep.Control.Type = eCtrlType.Voltage;
             oneScheduleStep.Control.Value = techPOT.FinalPotential;
             oneScheduleStep.Control.Option = techPOT.FinalOption;

@@ -50,11 +50,11 @@ namespace LantaDor.Sequence.Technique.COR
 
             SchStep oneScheduleStep;
             CutOffConds cutOff;
-            int steplen = 1;
+            int stepNo = 1;
             // Initial Delay
             if (techTfl.InitialDelay.Enable)
             {
-                oneScheduleStep = new SchStep(string.Format("{0}STEP", steplen));
+                oneScheduleStep = new SchStep(string.Format("{0}STEP", stepNo));
                 oneScheduleStep.Control.Type = eCtrlType.CNDR;
 
                 cutOff = new CutOffConds(false);
@@ -80,10 +80,10 @@ namespace LantaDor.Sequence.Technique.COR
                     oneScheduleStep.CutOffCondsList.Add(cutOff);
                 }
                 ret.SchStepList.Add(oneScheduleStep);
-                steplen++;
+                stepNo++;
             }
 
-            oneScheduleStep = new SchStep(string.Format("{0}STEP", steplen));
+            oneScheduleStep = new SchStep(string.Format("{0}STEP", stepNo));
             oneScheduleStep.Control.Type = eCtrlType.CSTEPV;
             oneScheduleStep.Control.Value = techTfl.InitPotential;
             // Value and Value2 both take the initial potential. Value3 takes the final potential
