@@ -281,13 +281,13 @@ namespace LantaDor.Sequence.Technique.BAT
         /// </summary>
         private static LantaDor.Sequence.Schedule.SchStep GenVoltageStep(int stepNo, double volt, eRefOption opt, int irng, eLoopType ltype, int lcnt, EvsLimit lmt, string turnstep, TimeSpan samptime)
         {
-            var step1 = new LantaDor.Sequence.Schedule.SchStep(stepNo.ToString() + "STEP");
-            step1.Control.Type = eCtrlType.Voltage;
-            step1.Control.Value = volt;
-            step1.Control.Option = opt;
-            step1.Control.IRange = irng;
-            step1.Control.Loop.Type = ltype;
-            step1.Control.Loop.Count = lcnt;
+            var step = new LantaDor.Sequence.Schedule.SchStep(stepNo.ToString() + "STEP");
+            step.Control.Type = eCtrlType.Voltage;
+            step.Control.Value = volt;
+            step.Control.Option = opt;
+            step.Control.IRange = irng;
+            step.Control.Loop.Type = ltype;
+            step.Control.Loop.Count = lcnt;
 
             LantaDor.Sequence.Schedule.CutOffConds coffcond1;
             if (lmt.Type == EvsLimit.eLimitType.I)
@@ -301,7 +301,7 @@ namespace LantaDor.Sequence.Technique.BAT
                 coffcond1.CutOff2.Type = eCutoffType.StepTime;
                 coffcond1.CutOff2.Condition = eCondition.MoreThan;
                 coffcond1.CutOff2.TimeValue = lmt.LimitTime;
-                step1.CutOffCondsList.Add(coffcond1);
+                step.CutOffCondsList.Add(coffcond1);
             }
             else if (lmt.Type == EvsLimit.eLimitType.dIdt)
             {
@@ -312,78 +312,78 @@ namespace LantaDor.Sequence.Technique.BAT
                 coffcond1.CutOff1.Condition = eCondition.LessThan;
                 coffcond1.CutOff1.Value = lmt.LimitdI;
                 coffcond1.CutOff1.DeltaT = lmt.Limitdt;
-                step1.CutOffCondsList.Add(coffcond1);
+                step.CutOffCondsList.Add(coffcond1);
             }
             // Indexes 0 to 4 must already exist on a new SchStep.
-            step1.SampCondList[0].Enable = true;
-            step1.SampCondList[0].Type = eSampType.Time;
-            step1.SampCondList[0].Condition = eCondition.MoreThan;
-            step1.SampCondList[0].TimeValue = samptime;
-            step1.SampCondList[1].Enable = false;
-            step1.SampCondList[2].Enable = false;
-            step1.SampCondList[3].Enable = false;
-            step1.SampCondList[4].Enable = false;
-            return step1;
+            step.SampCondList[0].Enable = true;
+            step.SampCondList[0].Type = eSampType.Time;
+            step.SampCondList[0].Condition = eCondition.MoreThan;
+            step.SampCondList[0].TimeValue = samptime;
+            step.SampCondList[1].Enable = false;
+            step.SampCondList[2].Enable = false;
+            step.SampCondList[3].Enable = false;
+            step.SampCondList[4].Enable = false;
+            return step;
         }
 
         private static LantaDor.Sequence.Schedule.SchStep GenLastVStep(int stepNo, double stepv, int irng, double vlimit, eRefOption vopt, string turnstep, EvsLimit lmt, TimeSpan samptime)
         {
-            var step2 = new LantaDor.Sequence.Schedule.SchStep(stepNo.ToString() + "STEP");
-            step2.Control.Type = eCtrlType.LastV;
-            step2.Control.Value = stepv;
-            step2.Control.IRange = irng;
-            step2.Control.Loop.Type = eLoopType.Next;
-            step2.Control.Loop.Count = 0;
+            var step = new LantaDor.Sequence.Schedule.SchStep(stepNo.ToString() + "STEP");
+            step.Control.Type = eCtrlType.LastV;
+            step.Control.Value = stepv;
+            step.Control.IRange = irng;
+            step.Control.Loop.Type = eLoopType.Next;
+            step.Control.Loop.Count = 0;
 
-            var coffcond2_1 = new LantaDor.Sequence.Schedule.CutOffConds(false);
-            coffcond2_1.TurnStep = turnstep;
-            coffcond2_1.And2 = false;
+            var cutoffcond = new LantaDor.Sequence.Schedule.CutOffConds(false);
+            cutoffcond.TurnStep = turnstep;
+            cutoffcond.And2 = false;
             // An option of Eref compares against Voltage, and any other option compares against
             // EocVolt.
-            coffcond2_1.CutOff1.Type = vopt == eRefOption.Eref ? eCutoffType.Voltage : eCutoffType.EocVolt;
+            cutoffcond.CutOff1.Type = vopt == eRefOption.Eref ? eCutoffType.Voltage : eCutoffType.EocVolt;
             // A stepv of zero counts as rising and gets MoreThan.
-            coffcond2_1.CutOff1.Condition = (stepv >= 0) ? eCondition.MoreThan : eCondition.LessThan;
-            coffcond2_1.CutOff1.Value = vlimit;
-            step2.CutOffCondsList.Add(coffcond2_1);
+            cutoffcond.CutOff1.Condition = (stepv >= 0) ? eCondition.MoreThan : eCondition.LessThan;
+            cutoffcond.CutOff1.Value = vlimit;
+            step.CutOffCondsList.Add(cutoffcond);
             //「limits」
             if (lmt.Type == EvsLimit.eLimitType.I)//current thereshold
             {
-                coffcond2_1 = new LantaDor.Sequence.Schedule.CutOffConds(false);
+                cutoffcond = new LantaDor.Sequence.Schedule.CutOffConds(false);
                 // The limit conditions turn back to this same step, so the step is left only
                 // through the voltage cut-off above, which carries turnstep.
-                coffcond2_1.TurnStep = "This Step";// Current Threshold:This Step
-                coffcond2_1.And2 = true;
-                coffcond2_1.CutOff1.Type = eCutoffType.AbsI;
-                coffcond2_1.CutOff1.Condition = eCondition.LessThan;
-                coffcond2_1.CutOff1.Value = lmt.LimitI;
-                coffcond2_1.CutOff2.Type = eCutoffType.StepTime;
-                coffcond2_1.CutOff2.Condition = eCondition.MoreThan;
-                coffcond2_1.CutOff2.TimeValue = lmt.LimitTime;
-                step2.CutOffCondsList.Add(coffcond2_1);
+                cutoffcond.TurnStep = "This Step";// Current Threshold:This Step
+                cutoffcond.And2 = true;
+                cutoffcond.CutOff1.Type = eCutoffType.AbsI;
+                cutoffcond.CutOff1.Condition = eCondition.LessThan;
+                cutoffcond.CutOff1.Value = lmt.LimitI;
+                cutoffcond.CutOff2.Type = eCutoffType.StepTime;
+                cutoffcond.CutOff2.Condition = eCondition.MoreThan;
+                cutoffcond.CutOff2.TimeValue = lmt.LimitTime;
+                step.CutOffCondsList.Add(cutoffcond);
             }
             else if (lmt.Type == EvsLimit.eLimitType.dIdt)//di/dt threshold
             {
-                coffcond2_1 = new LantaDor.Sequence.Schedule.CutOffConds(false);
-                coffcond2_1.TurnStep = "This Step";
-                coffcond2_1.And2 = false;
-                coffcond2_1.CutOff1.Type = eCutoffType.dIdt;
-                coffcond2_1.CutOff1.Condition = eCondition.LessThan;
-                coffcond2_1.CutOff1.Value = lmt.LimitdI;
-                coffcond2_1.CutOff1.DeltaT = lmt.Limitdt;
-                step2.CutOffCondsList.Add(coffcond2_1);
+                cutoffcond = new LantaDor.Sequence.Schedule.CutOffConds(false);
+                cutoffcond.TurnStep = "This Step";
+                cutoffcond.And2 = false;
+                cutoffcond.CutOff1.Type = eCutoffType.dIdt;
+                cutoffcond.CutOff1.Condition = eCondition.LessThan;
+                cutoffcond.CutOff1.Value = lmt.LimitdI;
+                cutoffcond.CutOff1.DeltaT = lmt.Limitdt;
+                step.CutOffCondsList.Add(cutoffcond);
             }
             //その他のCondはDefault
 
             //Sample Condition
-            step2.SampCondList[0].Enable = true;
-            step2.SampCondList[0].Type = eSampType.Time;
-            step2.SampCondList[0].Condition = eCondition.MoreThan;
-            step2.SampCondList[0].TimeValue = samptime;
-            step2.SampCondList[1].Enable = false;
-            step2.SampCondList[2].Enable = false;
-            step2.SampCondList[3].Enable = false;
-            step2.SampCondList[4].Enable = false;
-            return step2;
+            step.SampCondList[0].Enable = true;
+            step.SampCondList[0].Type = eSampType.Time;
+            step.SampCondList[0].Condition = eCondition.MoreThan;
+            step.SampCondList[0].TimeValue = samptime;
+            step.SampCondList[1].Enable = false;
+            step.SampCondList[2].Enable = false;
+            step.SampCondList[3].Enable = false;
+            step.SampCondList[4].Enable = false;
+            return step;
         }
 
         /// <summary>
