@@ -61,8 +61,8 @@ namespace LantaDor.Sequence.Technique.BAT
             SchStep oneScheduleStep;
             CutOffConds cutOff;
 
-            int steplen = 1;
-            oneScheduleStep = new SchStep(string.Format("{0}STEP", steplen));
+            int stepNo = 1;
+            oneScheduleStep = new SchStep(string.Format("{0}STEP", stepNo));
             // An AmpOption other than these four leaves Control.Type at the SchStep default.
             if (tech.AmpOption == eRefOption.Amps) oneScheduleStep.Control.Type = eCtrlType.Current;
             else if (tech.AmpOption == eRefOption.C_Rate) oneScheduleStep.Control.Type = eCtrlType.C_Rate;
@@ -71,7 +71,7 @@ namespace LantaDor.Sequence.Technique.BAT
             // Cathode runs with +Amp; every other electrode, including the FullCel default, runs
             // with -Amp. For example, 0.1 becomes -0.1.
             oneScheduleStep.Control.Value = tech.Electrode == eElectrode.Cathode ? tech.Amp : -tech.Amp;
-            oneScheduleStep.Control.IRange = (int)tech.IRangeIndex;
+            oneScheduleStep.Control.IRange = tech.IRangeIndex;
             oneScheduleStep.Control.Loop.Type = eLoopType.Next;
             // If both cutoffs are disabled, the step gets no cutoff conditions.
             if (tech.CutoffTimeEnable)

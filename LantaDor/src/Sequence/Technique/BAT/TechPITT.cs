@@ -104,16 +104,16 @@ namespace LantaDor.Sequence.Technique.BAT {
                         "Next Step", vstep >= 0f, "End", techpitt.MidPotential, techpitt.MidOption, techpitt.SamplePeriod
                     ));
 
-                var cutoff1_lastStepTurnStep = GenRestStep(stepno++,
+                var rest = GenRestStep(stepno++,
                     vstep >= 0f, "End", techpitt.MidPotential, techpitt.MidOption,
                     techpitt.RestLimitType, "Next Step", techpitt.RestLimitTime, techpitt.RestLimitDeltaV, techpitt.RestLimitDeltaT, techpitt.SamplePeriod
                 );
-                schdata.SchStepList.Add(cutoff1_lastStepTurnStep);
+                schdata.SchStepList.Add(rest);
 
                 // The interval cutoff returns to the rest step by name, so rest and LastV
                 // alternate. Crossing MidPotential in either one ends the test.
                 schdata.SchStepList.Add(GenLastVStep(stepno++, vstep, techpitt.IRangeIndex, techpitt.Interval,
-                    cutoff1_lastStepTurnStep.Name, vstep >= 0f, "End", techpitt.MidPotential, techpitt.MidOption, techpitt.SamplePeriod
+                    rest.Name, vstep >= 0f, "End", techpitt.MidPotential, techpitt.MidOption, techpitt.SamplePeriod
                 ));
             }
             else if (techpitt.Segment == 2) {
@@ -310,11 +310,11 @@ namespace LantaDor.Sequence.Technique.BAT {
 
                 // The rest limit jumps back to vstep1 by name, so the voltage step and the rest
                 // alternate until MidPotential is crossed, which ends the test.
-                var cutoff1_lastStepTurnStep = GenRestStep(stepno++,
+                var rest = GenRestStep(stepno++,
                     vstep >= 0f, "End", techpitt.MidPotential, techpitt.MidOption,
                     techpitt.RestLimitType, vstep1.Name, techpitt.RestLimitTime, techpitt.RestLimitDeltaV, techpitt.RestLimitDeltaT, techpitt.SamplePeriod
                 );
-                schdata.SchStepList.Add(cutoff1_lastStepTurnStep);
+                schdata.SchStepList.Add(rest);
             }
             else if (techpitt.Segment == 2) {
                 var vstep1 = GenVoltageStepII(stepno++,
@@ -532,9 +532,8 @@ namespace LantaDor.Sequence.Technique.BAT {
             CutOffConds _cutoffcond = new CutOffConds(false); // this is for event
             _cutoffcond.And2 = false;
             _cutoffcond.TurnStep = lmtTurnStep;
-            // The eRefOption member with value 0 gives an absolute Voltage limit, and every other
-            // value gives EocVolt.
-            _cutoffcond.CutOff1.Type = (byte)lmtopt == 0 ? eCutoffType.Voltage : eCutoffType.EocVolt;
+            // Eref gives an absolute Voltage limit, and every other option gives EocVolt.
+            _cutoffcond.CutOff1.Type = lmtopt == eRefOption.Eref ? eCutoffType.Voltage : eCutoffType.EocVolt;
             // lmtcharge is true for a step of zero or more, which is treated as rising, so the
             // limit fires when the voltage goes above lmtval. A negative step fires when the
             // voltage goes below.
@@ -573,7 +572,7 @@ namespace LantaDor.Sequence.Technique.BAT {
             CutOffConds _cutoffcond = new CutOffConds(false); // this is for event
             _cutoffcond.And2 = false;
             _cutoffcond.TurnStep = lmtTurnStep;
-            _cutoffcond.CutOff1.Type = (byte)lmtopt == 0 ? eCutoffType.Voltage : eCutoffType.EocVolt;
+            _cutoffcond.CutOff1.Type = lmtopt == eRefOption.Eref ? eCutoffType.Voltage : eCutoffType.EocVolt;
             _cutoffcond.CutOff1.Condition = lmtcharge ? eCondition.MoreThan : eCondition.LessThan;
             _cutoffcond.CutOff1.Value = lmtval;
             schstep.CutOffCondsList.Add(_cutoffcond);
@@ -612,7 +611,7 @@ namespace LantaDor.Sequence.Technique.BAT {
             var _cutoffcond = new CutOffConds(false); // this is for event
             _cutoffcond.And2 = false;
             _cutoffcond.TurnStep = lmtTurnStep;
-            _cutoffcond.CutOff1.Type = (byte)lmtopt == 0 ? eCutoffType.Voltage : eCutoffType.EocVolt;
+            _cutoffcond.CutOff1.Type = lmtopt == eRefOption.Eref ? eCutoffType.Voltage : eCutoffType.EocVolt;
             _cutoffcond.CutOff1.Condition = lmtcharge ? eCondition.MoreThan : eCondition.LessThan;
             _cutoffcond.CutOff1.Value = lmtval;
             schstep.CutOffCondsList.Add(_cutoffcond);
@@ -620,8 +619,7 @@ namespace LantaDor.Sequence.Technique.BAT {
             _cutoffcond = new CutOffConds(false);
             _cutoffcond.And2 = false;
             _cutoffcond.TurnStep = restLmtTurnStep; // divert to next step when event satisfy the condition
-            // Time is the first member of eRestLimitType, so byte 0 selects the time limit.
-            if ((byte)restLmtType == 0) {
+            if (restLmtType == eRestLimitType.Time) {
                 _cutoffcond.CutOff1.Type = eCutoffType.StepTime;
                 _cutoffcond.CutOff1.Condition = eCondition.MoreThan;
                 _cutoffcond.CutOff1.TimeValue = restLmtTime;
@@ -666,7 +664,7 @@ namespace LantaDor.Sequence.Technique.BAT {
             var _cutoffcond = new CutOffConds(false); // this is for event
             _cutoffcond.And2 = false;
             _cutoffcond.TurnStep = lmtTurnStep;
-            _cutoffcond.CutOff1.Type = (byte)lmtopt == 0 ? eCutoffType.Voltage : eCutoffType.EocVolt;
+            _cutoffcond.CutOff1.Type = lmtopt == eRefOption.Eref ? eCutoffType.Voltage : eCutoffType.EocVolt;
             _cutoffcond.CutOff1.Condition = lmtcharge ? eCondition.MoreThan : eCondition.LessThan;
             _cutoffcond.CutOff1.Value = lmtval;
             schstep.CutOffCondsList.Add(_cutoffcond);

@@ -64,11 +64,11 @@ namespace LantaDor.Sequence.Technique.COR
 
             SchStep oneScheduleStep;
             CutOffConds cutOff;
-            int steplen = 1;
+            int stepNo = 1;
             // Initial Delay
             if (techPOT.InitialDelay.Enable)
             {
-                oneScheduleStep = new SchStep(string.Format("{0}STEP", steplen));
+                oneScheduleStep = new SchStep(string.Format("{0}STEP", stepNo));
                 oneScheduleStep.Control.Type = eCtrlType.CNDR;
 
                 // Step time and stability go in as separate cutoff entries, each turning to the
@@ -92,20 +92,20 @@ namespace LantaDor.Sequence.Technique.COR
                     cutOff.TurnStep = "Next Step";
                     cutOff.CutOff1.Type = eCutoffType.dVdt;
                     cutOff.CutOff1.Condition = eCondition.LessThan;
-                    cutOff.CutOff1.Value = (double)techPOT.InitialDelay.Stability;
+                    cutOff.CutOff1.Value = techPOT.InitialDelay.Stability;
                     // dV/dt is evaluated over a fixed 1-second window.
                     cutOff.CutOff1.DeltaT = new TimeSpan(0, 0, 1);
                     oneScheduleStep.CutOffCondsList.Add(cutOff);
                 }
                 ret.SchStepList.Add(oneScheduleStep);
-                steplen++;
+                stepNo++;
             }
 
 
             // Initial hold. It uses the same current range as the final hold.
-            oneScheduleStep = new SchStep(string.Format("{0}STEP", steplen));
+            oneScheduleStep = new SchStep(string.Format("{0}STEP", stepNo));
             oneScheduleStep.Control.Type = eCtrlType.Voltage;
-            oneScheduleStep.Control.Value = (double)techPOT.InitPotential;
+            oneScheduleStep.Control.Value = techPOT.InitPotential;
             oneScheduleStep.Control.Option = techPOT.InitOption;
             oneScheduleStep.Control.IRange = techPOT.IRangeIndex;
 
@@ -124,7 +124,7 @@ namespace LantaDor.Sequence.Technique.COR
             cutOff.TurnStep = "Next Step";
             cutOff.CutOff1.Type = eCutoffType.Current;
             cutOff.CutOff1.Condition = eCondition.MoreThan;
-            cutOff.CutOff1.Value = (double)techPOT.LimitCurrent;
+            cutOff.CutOff1.Value = techPOT.LimitCurrent;
             oneScheduleStep.CutOffCondsList.Add(cutOff);
 
             // Only the time-based sampling condition is on. Indexes 0 to 4 are written, so
@@ -138,12 +138,12 @@ namespace LantaDor.Sequence.Technique.COR
             oneScheduleStep.SampCondList[3].Enable = false;
             oneScheduleStep.SampCondList[4].Enable = false;
             ret.SchStepList.Add(oneScheduleStep);
-            steplen++;
+            stepNo++;
 
             // Main Step
-            oneScheduleStep = new SchStep(string.Format("{0}STEP", steplen));
+            oneScheduleStep = new SchStep(string.Format("{0}STEP", stepNo));
             oneScheduleStep.Control.Type = eCtrlType.Voltage;
-            oneScheduleStep.Control.Value = (double)techPOT.FinalPotential;
+            oneScheduleStep.Control.Value = techPOT.FinalPotential;
             oneScheduleStep.Control.Option = techPOT.FinalOption;
             oneScheduleStep.Control.IRange = techPOT.IRangeIndex;
 
@@ -162,7 +162,7 @@ namespace LantaDor.Sequence.Technique.COR
             cutOff.TurnStep = "End";
             cutOff.CutOff1.Type = eCutoffType.Current;
             cutOff.CutOff1.Condition = eCondition.MoreThan;
-            cutOff.CutOff1.Value = (double)techPOT.LimitCurrent;
+            cutOff.CutOff1.Value = techPOT.LimitCurrent;
             oneScheduleStep.CutOffCondsList.Add(cutOff);
 
             oneScheduleStep.SampCondList[0].Enable = true;
